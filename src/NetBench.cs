@@ -1436,11 +1436,11 @@ public class NetBench : MonoBehaviour
 		case NetBenchPacket.MessageType.PersistentDataRemove:
 			if (packet.data1 != null)
 			{
-				object data = DeserializeData( packet.data1 );
+				object dataObj = DeserializeData( packet.data1 );
 
-				if (data != null)
+				if (dataObj != null)
 				{
-					int dataIndex = (int)data;
+					int dataIndex = (int)dataObj;
 
 					NetBenchPersistentData validate = null;
 					persistentData.TryGetValue(dataIndex, out validate);
@@ -1482,11 +1482,11 @@ public class NetBench : MonoBehaviour
 		case NetBenchPacket.MessageType.StealPDU:
 			if (packet.data1 != null)
 			{
-				object data = DeserializeData( packet.data1 );
+				object dataObj = DeserializeData( packet.data1 );
 				
-				if (data != null)
+				if (dataObj != null)
 				{
-					int dataIndex = (int)data;
+					int dataIndex = (int)dataObj;
 					NetBenchPersistentData validate = null;
 					persistentData.TryGetValue(dataIndex, out validate);
 
@@ -1548,10 +1548,10 @@ public class NetBench : MonoBehaviour
 		case NetBenchPacket.MessageType.RQusConvArray:
 			if (_localConnectionIndex == 0)
 			{
-				object data = DeserializeData( packet.data1 );
-				if(data is string)
+				object dataObj = DeserializeData( packet.data1 );
+				if(dataObj is string)
 				{
-					if (gArray1 == (string)data)
+					if (gArray1 == (string)dataObj)
 					{
 						NetBenchPacket answer = new NetBenchPacket{ msgType=NetBenchPacket.MessageType.GRarrayConvert};
 						
@@ -1805,7 +1805,7 @@ public class NetBench : MonoBehaviour
 							}
 							else
 							{
-								c.forcedRelayQue.AddFirst(packet);
+								c.forcedRelayQue.AddFirst(packet.MakeCopy());
 							}
 							relayActivity++;
 						}
@@ -2087,11 +2087,11 @@ public class NetBench : MonoBehaviour
 
 			if (packet.data1 != null)
 			{
-				object data = DeserializeData( packet.data1 );
+				object dataObj = DeserializeData( packet.data1 );
 				
-				if (data != null)
+				if (dataObj != null)
 				{
-					int dataIndex = (int)data;
+					int dataIndex = (int)dataObj;
 					NetBenchPersistentData validate = null;
 					tickets.TryGetValue(dataIndex, out validate);
 					

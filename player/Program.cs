@@ -1,0 +1,87 @@
+// The player: plays Unity's part for the game's scripts. It builds the objects a scene held, runs frames at the
+// engine's fixed step, feeds a script's input (click, type, frames, screen) and prints what is shown.
+using System;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+
+static class Program
+{
+	static int Main(string[] args)
+	{
+		string scene = null, script = null;
+		for (int i = 0; i < args.Length - 1; i++)
+		{
+			if (args[i] == "--scene")
+				scene = args[i + 1];
+			else if (args[i] == "--script")
+				script = args[i + 1];
+		}
+		if (scene != "netbench")
+		{
+			Console.Error.WriteLine("usage: player --scene netbench [--script FILE] [-ar]");
+			return 2;
+		}
+		EngineLoop.sceneBuilder = Build;
+		Build(scene);
+		if (script == null)
+		{
+			while (!EngineLoop.quitRequested)
+				Frame();
+			return 0;
+		}
+		foreach (string line in File.ReadAllLines(script))
+		{
+			if (EngineLoop.quitRequested)
+				break;
+			string command = line.Trim(), rest = "";
+			int space = command.IndexOf(' ');
+			if (space > 0)
+			{
+				rest = command.Substring(space + 1);
+				command = command.Substring(0, space);
+			}
+			switch (command)
+			{
+			case "click":
+				EngineLoop.Click(rest);
+				Frame();
+				if (GUI.clickMissed)
+					Console.Error.WriteLine("no control to click: " + rest);
+				break;
+			case "type":
+				EngineLoop.Type(rest);
+				Frame();
+				break;
+			case "frames":
+				for (int n = int.Parse(rest); n > 0 && !EngineLoop.quitRequested; n--)
+					Frame();
+				break;
+			case "screen":
+				Console.WriteLine("--- screen, frame " + Time.frameCount + " ---");
+				foreach (string shown in EngineLoop.Screen())
+					Console.WriteLine(shown);
+				break;
+			case "":
+				break;
+			default:
+				Console.Error.WriteLine("unknown script step: " + line);
+				return 2;
+			}
+		}
+		return 0;
+	}
+
+	// what the scene held, with the values it gave them
+	static void Build(string scene)
+	{
+		new GameObject("NetBench").AddComponent<NetBench>();
+	}
+
+	// a frame, paced to the engine's step so that programs on loopback have time to answer
+	static void Frame()
+	{
+		EngineLoop.Frame();
+		Thread.Sleep((int)(Time.deltaTime * 1000));
+	}
+}

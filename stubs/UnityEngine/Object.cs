@@ -1,0 +1,330 @@
+// Stand-in for Unity's object model (UnityEngine.Object, GameObject, Component, Behaviour, MonoBehaviour):
+// it holds the objects and runs their messages through EngineLoop; it renders nothing.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public class Object
+	{
+		static int nextInstanceID;
+		readonly int instanceID = ++nextInstanceID;
+		internal bool destroyed;
+		internal bool dontDestroyOnLoad;
+
+		public string name { get; set; }
+
+		public int GetInstanceID() { return instanceID; }
+
+		public override string ToString() { return name; }
+
+		public override bool Equals(object other) { return other is Object o ? this == o : other == null && destroyed; }
+
+		public override int GetHashCode() { return instanceID; }
+
+		public static bool operator ==(Object a, Object b)
+		{
+			bool aNull = a is null || a.destroyed;
+			bool bNull = b is null || b.destroyed;
+			if (aNull || bNull)
+				return aNull && bNull;
+			return ReferenceEquals(a, b);
+		}
+
+		public static bool operator !=(Object a, Object b) { return !(a == b); }
+
+		public static implicit operator bool(Object o) { return !(o is null) && !o.destroyed; }
+
+		public static void Destroy(Object obj) { Destroy(obj, 0f); }
+
+		public static void Destroy(Object obj, float t)
+		{
+			if (!(obj is null))
+				EngineLoop.ScheduleDestroy(obj, Time.time + t);
+		}
+
+		public static void DestroyImmediate(Object obj) { EngineLoop.DestroyNow(obj); }
+
+		public static void DontDestroyOnLoad(Object target)
+		{
+			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
+			if (go != null)
+				go.transform.root.gameObject.dontDestroyOnLoad = true;
+		}
+
+		public static T FindObjectOfType<T>() where T : Object
+		{
+			T[] found = FindObjectsOfType<T>();
+			return found.Length > 0 ? found[0] : null;
+		}
+
+		public static T[] FindObjectsOfType<T>() where T : Object
+		{
+			List<T> list = new List<T>();
+			foreach (GameObject go in EngineLoop.Objects())
+			{
+				if (!go.activeInHierarchy)
+					continue;
+				if (go is T tg)
+					list.Add(tg);
+				foreach (Component c in go.components)
+					if (c is T t)
+						list.Add(t);
+			}
+			return list.ToArray();
+		}
+	}
+
+	public sealed class GameObject : Object
+	{
+		internal readonly List<Component> components = new List<Component>();
+		bool active = true;
+
+		public Transform transform { get; private set; }
+
+		public GameObject gameObject { get { return this; } }
+
+		public string tag { get; set; } = "Untagged";
+
+		public int layer { get; set; }
+
+		public GameObject() : this("New Game Object") { }
+
+		public GameObject(string name, params Type[] components)
+		{
+			this.name = name;
+			Type transformType = Array.Find(components, t => typeof(Transform).IsAssignableFrom(t)) ?? typeof(Transform);
+			transform = (Transform)Activator.CreateInstance(transformType, true);
+			transform.gameObject = this;
+			this.components.Add(transform);
+			EngineLoop.Register(this);
+			foreach (Type t in components)
+				if (!typeof(Transform).IsAssignableFrom(t))
+					AddComponent(t);
+		}
+
+		public bool activeSelf { get { return active; } }
+
+		public bool activeInHierarchy
+		{
+			get { return active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
+		}
+
+		public void SetActive(bool value)
+		{
+			if (active == value)
+				return;
+			bool was = activeInHierarchy;
+			active = value;
+			if (was != activeInHierarchy)
+				EngineLoop.ActiveChanged(this, !was);
+		}
+
+		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+
+		public Component AddComponent(Type type)
+		{
+			Component c = (Component)Activator.CreateInstance(type, true);
+			c.gameObject = this;
+			components.Add(c);
+			if (activeInHierarchy)
+				EngineLoop.Awaken(c);
+			return c;
+		}
+
+		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
+
+		public Component GetComponent(Type type)
+		{
+			foreach (Component c in components)
+				if (type.IsInstanceOfType(c) && !c.destroyed)
+					return c;
+			return null;
+		}
+
+		public Component GetComponent(string type)
+		{
+			return components.Find(c => c.GetType().Name == type && !c.destroyed);
+		}
+
+		public bool TryGetComponent<T>(out T component)
+		{
+			component = GetComponent<T>();
+			return component != null;
+		}
+
+		public T[] GetComponents<T>()
+		{
+			List<T> list = new List<T>();
+			foreach (Component c in components)
+				if (c is T t && !c.destroyed)
+					list.Add(t);
+			return list.ToArray();
+		}
+
+		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
+
+		public T GetComponentInChildren<T>(bool includeInactive)
+		{
+			T[] all = GetComponentsInChildren<T>(includeInactive);
+			return all.Length > 0 ? all[0] : default(T);
+		}
+
+		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
+
+		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		{
+			List<T> list = new List<T>();
+			Collect(this, includeInactive, list);
+			return list.ToArray();
+		}
+
+		static void Collect<T>(GameObject go, bool includeInactive, List<T> list)
+		{
+			if (!includeInactive && !go.activeInHierarchy)
+				return;
+			list.AddRange(go.GetComponents<T>());
+			foreach (Transform child in go.transform.children)
+				Collect(child.gameObject, includeInactive, list);
+		}
+
+		public T GetComponentInParent<T>()
+		{
+			for (Transform t = transform; t != null; t = t.parent)
+			{
+				T c = t.gameObject.GetComponent<T>();
+				if (c != null)
+					return c;
+			}
+			return default(T);
+		}
+
+		public bool CompareTag(string tag) { return this.tag == tag; }
+
+		public static GameObject Find(string name)
+		{
+			foreach (GameObject go in EngineLoop.Objects())
+				if (go.name == name && go.activeInHierarchy)
+					return go;
+			return null;
+		}
+	}
+
+	public class Component : Object
+	{
+		GameObject owner;
+
+		public GameObject gameObject
+		{
+			get { return owner; }
+			internal set { owner = value; name = value.name; }
+		}
+
+		public Transform transform { get { return owner.transform; } }
+
+		public string tag { get { return owner.tag; } set { owner.tag = value; } }
+
+		public T GetComponent<T>() { return owner.GetComponent<T>(); }
+		public Component GetComponent(Type type) { return owner.GetComponent(type); }
+		public bool TryGetComponent<T>(out T component) { return owner.TryGetComponent(out component); }
+		public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
+		public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
+		public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
+		public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
+		public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
+		public bool CompareTag(string tag) { return owner.tag == tag; }
+	}
+
+	public class Behaviour : Component
+	{
+		bool isEnabled = true;
+
+		public bool enabled
+		{
+			get { return isEnabled; }
+			set
+			{
+				if (isEnabled == value)
+					return;
+				isEnabled = value;
+				if (gameObject != null && gameObject.activeInHierarchy)
+					EngineLoop.EnabledChanged(this);
+			}
+		}
+
+		public bool isActiveAndEnabled { get { return isEnabled && gameObject.activeInHierarchy; } }
+	}
+
+	public class MonoBehaviour : Behaviour
+	{
+		internal bool awoken, started;
+
+		public bool useGUILayout { get; set; } = true;
+
+		public static void print(object message) { Debug.Log(message); }
+
+		public Coroutine StartCoroutine(IEnumerator routine) { return EngineLoop.StartCoroutine(this, routine); }
+
+		public Coroutine StartCoroutine(string methodName)
+		{
+			MethodInfo m = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+			return StartCoroutine((IEnumerator)m.Invoke(this, null));
+		}
+
+		public void StopCoroutine(Coroutine routine) { EngineLoop.StopCoroutines(this, c => c == routine); }
+		public void StopCoroutine(IEnumerator routine) { EngineLoop.StopCoroutines(this, c => c.routine == routine); }
+		public void StopAllCoroutines() { EngineLoop.StopCoroutines(this, c => true); }
+
+		public void Invoke(string methodName, float time) { EngineLoop.Invoke(this, methodName, time, -1f); }
+		public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineLoop.Invoke(this, methodName, time, repeatRate); }
+		public void CancelInvoke() { EngineLoop.CancelInvoke(this, null); }
+		public void CancelInvoke(string methodName) { EngineLoop.CancelInvoke(this, methodName); }
+		public bool IsInvoking(string methodName) { return EngineLoop.IsInvoking(this, methodName); }
+	}
+
+	public class YieldInstruction { }
+
+	public sealed class Coroutine : YieldInstruction
+	{
+		internal MonoBehaviour owner;
+		internal IEnumerator routine;
+		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+		internal object waitingOn;
+		internal bool done;
+	}
+
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal float seconds;
+		public WaitForSeconds(float seconds) { this.seconds = seconds; }
+	}
+
+	public sealed class WaitForEndOfFrame : YieldInstruction { }
+
+	public sealed class WaitForFixedUpdate : YieldInstruction { }
+
+	public abstract class CustomYieldInstruction : IEnumerator
+	{
+		public abstract bool keepWaiting { get; }
+		public object Current { get { return null; } }
+		public bool MoveNext() { return keepWaiting; }
+		public virtual void Reset() { }
+	}
+
+	public sealed class WaitUntil : CustomYieldInstruction
+	{
+		readonly Func<bool> predicate;
+		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
+		public override bool keepWaiting { get { return !predicate(); } }
+	}
+
+	public sealed class WaitWhile : CustomYieldInstruction
+	{
+		readonly Func<bool> predicate;
+		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
+		public override bool keepWaiting { get { return predicate(); } }
+	}
+}

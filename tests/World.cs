@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// A new empty engine world for each test, with its data folders in a temporary folder.
+static class World
+{
+	public static string New(string dir = null)
+	{
+		EngineLoop.Reset();
+		dir = dir ?? Path.Combine(Path.GetTempPath(), "unmech3-tests", Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dir);
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
+		return dir;
+	}
+
+	public static void Frames(int n)
+	{
+		for (int i = 0; i < n; i++)
+			EngineLoop.Frame();
+	}
+
+	// runs frames until the condition holds; datagrams on loopback take a moment between frames
+	public static void Until(Func<bool> condition, string what)
+	{
+		for (int i = 0; i < 1000; i++)
+		{
+			EngineLoop.Frame();
+			if (condition())
+				return;
+			Thread.Sleep(1);
+		}
+		Assert.Fail("never happened: " + what);
+	}
+
+	public static void Click(string label)
+	{
+		EngineLoop.Click(label);
+		EngineLoop.Frame();
+		Assert.False(GUI.clickMissed, "no control to click: " + label);
+	}
+
+	public static void Type(string text)
+	{
+		EngineLoop.Type(text);
+		EngineLoop.Frame();
+	}
+
+	// a free port, as the OS gives it
+	public static int FreePort()
+	{
+		using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+			return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+	}
+}
+
+// what the game reads from NetBench's inbox in its own Update, as NetWrapper does
+class Inbox : MonoBehaviour
+{
+	public List<NetBenchPacket> got = new List<NetBenchPacket>();
+
+	void Update()
+	{
+		foreach (NetBenchPacket p in GetComponent<NetBench>().dataPackets)
+			if (!got.Contains(p))
+				got.Add(p);
+	}
+}
