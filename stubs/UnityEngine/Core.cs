@@ -6,7 +6,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-	public static class Application
+	public static partial class Application
 	{
 		// UNITY_DATA_PATH and UNITY_PERSISTENT_DATA_PATH (tests and CI) or the player's folder and the user's
 		public static string dataPath
@@ -34,7 +34,7 @@ namespace UnityEngine
 		public static void Quit() { EngineLoop.quitRequested = true; }
 	}
 
-	public static class Debug
+	public static partial class Debug
 	{
 		public static void Log(object message) { Console.Error.WriteLine(message); }
 		public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
@@ -42,7 +42,7 @@ namespace UnityEngine
 		public static void LogException(Exception exception) { Console.Error.WriteLine("Exception: " + exception); }
 	}
 
-	public static class Time
+	public static partial class Time
 	{
 		// a fixed step, so that runs repeat exactly; one FixedUpdate a frame
 		public static float deltaTime { get { return 0.02f; } }
@@ -56,7 +56,7 @@ namespace UnityEngine
 		}
 	}
 
-	public static class SystemInfo
+	public static partial class SystemInfo
 	{
 		public static string deviceUniqueIdentifier
 		{
@@ -86,7 +86,7 @@ namespace UnityEngine.SceneManagement
 		public string name { get; internal set; }
 	}
 
-	public static class SceneManager
+	public static partial class SceneManager
 	{
 		internal static Scene activeScene;
 

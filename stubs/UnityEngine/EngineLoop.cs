@@ -8,7 +8,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public static class EngineLoop
+	public static partial class EngineLoop
 	{
 		// the behaviour whose message runs now, null outside the loop (NetworkTransport keeps hosts apart by it)
 		internal static object current;

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public static class GUI
+	public static partial class GUI
 	{
 		internal static string pendingClick, pendingText;
 		internal static List<string> shown = new List<string>();
@@ -103,7 +103,7 @@ namespace UnityEngine
 		}
 	}
 
-	public static class GUILayout
+	public static partial class GUILayout
 	{
 		public static void Label(string text, params GUILayoutOption[] options) { GUI.Label(text); }
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Label(text); }
@@ -133,14 +133,14 @@ namespace UnityEngine
 
 	public sealed class GUILayoutOption { }
 
-	public class GUIStyle { }
+	public partial class GUIStyle { }
 
-	public class GUISkin : Object
+	public partial class GUISkin : Object
 	{
 		public GUIStyle box { get; set; } = new GUIStyle();
 	}
 
-	public static class GL
+	public static partial class GL
 	{
 		public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
 	}

@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public class Object
+	public partial class Object
 	{
 		static int nextInstanceID;
 		readonly int instanceID = ++nextInstanceID;
@@ -77,7 +77,7 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class GameObject : Object
+	public sealed partial class GameObject : Object
 	{
 		internal readonly List<Component> components = new List<Component>();
 		bool active = true;
@@ -212,7 +212,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Component : Object
+	public partial class Component : Object
 	{
 		GameObject owner;
 
@@ -238,7 +238,7 @@ namespace UnityEngine
 		public bool CompareTag(string tag) { return owner.tag == tag; }
 	}
 
-	public class Behaviour : Component
+	public partial class Behaviour : Component
 	{
 		bool isEnabled = true;
 
@@ -258,7 +258,7 @@ namespace UnityEngine
 		public bool isActiveAndEnabled { get { return isEnabled && gameObject.activeInHierarchy; } }
 	}
 
-	public class MonoBehaviour : Behaviour
+	public partial class MonoBehaviour : Behaviour
 	{
 		internal bool awoken, started;
 

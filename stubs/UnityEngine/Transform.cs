@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	public enum Space { World, Self }
 
-	public class Transform : Component, IEnumerable
+	public partial class Transform : Component, IEnumerable
 	{
 		Transform parentTransform;
 		internal readonly List<Transform> children = new List<Transform>();
