@@ -23,6 +23,7 @@ static class Program
 			return 2;
 		}
 		EngineLoop.sceneBuilder = Build;
+		EngineLoop.Boot(typeof(NetBench).Assembly);
 		Build(scene);
 		if (script == null)
 		{
@@ -51,6 +52,21 @@ static class Program
 				break;
 			case "type":
 				EngineLoop.Type(rest);
+				Frame();
+				break;
+			case "key":
+				string keyName = Array.Find(Enum.GetNames<UnityEngine.InputSystem.Key>(), k => k.Equals(rest, StringComparison.OrdinalIgnoreCase));
+				if (keyName == null || keyName == "None")
+				{
+					Console.Error.WriteLine("unknown key: " + rest);
+					return 2;
+				}
+				EngineLoop.PressKey(Enum.Parse<UnityEngine.InputSystem.Key>(keyName));
+				Frame();
+				break;
+			case "action":
+				if (!EngineLoop.TriggerAction(rest))
+					Console.Error.WriteLine("no enabled input action: " + rest);
 				Frame();
 				break;
 			case "frames":

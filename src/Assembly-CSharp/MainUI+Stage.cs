@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using UnityEngine.Rendering;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;
-using UnityEngine.Networking.Match;
 using UnityEngine.Events;
 using Mech3DotNet.IO;
 using Mech3DotNet;

@@ -1,4 +1,5 @@
-// Stand-in for Unity's Application, Debug, Time, SystemInfo and the inspector attributes that the game's code uses.
+// Stand-in for Unity's Application, Debug, Time, SystemInfo, HideFlags and the inspector attributes that the game's code
+// uses.
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -31,6 +32,14 @@ namespace UnityEngine
 
 		public static int targetFrameRate { get; set; } = -1;
 
+		public static RuntimePlatform platform
+		{
+			get { return OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer; }
+		}
+
+		// the player's window always has the focus
+		public static bool isFocused { get { return true; } }
+
 		public static void Quit() { EngineLoop.quitRequested = true; }
 	}
 
@@ -40,6 +49,12 @@ namespace UnityEngine
 		public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
 		public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
 		public static void LogException(Exception exception) { Console.Error.WriteLine("Exception: " + exception); }
+		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
+		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
+
+		// lines in the editor's scene view: nothing is drawn
+		public static void DrawRay(Vector3 start, Vector3 dir) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 	}
 
 	public static partial class Time
@@ -66,6 +81,20 @@ namespace UnityEngine
 				return Convert.ToHexString(hash).ToLowerInvariant();
 			}
 		}
+	}
+
+	public enum RuntimePlatform
+	{
+		OSXPlayer = 1,
+		WindowsPlayer = 2,
+		LinuxPlayer = 13,
+	}
+
+	[Flags]
+	public enum HideFlags
+	{
+		None = 0,
+		HideInHierarchy = 1,
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]

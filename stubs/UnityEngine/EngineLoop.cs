@@ -35,6 +35,56 @@ namespace UnityEngine
 
 		internal static void Register(GameObject go) { objects.Add(go); }
 
+		internal static void Unregister(GameObject go) { objects.Remove(go); }
+
+		static readonly HashSet<Assembly> booted = new HashSet<Assembly>();
+		static readonly List<MethodInfo> afterSceneLoad = new List<MethodInfo>();
+
+		// the host calls it once before it builds the first scene: the static methods marked
+		// [RuntimeInitializeOnLoadMethod(BeforeSceneLoad)] run now, the others (AfterSceneLoad, the default) at the start
+		// of the next frame, after the scene's objects have woken and before their Start, as in Unity. Each assembly once
+		public static void Boot(params Assembly[] assemblies)
+		{
+			List<MethodInfo> before = new List<MethodInfo>();
+			foreach (Assembly assembly in assemblies)
+			{
+				if (!booted.Add(assembly))
+					continue;
+				Type[] types;
+				try
+				{
+					types = assembly.GetTypes();
+				}
+				catch (ReflectionTypeLoadException e)
+				{
+					types = Array.FindAll(e.Types, t => t != null);
+				}
+				foreach (Type type in types)
+				{
+					foreach (MethodInfo m in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						RuntimeInitializeOnLoadMethodAttribute a = m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
+						if (a != null)
+							(a.loadType == RuntimeInitializeLoadType.BeforeSceneLoad ? before : afterSceneLoad).Add(m);
+					}
+				}
+			}
+			foreach (MethodInfo m in before)
+				RunStatic(m);
+		}
+
+		static void RunStatic(MethodInfo m)
+		{
+			try
+			{
+				m.Invoke(null, null);
+			}
+			catch (TargetInvocationException e)
+			{
+				Debug.LogException(e.InnerException);
+			}
+		}
+
 		internal static List<GameObject> Objects() { return objects.FindAll(o => !o.destroyed); }
 
 		static MethodInfo Method(Type type, string name)
@@ -132,6 +182,9 @@ namespace UnityEngine
 		public static void Frame()
 		{
 			Time.Advance();
+			foreach (MethodInfo m in afterSceneLoad.ToArray())
+				RunStatic(m);
+			afterSceneLoad.Clear();
 			foreach (MonoBehaviour b in Running())
 			{
 				if (!b.started && b.isActiveAndEnabled)
@@ -341,12 +394,26 @@ namespace UnityEngine
 			}
 		}
 
-		// player input: a click on a button or a field by its label, then text typed into the focused field
-		public static void Click(string label) { GUI.pendingClick = label; }
+		// player input: a click on a button or a field by its label, then text typed into the focused field; uGUI
+		// controls under an active Canvas answer at once (UI/UIInput.cs), else the next frame's OnGUI does
+		public static void Click(string label)
+		{
+			if (!UI.UIInput.Click(label))
+				GUI.pendingClick = label;
+		}
 
-		public static void Type(string text) { GUI.pendingText = text; }
+		public static void Type(string text)
+		{
+			if (!UI.UIInput.Type(text))
+				GUI.pendingText = text;
+		}
 
-		// what OnGUI showed in the last frame, a line an element
-		public static IReadOnlyList<string> Screen() { return GUI.shown; }
+		// the active uGUI elements under active Canvases, then what OnGUI showed in the last frame, a line an element
+		public static IReadOnlyList<string> Screen()
+		{
+			List<string> lines = UI.UIInput.Screen();
+			lines.AddRange(GUI.shown);
+			return lines;
+		}
 	}
 }

@@ -10,11 +10,41 @@ namespace UnityEngine
 	public partial class Object
 	{
 		static int nextInstanceID;
-		readonly int instanceID = ++nextInstanceID;
+		int instanceID = ++nextInstanceID;
 		internal bool destroyed;
 		internal bool dontDestroyOnLoad;
 
-		public string name { get; set; }
+		string objectName;
+
+		// a component's name is its GameObject's, as in Unity
+		public string name
+		{
+			get { return this is Component c && c.gameObject != null ? c.gameObject.name : objectName; }
+			set
+			{
+				if (this is Component c && c.gameObject != null)
+					c.gameObject.name = value;
+				else
+					objectName = value;
+			}
+		}
+
+		public HideFlags hideFlags { get; set; }
+
+		// a member-wise copy that is a new object of its own (Instantiate of an asset, Resources' placeholders)
+		internal Object ShallowCopy()
+		{
+			Object copy = (Object)MemberwiseClone();
+			copy.Renew();
+			return copy;
+		}
+
+		internal void Renew()
+		{
+			instanceID = ++nextInstanceID;
+			destroyed = false;
+			dontDestroyOnLoad = false;
+		}
 
 		public int GetInstanceID() { return instanceID; }
 
@@ -36,6 +66,19 @@ namespace UnityEngine
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
 
 		public static implicit operator bool(Object o) { return !(o is null) && !o.destroyed; }
+
+		// the clone of a GameObject or of a Component's GameObject is named "<name>(Clone)", keeps the active flags and
+		// wakes its active components once all are copied; without a parent it keeps the original's world pose
+		public static Object Instantiate(Object original) { return Cloner.Instantiate(original, null, true, null); }
+		public static Object Instantiate(Object original, Transform parent) { return Cloner.Instantiate(original, parent, false, null); }
+		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Cloner.Instantiate(original, parent, instantiateInWorldSpace, null); }
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Instantiate(original, null, false, (position, rotation)); }
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Cloner.Instantiate(original, parent, false, (position, rotation)); }
+		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
+		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
+		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
 
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
 
@@ -80,7 +123,9 @@ namespace UnityEngine
 	public sealed partial class GameObject : Object
 	{
 		internal readonly List<Component> components = new List<Component>();
-		bool active = true;
+		internal bool active = true;
+		// a prefab handed to Resources: out of the scene, its components get no messages (Resources.Register)
+		internal bool isAsset;
 
 		public Transform transform { get; private set; }
 
@@ -109,7 +154,7 @@ namespace UnityEngine
 
 		public bool activeInHierarchy
 		{
-			get { return active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
+			get { return active && !destroyed && !isAsset && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
 		}
 
 		public void SetActive(bool value)
@@ -219,7 +264,7 @@ namespace UnityEngine
 		public GameObject gameObject
 		{
 			get { return owner; }
-			internal set { owner = value; name = value.name; }
+			internal set { owner = value; }
 		}
 
 		public Transform transform { get { return owner.transform; } }

@@ -1,0 +1,274 @@
+// Not a Unity API: the player's input for uGUI, behind EngineLoop.Click, Type and Screen. A click acts on the first
+// active, interactable Button, Toggle, InputField, Dropdown option or Slider under an active Canvas (in hierarchy
+// order) whose label matches, with a pointer enter before and an exit after; typing goes to the focused field.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	internal static class UIInput
+	{
+		// the InputField being edited, or the Slider that a click chose for a typed value
+		internal static Selectable focus;
+
+		// the active elements under active Canvases, in hierarchy order (a control hides what lies inside it)
+		static List<Component> Elements()
+		{
+			List<Component> list = new List<Component>();
+			foreach (GameObject go in EngineLoop.Objects())
+			{
+				if (!go.activeInHierarchy || go.transform.parent != null)
+					continue;
+				Walk(go.transform, false, list);
+			}
+			return list;
+		}
+
+		static void Walk(Transform t, bool underCanvas, List<Component> list)
+		{
+			GameObject go = t.gameObject;
+			if (!go.activeInHierarchy)
+				return;
+			Canvas canvas = go.GetComponent<Canvas>();
+			underCanvas |= canvas != null && canvas.enabled;
+			if (underCanvas)
+			{
+				foreach (Component c in go.components)
+				{
+					if (c.destroyed || !(c is Behaviour b) || !b.enabled)
+						continue;
+					if (c is Button || c is Toggle || c is InputField || c is Dropdown || c is Slider)
+					{
+						list.Add(c);
+						return;
+					}
+				}
+				Text text = go.GetComponent<Text>();
+				if (text != null && text.enabled)
+					list.Add(text);
+			}
+			foreach (Transform child in t.children.ToArray())
+				Walk(child, underCanvas, list);
+		}
+
+		// the text on a control (its first child Text with words), or the label just before it, or its name
+		static List<string> Labels(Component c)
+		{
+			List<string> labels = new List<string>();
+			if (c is Button || c is Toggle)
+			{
+				foreach (Text t in c.GetComponentsInChildren<Text>())
+					if (t.text.Trim() != "")
+					{
+						labels.Add(t.text.Trim());
+						break;
+					}
+			}
+			else
+			{
+				if (c is InputField f && f.placeholder is Text p && p.text.Trim() != "")
+					labels.Add(p.text.Trim());
+				Text before = LabelBefore(c.transform);
+				if (before != null)
+					labels.Add(before.text.Trim());
+			}
+			labels.Add(c.gameObject.name);
+			return labels;
+		}
+
+		static Text LabelBefore(Transform t)
+		{
+			int i = t.GetSiblingIndex();
+			if (t.parent == null || i == 0)
+				return null;
+			Transform prev = t.parent.GetChild(i - 1);
+			Text text = prev.gameObject.activeInHierarchy ? prev.GetComponent<Text>() : null;
+			return text != null && text.text.Trim() != "" ? text : null;
+		}
+
+		static string Squeeze(string s)
+		{
+			StringBuilder sb = new StringBuilder();
+			foreach (char ch in s)
+				if (!char.IsWhiteSpace(ch))
+					sb.Append(char.ToLowerInvariant(ch));
+			return sb.ToString();
+		}
+
+		// acts on the control that the label names; false when none does. A click elsewhere ends the editing of the
+		// focused field, as in Unity.
+		internal static bool Click(string label)
+		{
+			bool hit = Find(label);
+			if (!hit)
+				Unfocus(null);
+			return hit;
+		}
+
+		static void Unfocus(Selectable except)
+		{
+			if (focus == (object)except)
+				return;
+			if (focus is InputField f)
+				Guard(f.DeactivateInputField);
+			focus = null;
+		}
+
+		static void Guard(Action action)
+		{
+			try
+			{
+				action();
+			}
+			catch (Exception e)
+			{
+				Debug.LogException(e);
+			}
+		}
+
+		static bool Find(string label)
+		{
+			string wanted = label.Trim();
+			List<Component> elements = Elements();
+			foreach (bool squeezed in new[] { false, true })
+			{
+				Predicate<string> match = s => squeezed ? Squeeze(s) == Squeeze(wanted) && Squeeze(s) != "" : string.Equals(s.Trim(), wanted, StringComparison.OrdinalIgnoreCase);
+				foreach (Component c in elements)
+				{
+					if (!(c is Selectable s) || !s.Clickable)
+						continue;
+					if (c is Dropdown d)
+					{
+						int option = d.options.FindIndex(o => o.text != null && match(o.text));
+						if (option >= 0)
+						{
+							Act(d, () => { d.shown = false; d.value = option; });
+							return true;
+						}
+					}
+					if (Labels(c).Exists(match))
+					{
+						Act(s, () => Press(s));
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
+		static void Press(Selectable s)
+		{
+			switch (s)
+			{
+			case Button b:
+				b.Press();
+				break;
+			case Toggle t:
+				t.isOn = !t.isOn;
+				break;
+			case InputField f:
+				EventSystem.current?.SetSelectedGameObject(f.gameObject);
+				f.ActivateInputField();
+				break;
+			case Dropdown d:
+				d.shown = !d.shown;
+				break;
+			case Slider sl:
+				focus = sl;
+				break;
+			}
+		}
+
+		// a pointer enter on the control and its parents, the action, then the exits; a listener's exception is logged
+		static void Act(Selectable s, Action action)
+		{
+			PointerEventData data = new PointerEventData(EventSystem.current);
+			Send<IPointerEnterHandler>(s.transform, h => h.OnPointerEnter(data));
+			Unfocus(s);
+			Guard(action);
+			Send<IPointerExitHandler>(s.transform, h => h.OnPointerExit(data));
+		}
+
+		static void Send<T>(Transform from, Action<T> call)
+		{
+			for (Transform t = from; t != null; t = t.parent)
+			{
+				foreach (T handler in t.gameObject.GetComponents<T>())
+				{
+					if (!(handler is Behaviour b) || b.isActiveAndEnabled)
+						Guard(() => call(handler));
+				}
+			}
+		}
+
+		// the typed text goes to the focused field (or slider); false when nothing has the focus
+		internal static bool Type(string text)
+		{
+			if (focus is InputField f && f.Clickable)
+			{
+				Guard(() => f.Typed(text));
+				return true;
+			}
+			if (focus is Slider s && s.Clickable && float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float v))
+			{
+				focus = null;
+				Guard(() => s.value = v);
+				return true;
+			}
+			return false;
+		}
+
+		// a line an element: "text", "[button]", "[x] toggle", "{field}", "<caption v>" and its options when open,
+		// "label: value" for a slider; "<" marks the focus
+		internal static List<string> Screen()
+		{
+			List<string> lines = new List<string>();
+			foreach (Component c in Elements())
+			{
+				string mark = focus == (object)c ? " <" : "";
+				switch (c)
+				{
+				case Text t:
+					string shown = OneLine(t.text);
+					if (shown != "" && t.color.a > 0f)
+						lines.Add(shown);
+					break;
+				case Button b:
+					lines.Add("[" + Labels(b)[0] + "]");
+					break;
+				case Toggle tg:
+					lines.Add((tg.isOn ? "[x] " : "[ ] ") + Labels(tg)[0]);
+					break;
+				case InputField f:
+					string look = f.contentType == InputField.ContentType.Password ? new string('*', f.text.Length) : OneLine(f.text);
+					string hint = look == "" && f.placeholder is Text p && p.text.Trim() != "" ? " (" + OneLine(p.text) + ")" : "";
+					lines.Add("{" + look + "}" + hint + mark);
+					break;
+				case Dropdown d:
+					string caption = d.options.Count > 0 && d.value < d.options.Count ? d.options[d.value].text : "";
+					lines.Add("<" + caption + " v>");
+					if (d.shown)
+						foreach (Dropdown.OptionData o in d.options)
+							lines.Add("  - " + o.text);
+					break;
+				case Slider sl:
+					lines.Add(Labels(sl)[0] + ": " + sl.value.ToString(CultureInfo.InvariantCulture) + mark);
+					break;
+				}
+			}
+			return lines;
+		}
+
+		static string OneLine(string s)
+		{
+			List<string> parts = new List<string>();
+			foreach (string line in (s ?? "").Split('\n'))
+				if (line.Trim() != "")
+					parts.Add(line.Trim());
+			return string.Join(" / ", parts);
+		}
+	}
+}
