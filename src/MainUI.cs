@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System.IO;
-using ConvertedSeltatiaFile;
 using UnityEngine.InputSystem;
 using UnityEngine.Events;
 

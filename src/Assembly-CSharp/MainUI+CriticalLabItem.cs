@@ -1,4 +1,3 @@
-using Mech3DotNet.IO;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -4,9 +4,7 @@ using UnityEngine.Rendering;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UnityEngine.Events;
-using Mech3DotNet.IO;
 using Mech3DotNet;
-using Mech3DotNet.SaveGameAPI;
 
 public partial class MainUI : MonoBehaviour
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Mech3DotNet.Game.UI;
 using UnityEngine.UI;
 using System.Linq;
 

@@ -1,9 +1,7 @@
 using Mech3DotNet;
-using Mech3DotNet.Effect;
-using Mech3DotNet.Equipment;
 using UnityEngine;
 using UnityEngine.UI;
-using static Mech3DotNet.Critical;
+using static Critical;
 using static MainUI;
 
 public class MechlabArmorUI : MonoBehaviour

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
-using Mech3DotNet.MechRep;
 
 using UnityEngine;
 using UnityEngine.UI;

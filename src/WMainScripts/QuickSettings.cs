@@ -1,5 +1,4 @@
 using System;
-using Mech3DotNet.MechRep;
 using UnityEngine;
 
 [Serializable]

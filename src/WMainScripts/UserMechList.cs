@@ -8,7 +8,6 @@ using Random = UnityEngine.Random;
 using Object = UnityEngine.Object;
 using Debug = UnityEngine.Debug;
 using System.Runtime.Serialization.Formatters.Binary;
-using Mech3DotNet.MechRep;
 using UnityEngine.SceneManagement;
 using System.Xml.Serialization;
 

@@ -1,4 +1,3 @@
-using InControl;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Events;
@@ -7,8 +6,6 @@ using UnityEngine.InputSystem.LowLevel;
 using UnityEngine.InputSystem.Users;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using static MainMenu;
-using static Readers;
 
 public partial class MainUI : MonoBehaviour
 {

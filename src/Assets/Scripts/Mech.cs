@@ -3,8 +3,6 @@ using UnityEngine.UI;
 using UnityEngine.InputSystem;
 using System.Collections;
 using System.Collections.Generic;
-using Mech3DotNet.Substructs;
-using ChunkLoader;
 using System;
 
 public partial class Mech : MonoBehaviour
@@ -170,7 +168,7 @@ public partial class Mech : MonoBehaviour
                         {
                             myAnimator.state = CustomAnimator.State.Collapsed;
                         }
-                        if (cameraMode == CameraMode.ThirdPerson)
+                        if (cameraMode == CameraMode.First)
                         {
                             cameraMode = CameraMode.Ejected;
                         }
@@ -318,13 +316,6 @@ public partial class Mech : MonoBehaviour
     public MovementNode mNode;
     public CustomAnimator myAnimator;
 
-    public enum CameraMode
-    {
-        ThirdPerson,
-        Ejected,
-        Cinematic
-    }
-
 
     [Space]
     public Mech.ControlMode controlMode;
@@ -342,7 +333,7 @@ public partial class Mech : MonoBehaviour
             {
                 if (cockpit != null)
                 {
-                    if (value == CameraMode.ThirdPerson)
+                    if (value == CameraMode.First)
                     {
                         cockpit.gameObject.SetActive(true);
                         if (controlMode == ControlMode.Player)
@@ -441,13 +432,6 @@ public partial class Mech : MonoBehaviour
         }
     }
     public ZAnimDefRefNode aimedZAnimRef;
-
-    public enum FireMode
-    {
-        Linked,
-        Single,
-        Group
-    }
 
     static FireMode _fireModePlayer;
     FireMode _fireMode;
@@ -638,7 +622,6 @@ public partial class Mech : MonoBehaviour
     }
     Coroutine changeGroupSay_rutine;
     Coroutine changeWeaponSay_rutine;
-    Critical.Group _weaponGroup;
     IEnumerator ChangeGroup_Say(Critical.Group newG)
     {
         yield return new WaitForSeconds(0.25f);
@@ -760,43 +743,6 @@ public partial class Mech : MonoBehaviour
         }
     }
 
-    public bool remoteAIorOnlinePlayer
-    {
-        get
-        {
-            if (controlMode == ControlMode.Player)
-            {
-                return false;
-            }
-            if (myNetworkController == null)
-            {
-                return false;
-            }
-            return !myNetworkController.isLocalBot;
-        }
-    }
-
-    public IFF iff
-    {
-        get;
-        set;
-    }
-
-    public Variant variant
-    {
-        get;
-        set;
-    }
-
-    /// <summary>
-    /// Wether this mech is on or off (to optimize certain uneeded functions).
-    /// </summary>
-    public bool power
-    {
-        get;
-        set;
-    }
-
     #region weapon lists
     public Dictionary<int, Weapon> weapons
     {
@@ -852,7 +798,4 @@ public partial class Mech : MonoBehaviour
     {
         SetUp();
     }
-
-    public bool footR_planted;
-    public bool footL_planted;
 }

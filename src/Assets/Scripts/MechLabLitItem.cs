@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Mech3DotNet.Json;
 using Mech3DotNet;
 
 

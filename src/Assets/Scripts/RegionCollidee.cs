@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Mech3DotNet;
-using Mech3DotNet.Json;
 
 public class RegionCollidee : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Mech3DotNet;
-using Mech3DotNet.Json;
 
 //Brief object that expires soon after appearing, then
 //runs a quick set of commands.

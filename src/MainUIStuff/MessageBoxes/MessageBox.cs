@@ -1,10 +1,9 @@
-using MechComponents;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
-using static Mech3DotNet.Critical;
+using static Critical;
 
 public class MessageBox : MonoBehaviour
 {

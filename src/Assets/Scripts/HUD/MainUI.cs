@@ -1,22 +1,10 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using MU3.Mechs;
-using MU3.UI;
-using static MU3.Main;
-using static MU3.Mod;
-using static MU3.Config;
-using static MU3.UI.MouseReticle;
-using static MU3.UI.LookTarget;
 
-namespace MU3.UIElements {
 	public partial class MainUI {
 
 		public partial class Wepstring {
-			public enum Style {
-				Weapon,
-				Equipment
-			}
 			void HighlightSpecific(Critical.Group g2, Critical.Group g) {
 				if((g2 & g) != 0) {
 					FrameByGroup(g2).color = new Color(0f, 0.125f, 0f, 1f);
@@ -511,4 +499,3 @@ namespace MU3.UIElements {
 			}
 		}
 	}
-}

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Mech3DotNet;
-using Mech3DotNet.Network;
 
 using UnityEngine.InputSystem;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Mech3DotNet.Mpc.Arg2;
 using static Main;
 
 public class InputAxes {
