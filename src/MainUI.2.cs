@@ -126,7 +126,7 @@ public partial class MainUI : MonoBehaviour
 
 	public partial class MechLab
 	{
-		public MultiDelegate CloseDelegate = new MultiDelegate();
+		public MultiDelegate CloseDelegate = null;
 
 		private GameObject mechPoseStage;
 
@@ -260,7 +260,7 @@ public partial class MainUI : MonoBehaviour
 			{
 				if (stockpileUI != null)
 				{
-					CriticalLabItem[] array = stockpileUI.items;
+					List<CriticalLabItem> array = stockpileUI.items;
 					foreach (CriticalLabItem criticalLabItem in array)
 					{
 						CriticalBlueprint blueprint = criticalLabItem.blueprint;
@@ -291,7 +291,7 @@ public partial class MainUI : MonoBehaviour
 			{
 				if (stockpileUI != null)
 				{
-					CriticalLabItem[] array = stockpileUI.items;
+					List<CriticalLabItem> array = stockpileUI.items;
 					foreach (CriticalLabItem criticalLabItem in array)
 					{
 						CriticalBlueprint blueprint = criticalLabItem.blueprint;

@@ -40,7 +40,7 @@ public partial class MainUI : MonoBehaviour
 
         public static void  ReadAllVariants()
         {
-            for(int i = (int)Mech.Chassis.Catapult; i < (int)Mech.Chassis.Void; i++)
+            for(int i = (int)Mech.Chassis.Annihilator; i < (int)Mech.Chassis.Last; i++)
             {
                 if(i == (int)Mech.Chassis.Cauldron)
                 {
@@ -362,7 +362,7 @@ public partial class MainUI : MonoBehaviour
 
             armorUI.labVariant = diagram; //this updates it
 
-            armorUI.main.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, MainUI.panelAverageTallest);
+            armorUI.main.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, MechLab.panelAverageTallest);
         }
         #endregion
 
@@ -411,7 +411,7 @@ public partial class MainUI : MonoBehaviour
             float availableWeight = diagram.variant.tonnage - usedWeight;
             //mainal--------------------------------------
             string s = "Mech tonnage: " + diagram.variant.tonnage + " Tons";
-            if(page != Page.ArmorInternals)
+            if(page != Page.Overview)
             {
                 bool doneEngine = false;
                 bool doneArmor = false;
@@ -577,7 +577,7 @@ public partial class MainUI : MonoBehaviour
                         }
                         break;
                     }
-                    if(c.blueprint.mechlabItemType == CriticalBlueprint.MechlabItemType.Weapon)
+                    if(c.blueprint.mechlabItemType == ItemDisplayType.Weapon)
                     {
                         if(weps == false)
                         {
@@ -727,7 +727,7 @@ public partial class MainUI : MonoBehaviour
 
             switch(page)
             {
-                case Page.ArmorInternals:
+                case Page.Overview:
                 variantsPanel.gameObject.SetActive(true);
                 chassisPanel.gameObject.SetActive(true);
                 loadoutPanel.gameObject.SetActive(true);
@@ -742,7 +742,7 @@ public partial class MainUI : MonoBehaviour
             
             ((armorUI.transform as RectTransform)).localPosition = Vector3.zero;
 
-            bool showArmor = displayType == ItemDisplayType.Armor && page != Page.ArmorInternals;
+            bool showArmor = displayType == ItemDisplayType.Armor && page != Page.Overview;
              if(showArmor != armorUI.gameObject.activeInHierarchy)
              {
                  armorUI.gameObject.SetActive(showArmor);

@@ -425,7 +425,7 @@ public partial class MainUI : MonoBehaviour {
             SatMap.LoadSatmaps();
             
             if(NetWrapper.uriData != null) {
-                MultiplayerLobbyJoin(NetWrapper.uriData.server, NetWrapper.uriData.port, recallAfter: true);
+                MultiplayerLobbyJoin(NetWrapper.uriData.server, NetWrapper.uriData.port, swipeReset: true);
             }
         } else {
             Destroy(gameObject);

@@ -230,6 +230,56 @@ public class NetBench : MonoBehaviour
 	public int localConnectionIndex { get { return _localConnectionIndex; } }
 	public int myClientID { get { return _myClientID; } }
 
+	NetBenchClient _myClientData;
+	/// <summary>
+	/// This machine's own client record: the entry of clients under myClientID once the game has made one, else one of its own.
+	/// </summary>
+	public NetBenchClient myClientData
+	{
+		get
+		{
+			NetBenchClient c = null;
+			if (!clients.TryGetValue(_myClientID, out c))
+			{
+				if (_myClientData == null)
+					_myClientData = new NetBenchClient();
+				c = _myClientData;
+				c.id = _myClientID;
+			}
+			c.netBench = this;
+			return c;
+		}
+	}
+
+	Dictionary<int, Dictionary<int, NetBenchCharacter>> characters = new Dictionary<int, Dictionary<int, NetBenchCharacter>>();
+	/// <summary>
+	/// The character charId of the client clientId, made on first request and kept for the session; null while clientId is
+	/// no client (-1 before joining) or an unknown one.
+	/// </summary>
+	public NetBenchCharacter GetCharacter(int clientId, int charId)
+	{
+		if (clientId == -1)
+			return null;
+		Dictionary<int, NetBenchCharacter> ofClient = null;
+		if (!characters.TryGetValue(clientId, out ofClient))
+		{
+			ofClient = new Dictionary<int, NetBenchCharacter>();
+			characters.Add(clientId, ofClient);
+		}
+		NetBenchCharacter c = null;
+		if (!ofClient.TryGetValue(charId, out c))
+		{
+			NetBenchClient owner = null;
+			if (clientId == _myClientID)
+				owner = myClientData;
+			else if (!clients.TryGetValue(clientId, out owner))
+				return null;
+			c = new NetBenchCharacter(this, owner);
+			ofClient.Add(charId, c);
+		}
+		return c;
+	}
+
 	string _myClientHsh = null;
 	public string myClientHsh { get { return _myClientHsh; } }
 	bool _fullAuthLocal = false;
@@ -3513,6 +3563,7 @@ public class NetBench : MonoBehaviour
 			_myClientID = -1;
 			_myShardChannel = -1;
 			clients.Clear();
+			characters.Clear();
 
 			stored.Clear();
 

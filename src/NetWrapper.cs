@@ -681,10 +681,10 @@ public class NetWrapper : MonoBehaviour
                                 MessageBox.QuickMessageBox("Mission control has just stablished\nnew global parameters.");
                             }
                             break;
-                        case NetBenchPacket.MessageType.PersistentDataOwnerSet:
-                        case NetBenchPacket.MessageType.PersistentDataOwnerRequest:
-                        case NetBenchPacket.MessageType.PersistentDataOwnerConfirm:
-                        case NetBenchPacket.MessageType.PersistentDataOwnerRelease:
+                        case NetBenchPacket.MessageType.DonatePDU:
+                        case NetBenchPacket.MessageType.ClaimPDU:
+                        case NetBenchPacket.MessageType.StealPDU:
+                        case NetBenchPacket.MessageType.ReleasePDU:
                             if (Main.minimal) break;
                             int camecID = (int)netBench.DeserializeData(package.data1);
                             CustomAreaMechSpawner cMek = null;
@@ -805,18 +805,18 @@ public class NetWrapper : MonoBehaviour
                                                         break;
                                                     case CompactDataType.VerticalSpeed:
                                                         float incomingSpeedV = binaryReader.ReadSingle();
-                                                        if (asMech.state == Mech.State.Standing) asMech.mNode.speedVertical = incomingSpeedV;
+                                                        if (asMech.state == Mech.State.Motion) asMech.mNode.speedVertical = incomingSpeedV;
                                                         break;
                                                     case CompactDataType.Heat:
                                                         asMech.heat = binaryReader.ReadSingle();
                                                         break;
                                                     case CompactDataType.TurnSpeedStick:
                                                         float incomingSpeedStk = binaryReader.ReadSingle();
-                                                        if (asMech.state == Mech.State.Standing) asMech.mNode.turningSpeedStick = incomingSpeedStk;
+                                                        if (asMech.state == Mech.State.Motion) asMech.mNode.turningSpeedStick = incomingSpeedStk;
                                                         break;
                                                     case CompactDataType.PositionX:
                                                         float incX = binaryReader.ReadSingle();
-                                                        if (asMech.state == Mech.State.Standing)
+                                                        if (asMech.state == Mech.State.Motion)
                                                         {
                                                             Vector3 position = asMech.mNode.transform.position;
                                                             position.x = incX;
@@ -825,7 +825,7 @@ public class NetWrapper : MonoBehaviour
                                                         break;
                                                     case CompactDataType.PositionY:
                                                         float incY = binaryReader.ReadSingle();
-                                                        if (asMech.state == Mech.State.Standing)
+                                                        if (asMech.state == Mech.State.Motion)
                                                         {
                                                             Vector3 position = asMech.mNode.transform.position;
                                                             position.y = incY;
@@ -834,7 +834,7 @@ public class NetWrapper : MonoBehaviour
                                                         break;
                                                     case CompactDataType.PositionZ:
                                                         float incZ = binaryReader.ReadSingle();
-                                                        if (asMech.state == Mech.State.Standing)
+                                                        if (asMech.state == Mech.State.Motion)
                                                         {
                                                             Vector3 position = asMech.mNode.transform.position;
                                                             position.z = incZ;
@@ -1191,14 +1191,14 @@ public class NetWrapper : MonoBehaviour
                                         asMech.net_jumpNeed = false;
                                         break;
                                     case DataType.ConstantThrottleSpeed:
-                                        if (asMech.state == Mech.State.Standing)
+                                        if (asMech.state == Mech.State.Motion)
                                         {
                                             float incSpeed = BitConverter.ToSingle(subPackage.data, 0);
                                             asMech.mNode.speedTarget = incSpeed;
                                         }
                                         break;
                                     case DataType.Speed:
-                                        if (asMech.state == Mech.State.Standing)
+                                        if (asMech.state == Mech.State.Motion)
                                         {
                                             float incSpeed = BitConverter.ToSingle(subPackage.data, 0);
                                             asMech.mNode.speedForward = Mathf.Clamp(incSpeed, 0, float.PositiveInfinity);

@@ -46,8 +46,8 @@ public class UnitColliderPart : MonoBehaviour
                     break;
                 case 2:
                     {
-                        if (fromWeapon.crit.blueprint.specificType == CriticalBlueprint.SpecificType.Gun ||
-                            fromWeapon.crit.blueprint.specificType == CriticalBlueprint.SpecificType.AutoGun ||
+                        if (fromWeapon.crit.blueprint.specificType == CriticalBlueprint.SpecificType.GaussCannon ||
+                            fromWeapon.crit.blueprint.specificType == CriticalBlueprint.SpecificType.BulletCannon ||
                             fromWeapon.crit.blueprint.specificType == CriticalBlueprint.SpecificType.MissileAmmo)
                             damage *= 0.5f; //0.5x damage from gun or ammo, ballistic reactive armor
                     }

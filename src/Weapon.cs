@@ -277,7 +277,7 @@ public class Weapon
                             }
                         }
 
-                        didHit = Collide(hit.collider.gameObject, useDmg, useHeat, hitSpeed.normalized * (owner.impactForce / owner.shellCount) * impactMulti, hit.point, mechOwner, owner);
+                        didHit = Collide(hit.collider.gameObject, useDmg, useHeat, hitSpeed.normalized * (owner.impactForce / Mathf.Max(1, owner.shellCount)) * impactMulti, hit.point, mechOwner, owner);
                     }
                 }
                 if (!didPhysHit)
@@ -301,7 +301,7 @@ public class Weapon
                             float eachHeat = useHeat / splashHit.Length;
                             foreach (var cols in splashHit)
                             {
-                                DamageOnPossibleMech(cols.gameObject, eachDmg, eachHeat, hitSpeed.normalized * (owner.impactForce / owner.shellCount / splashHit.Length), hitPoint, mechOwner, owner);
+                                DamageOnPossibleMech(cols.gameObject, eachDmg, eachHeat, hitSpeed.normalized * (owner.impactForce / Mathf.Max(1, owner.shellCount) / splashHit.Length), hitPoint, mechOwner, owner);
                             }
                         }
                     }
@@ -478,9 +478,9 @@ public class Weapon
                             {
                                 switch (oa.def.activation)
                                 {
-                                    case AnimDef.AnimActivation.Health:
-                                    case AnimDef.AnimActivation.OverTime:
-                                    case AnimDef.AnimActivation.OverTime_Circular:
+                                    case AnimDef.AnimActivation.WeaponHit:
+                                    case AnimDef.AnimActivation.CollideHit:
+                                    case AnimDef.AnimActivation.WeaponOrCollideHit:
                                         if (oa.def.health > 0f)
                                         {
                                             oa.def.SetHealthProcess(Mathf.MoveTowards(oa.def.health, 0f, damage));
@@ -509,9 +509,9 @@ public class Weapon
                             {
                                 switch (or.parentAnimDef.activation)
                                 {
-                                    case AnimDef.AnimActivation.Health:
-                                    case AnimDef.AnimActivation.OverTime:
-                                    case AnimDef.AnimActivation.OverTime_Circular:
+                                    case AnimDef.AnimActivation.WeaponHit:
+                                    case AnimDef.AnimActivation.CollideHit:
+                                    case AnimDef.AnimActivation.WeaponOrCollideHit:
                                         if (or.parentAnimDef.health > 0f)
                                         {
                                             or.parentAnimDef.SetHealthProcess(Mathf.MoveTowards(or.parentAnimDef.health, 0f, damage));
@@ -525,7 +525,7 @@ public class Weapon
 
                     if (!didHit)
                     {
-                        Collide(RecAnimUp(otherObject.transform.parent), damage, heat, knockback, collisionPoint, owner, fromWeapon);
+                        didHit = Collide(RecAnimUp(otherObject.transform.parent), damage, heat, knockback, collisionPoint, owner, fromWeapon);
                     }
                 }
             }

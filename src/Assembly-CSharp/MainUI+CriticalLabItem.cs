@@ -353,11 +353,17 @@ public partial class MainUI : MonoBehaviour
                         {
                             switch (blueprint.specificType)
                             {
-                                case CriticalBlueprint.SpecificType.Ammo:
+                                case CriticalBlueprint.SpecificType.BallisticAmmo:
+                                case CriticalBlueprint.SpecificType.MissileAmmo:
+                                case CriticalBlueprint.SpecificType.PlasmaAmmo:
+                                case CriticalBlueprint.SpecificType.AMSAmmo:
+                                case CriticalBlueprint.SpecificType.MissilePolyAmmo:
                                 case CriticalBlueprint.SpecificType.MissileLauncher:
-                                case CriticalBlueprint.SpecificType.Weapon:
-                                case CriticalBlueprint.SpecificType.ComplexGun:
-                                case CriticalBlueprint.SpecificType.MachineGun:
+                                case CriticalBlueprint.SpecificType.Laser:
+                                case CriticalBlueprint.SpecificType.ParticleCannon:
+                                case CriticalBlueprint.SpecificType.GaussCannon:
+                                case CriticalBlueprint.SpecificType.PlasmaCannon:
+                                case CriticalBlueprint.SpecificType.BulletCannon:
                                     target = minMaxHeight.minSize;
                                     break;
                                 default:
@@ -436,9 +442,11 @@ public partial class MainUI : MonoBehaviour
 
                             switch (blueprint.specificType)
                             {
-                                case CriticalBlueprint.SpecificType.Weapon:
-                                case CriticalBlueprint.SpecificType.ComplexGun:
-                                case CriticalBlueprint.SpecificType.MachineGun:
+                                case CriticalBlueprint.SpecificType.Laser:
+                                case CriticalBlueprint.SpecificType.ParticleCannon:
+                                case CriticalBlueprint.SpecificType.GaussCannon:
+                                case CriticalBlueprint.SpecificType.PlasmaCannon:
+                                case CriticalBlueprint.SpecificType.BulletCannon:
                                     if (critical.usingAmmo != null)
                                     {
                                         allLabelsColor = textColorGreen;

@@ -45,5 +45,11 @@ public partial class MainUI : MonoBehaviour
         Pause = 19,
 
         MultiplayerSetup_BackToMain = 20,
+
+        //mechlab screens, input is busy
+        Mechlab_Equipping = 21,
+        Mechlab_HeadSelect = 22,
+        Mechlab_CockpitSelect = 23,
+        Mechlab_ChassisSelect = 24,
     }
 }

@@ -11,6 +11,7 @@ public partial class Mech : UnityEngine.MonoBehaviour
             return _cachedMechAnimations;
         }
     }
+    static System.Collections.Generic.LinkedList<Mech.CachedMechAnimation> _cachedMechAnimations;
     private void LateUpdate()
     {
         if (networkedLocalPlayer)
@@ -244,7 +245,7 @@ public partial class Mech : UnityEngine.MonoBehaviour
                         cam.transform.rotation = UnityEngine.Quaternion.Slerp(cam.transform.rotation, cameraNode_3.rotation, UnityEngine.Time.deltaTime * 4);
                         break;
                     case CameraMode.Ejected:
-                        camEjectAccel = UnityEngine.Mathf.MoveTowards(camEjectAccel, 0, UnityEngine.Time.deltaTime * UnityEngine.Physics.gravity.y);
+                        camEjectAccel = UnityEngine.Mathf.MoveTowards(camEjectAccel, 0, UnityEngine.Time.deltaTime * -UnityEngine.Physics.gravity.y);
                         cam.transform.Translate(UnityEngine.Vector3.Lerp(UnityEngine.Vector3.up * 30, UnityEngine.Vector3.up, 1 - camEjectAccel) * UnityEngine.Time.deltaTime, UnityEngine.Space.World);
                         cam.transform.Translate(mNode.finalTranslate, UnityEngine.Space.World);
                         cam.transform.rotation = UnityEngine.Quaternion.Slerp(cam.transform.rotation, UnityEngine.Quaternion.Euler(90, base.transform.rotation.eulerAngles.y + 180, 0), UnityEngine.Time.deltaTime * 4);
@@ -259,6 +260,9 @@ public partial class Mech : UnityEngine.MonoBehaviour
         // Heat handling
         HeatUpdate();
     }
+    int rapidNetworkTimer;
+    int slowNetworkTimer;
+    int spacedPacketTimer;
     private void FixedUpdate()
     {
         // Network stuff
@@ -302,6 +306,8 @@ public partial class Mech : UnityEngine.MonoBehaviour
             spacedPacketTimer = 0;
         }
     }
+    Critical.Group _fireNeed;
+    Critical.Group fireNeedOld;
     public Critical.Group fireNeed
     {
         get
@@ -596,6 +602,15 @@ public partial class Mech : UnityEngine.MonoBehaviour
             yield return null;
         }
         yield return null;
+    }
+    public void ImpactForceApply(UnityEngine.Vector3 point, UnityEngine.Vector3 force)
+    {
+        // A hit's knock: the torso is twisted away by the push at the hit point and shoved along it
+        if (torso != null && force != UnityEngine.Vector3.zero)
+        {
+            TorsoTwistRecoil(point, force, true, false);
+            torsoNudge = UnityEngine.Vector3.ClampMagnitude(torsoNudge + force, 1.0f);
+        }
     }
     private void NextWeapon(bool forceChange = true, bool inGroup = false)
     {

@@ -77,7 +77,10 @@ public class CriticalBlueprint
         ModularArmor,
         NARC,
         TAG,
-        Special
+        Special,
+
+        //Missile ammo with full recoil per salvo (Weapon.recoil); kept last so the values above keep their numbers
+        MissilePolyAmmo
     }
 
     public enum CriticalType

@@ -23,7 +23,7 @@ public class C3Coms : MonoBehaviour {
         
         if (mechOwner != null) {
 
-            if (mechOwner.controlMode == Entity.ControlMode.Human) {
+            if (mechOwner.controlMode == Mech.ControlMode.Player) {
                 var sound = mechOwner.betty;
                 sound.Play(sound.snd_c3com);
             }
@@ -99,7 +99,7 @@ public class C3Coms : MonoBehaviour {
                     }
                 }
                 
-                if (flag && mechOwner.controlMode == Entity.ControlMode.Human) {
+                if (flag && mechOwner.controlMode == Mech.ControlMode.Player) {
                     mechOwner.cockpitSounds.Play(mechOwner.cockpitSounds.snd_beep1);
                 }
             }
@@ -132,7 +132,7 @@ public class C3Coms : MonoBehaviour {
                     }
                 }
                 
-                if (flag && mechOwner.controlMode == Entity.ControlMode.Human) {
+                if (flag && mechOwner.controlMode == Mech.ControlMode.Player) {
                     mechOwner.cockpitSounds.Play(mechOwner.cockpitSounds.snd_heatWarning1);
                 }
             }

@@ -79,7 +79,7 @@ public class CommanderCamera : MonoBehaviour {
                 VariantsRefill(variants);
                 
                 variants.onValueChanged.AddListener(delegate (int val) {
-                    vari = MainUI.MechLab.allVariants[chas].ElementAt(variants.value).Value as VariantMini;
+                    vari = MainUI.MechLab.allVariants[chas].ElementAt(variants.value).Value;
                     variIndex = variants.value;
                 });
             }
@@ -179,7 +179,7 @@ public class CommanderCamera : MonoBehaviour {
         
         variants.AddOptions(optionsVari);
         
-        vari = variDict.ElementAt(0).Value as VariantMini;
+        vari = variDict.ElementAt(0).Value;
         variIndex = 0;
     }
     

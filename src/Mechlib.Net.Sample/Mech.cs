@@ -67,6 +67,7 @@ public partial class Mech : MonoBehaviour
         var pk2 = new NetBenchPacket { data1 = req2.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
         netBench.SendReliableFile(pk2);
     }
+    List<NetBenchPacket> _spacedReliablePackets;
     public List<NetBenchPacket> spacedReliablePackets
     {
         get
@@ -122,6 +123,172 @@ public partial class Mech : MonoBehaviour
         {
             return null;
         }
+    }
+
+    /// <summary>
+    /// Which sub-packets of the other clients are about this mech: -1 for a player's mech, the spawner's id for a bot
+    /// </summary>
+    public int myNetSubID = -1;
+
+    /// <summary>
+    /// Sets the sub ID again: the id of the spawner of this bot, or -1 (a player's mech)
+    /// </summary>
+    public void ResetSubID(bool fromCamek)
+    {
+        if (fromCamek && localCamek != null && localCamek.pdu != null)
+        {
+            myNetSubID = localCamek.pdu.id;
+        }
+        else
+        {
+            myNetSubID = -1;
+        }
+    }
+
+    /// <summary>
+    /// The NetBench client that drives this mech, as sub-packets name it; -1 when this mech isn't networked
+    /// </summary>
+    public int validNetworkID
+    {
+        get
+        {
+            if (remoteAIorOnlinePlayer)
+            {
+                if (myNetworkController != null && myNetworkController.myClientData != null)
+                {
+                    return myNetworkController.myClientData.id;
+                }
+            }
+            else if (networkedLocalPlayer)
+            {
+                return netBench.myClientID;
+            }
+
+            return -1;
+        }
+    }
+
+    public NetBenchPacket Network_TriggerPacket(NetWrapper.DataType dType, int destiny = -2)
+    {
+        var req = new NBPCustomData();
+        req.dType = dType;
+        req.subID = myNetSubID;
+
+        return new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
+    }
+    public NetBenchPacket Network_IntPacket(NetWrapper.DataType dType, int value, int destiny = -2)
+    {
+        var req = new NBPCustomData();
+        req.dType = dType;
+        req.subID = myNetSubID;
+        req.data = BitConverter.GetBytes(value);
+
+        return new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
+    }
+    public NetBenchPacket Network_FloatPacket(NetWrapper.DataType dType, float value, int destiny = -2)
+    {
+        var req = new NBPCustomData();
+        req.dType = dType;
+        req.subID = myNetSubID;
+        req.data = BitConverter.GetBytes(value);
+
+        return new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
+    }
+    public void Network_InflictedHeatSend(float inflictedHeat, int destiny = -2)
+    {
+        var req = new NBPCustomData();
+        req.dType = NetWrapper.DataType.InfHeatData;
+        req.subID = myNetSubID;
+
+        MemoryStream str = new MemoryStream();
+
+        using (BinaryWriter b = new BinaryWriter(str))
+        {
+            /*
+             * CLIENT ID
+             * SUB ID
+             * HEAT AMOUNT
+            */
+            b.Write(validNetworkID);
+            b.Write(myNetSubID);
+            b.Write(inflictedHeat);
+        }
+
+        req.data = str.ToArray();
+
+        var pk = new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
+        netBench.SendReliableFile(pk);
+    }
+
+    // State bundle entries, in the order they are written, with how many floats each carries
+    static readonly NetWrapper.CompactDataType[] stateBundleTypes = { NetWrapper.CompactDataType.Rotation, NetWrapper.CompactDataType.TorsoTwist, NetWrapper.CompactDataType.AimPoint, NetWrapper.CompactDataType.VerticalSpeed, NetWrapper.CompactDataType.Heat, NetWrapper.CompactDataType.TurnSpeedStick, NetWrapper.CompactDataType.PositionX, NetWrapper.CompactDataType.PositionY, NetWrapper.CompactDataType.PositionZ };
+    static readonly int[] stateBundleFloats = { 1, 2, 3, 1, 1, 1, 1, 1, 1 };
+    float[] _lastStateBundle;
+
+    /// <summary>
+    /// The moving state of this mech (Vectors): every entry when forced, else only those changed since the last bundle;
+    /// null when there is nothing to send
+    /// </summary>
+    public NetBenchPacket Network_StateBundle(int destiny, bool force)
+    {
+        if (mNode == null || aimPoint == null)
+        {
+            return null;
+        }
+
+        Vector3 position = mNode.transform.position;
+        Vector3 aim = aimPoint.position;
+        float[] values = { mNode.transform.localEulerAngles.y, torsoTwist.x, torsoTwist.y, aim.x, aim.y, aim.z, mNode.speedVertical, heat, mNode.turningSpeedStick, position.x, position.y, position.z };
+
+        MemoryStream str = new MemoryStream();
+        bool any = false;
+
+        using (BinaryWriter b = new BinaryWriter(str))
+        {
+            int v = 0;
+            for (int i = 0; i < stateBundleTypes.Length; i++)
+            {
+                bool changed = force || _lastStateBundle == null;
+                for (int j = v; j < v + stateBundleFloats[i] && !changed; j++)
+                {
+                    changed = values[j] != _lastStateBundle[j];
+                }
+
+                if (changed)
+                {
+                    b.Write((int)stateBundleTypes[i]);
+                    for (int j = v; j < v + stateBundleFloats[i]; j++)
+                    {
+                        b.Write(values[j]);
+                    }
+                    any = true;
+                }
+                v += stateBundleFloats[i];
+            }
+        }
+
+        _lastStateBundle = values;
+
+        if (!any)
+        {
+            return null;
+        }
+
+        var req = new NBPCustomData();
+        req.dType = NetWrapper.DataType.Vectors;
+        req.subID = myNetSubID;
+        req.data = str.ToArray();
+
+        return new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
+    }
+
+    /// <summary>
+    /// Shows this mech to destiny (-2: every client), which builds it from its variant and state.
+    /// respawned: it replaces a mech of this client that the others have just cleared; what is sent is the same.
+    /// </summary>
+    public void RespawnOnRemote(int destiny, bool respawned = false)
+    {
+        SendVariantAndRespawnData(destiny);
     }
 
     private void NetworkUpdate(bool forceUpdate = false)
@@ -322,6 +489,186 @@ public partial class Mech : MonoBehaviour
             }
         }
     }
+    public NetBenchPacket Network_VariantHeader(int destiny = -2)
+    {
+        var req = new NBPCustomData();
+        req.dType = NetWrapper.DataType.VariantData;
+        req.subID = myNetSubID;
+
+        MemoryStream str = new MemoryStream();
+
+        using (BinaryWriter b = new BinaryWriter(str))
+        {
+            b.Write((int)NetWrapper.CompactDataType.VariantHeader);
+            b.Write((int)variant.chassis);
+        }
+
+        req.data = str.ToArray();
+
+        return new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
+    }
+    public void Network_SendVariantCriticals(int destiny = -2)
+    {
+        // In the variant's order, so that both sides number the criticals alike (CriticalHitInfo)
+        foreach (Critical c in variant.criticals)
+        {
+            var req = new NBPCustomData();
+            req.dType = NetWrapper.DataType.VariantData;
+            req.subID = myNetSubID;
+
+            MemoryStream str = new MemoryStream();
+
+            using (BinaryWriter b = new BinaryWriter(str))
+            {
+                b.Write((int)NetWrapper.CompactDataType.Critical);
+                b.Write(c.blueprint.id);
+                b.Write((int)c.mechPart);
+                b.Write(c.customInt1);
+                b.Write((int)c.group);
+                b.Write(c.customFlag1);
+                b.Write(c.customFlag2);
+                b.Write(c.customFlag3);
+                b.Write(c.customFloat1);
+                b.Write(c.customFloat2);
+            }
+
+            req.data = str.ToArray();
+
+            var pk = new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
+            netBench.SendReliableFile(pk);
+        }
+    }
+
+    // Armor locations in the order the variant packets carry them
+    static readonly Critical.ArmorPointLocation[] networkArmorOrder = { Critical.ArmorPointLocation.Head, Critical.ArmorPointLocation.TorsoC, Critical.ArmorPointLocation.TorsoC_B, Critical.ArmorPointLocation.TorsoL, Critical.ArmorPointLocation.TorsoL_B, Critical.ArmorPointLocation.TorsoR, Critical.ArmorPointLocation.TorsoR_B, Critical.ArmorPointLocation.ArmL, Critical.ArmorPointLocation.LegL, Critical.ArmorPointLocation.ArmR, Critical.ArmorPointLocation.LegR };
+
+    public void Network_VariantArmor(int destiny = -2)
+    {
+        var req = new NBPCustomData();
+        req.dType = NetWrapper.DataType.VariantArmor;
+        req.subID = myNetSubID;
+
+        MemoryStream str = new MemoryStream();
+
+        using (BinaryWriter b = new BinaryWriter(str))
+        {
+            b.Write(variant.armorTons);
+            foreach (Critical.ArmorPointLocation loc in networkArmorOrder)
+            {
+                b.Write(variant.GetArmor_Total(loc));
+            }
+        }
+
+        req.data = str.ToArray();
+
+        var pk = new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
+        netBench.SendReliableFile(pk);
+    }
+    public void Network_VariantDamage(int destiny = -2)
+    {
+        var req = new NBPCustomData();
+        req.dType = NetWrapper.DataType.VariantDamage;
+        req.subID = myNetSubID;
+
+        MemoryStream str = new MemoryStream();
+
+        using (BinaryWriter b = new BinaryWriter(str))
+        {
+            b.Write(variant.armorTons);
+            foreach (Critical.ArmorPointLocation loc in networkArmorOrder)
+            {
+                b.Write(variant.GetDamage_Total(loc));
+            }
+        }
+
+        req.data = str.ToArray();
+
+        var pk = new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
+        netBench.SendReliableFile(pk);
+    }
+    public void Network_VariantInternalDamage(int destiny = -2)
+    {
+        var req = new NBPCustomData();
+        req.dType = NetWrapper.DataType.VariantInternalDamage;
+        req.subID = myNetSubID;
+
+        MemoryStream str = new MemoryStream();
+
+        using (BinaryWriter b = new BinaryWriter(str))
+        {
+            b.Write(variant.GetInternals_Damage(Critical.MechPart.Head));
+            b.Write(variant.GetInternals_Damage(Critical.MechPart.TorsoC));
+            b.Write(variant.GetInternals_Damage(Critical.MechPart.TorsoL));
+            b.Write(variant.GetInternals_Damage(Critical.MechPart.TorsoR));
+            b.Write(variant.GetInternals_Damage(Critical.MechPart.ArmL));
+            b.Write(variant.GetInternals_Damage(Critical.MechPart.LegL));
+            b.Write(variant.GetInternals_Damage(Critical.MechPart.ArmR));
+            b.Write(variant.GetInternals_Damage(Critical.MechPart.LegR));
+        }
+
+        req.data = str.ToArray();
+
+        var pk = new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
+        netBench.SendReliableFile(pk);
+    }
+
+    // Movement needs of this mech as the network knows them: set here and sent on change, or received for a remote mech
+    bool _net_fwdNeed;
+    bool _net_bwdNeed;
+    bool _net_jumping;
+    public bool net_jumpNeed;
+    public bool net_fwdNeed
+    {
+        get
+        {
+            return _net_fwdNeed;
+        }
+
+        set
+        {
+            if (value != _net_fwdNeed && networkedLocalPlayer)
+            {
+                netBench.SendReliableFile(Network_TriggerPacket(value ? NetWrapper.DataType.ForwardNeed : NetWrapper.DataType.ForwardUnNeed));
+            }
+
+            _net_fwdNeed = value;
+        }
+    }
+    public bool net_bwdNeed
+    {
+        get
+        {
+            return _net_bwdNeed;
+        }
+
+        set
+        {
+            if (value != _net_bwdNeed && networkedLocalPlayer)
+            {
+                netBench.SendReliableFile(Network_TriggerPacket(value ? NetWrapper.DataType.BackwardNeed : NetWrapper.DataType.BackwardUnNeed));
+            }
+
+            _net_bwdNeed = value;
+        }
+    }
+    public bool net_jumping
+    {
+        get
+        {
+            return _net_jumping;
+        }
+
+        set
+        {
+            if (value != _net_jumping && networkedLocalPlayer)
+            {
+                netBench.SendReliableFile(Network_TriggerPacket(value ? NetWrapper.DataType.JumpNeed : NetWrapper.DataType.JumpUnNeed));
+            }
+
+            _net_jumping = value;
+        }
+    }
+
     public void FirepointsReset()
     {
         _firePoints_armL = null;
@@ -330,6 +677,12 @@ public partial class Mech : MonoBehaviour
         _firePoints_TorL = null;
         _firePoints_TorR = null;
     }
+    LinkedList<Firepoint> _firePoints_Head;
+    LinkedList<Firepoint> _firePoints_armL;
+    LinkedList<Firepoint> _firePoints_armR;
+    LinkedList<Firepoint> _firePoints_TorC;
+    LinkedList<Firepoint> _firePoints_TorL;
+    LinkedList<Firepoint> _firePoints_TorR;
     public LinkedList<Firepoint> firePoints_Head
     {
         get {
@@ -440,6 +793,14 @@ public partial class Mech : MonoBehaviour
             }
         }
     }
+
+    // The firepoint each part used last, for taking them in turn
+    LinkedListNode<Firepoint> lastUsed_Head;
+    LinkedListNode<Firepoint> lastUsed_ArmR;
+    LinkedListNode<Firepoint> lastUsed_ArmL;
+    LinkedListNode<Firepoint> lastUsed_TorC;
+    LinkedListNode<Firepoint> lastUsed_TorL;
+    LinkedListNode<Firepoint> lastUsed_TorR;
 
     public Firepoint NextAvailFirepoint(Critical.MechPart onPart)
     {
@@ -574,6 +935,7 @@ public partial class Mech : MonoBehaviour
 
     #endregion
 
+    IFF _iff;
     public IFF iff
     {
         get
@@ -590,6 +952,7 @@ public partial class Mech : MonoBehaviour
         }
     }
 
+    float _instability;
     public float instability
     {
         get
@@ -599,13 +962,14 @@ public partial class Mech : MonoBehaviour
 
         set
         {
-            if (state == State.Standing)
+            if (state == State.Motion)
             {
                 _instability = value;
             }
         }
     }
 
+    Variant _variant;
     public Variant variant
     {
         get
@@ -682,6 +1046,27 @@ public partial class Mech : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// A working coolant pod (a Special critical) not yet flushed, or null
+    /// </summary>
+    public Critical coolantPod
+    {
+        get
+        {
+            foreach (Critical c in criticals)
+            {
+                if (c.functional && c.blueprint.specificType == CriticalBlueprint.SpecificType.Special && c.customInt1 < 1)
+                {
+                    return c;
+                }
+            }
+
+            return null;
+        }
+    }
+
+    bool _power;
+    bool _firstPowerup;
     public bool power
     {
         get
@@ -746,6 +1131,7 @@ public partial class Mech : MonoBehaviour
         }
     }
 
+    float _timeOverheated;
     public float timeOverheated
     {
         get
@@ -759,6 +1145,11 @@ public partial class Mech : MonoBehaviour
         }
     }
 
+    float _heat;
+    /// <summary>
+    /// Cheat: heat is no longer tracked
+    /// </summary>
+    public bool iceMode;
     public float heat
     {
         get
@@ -953,6 +1344,8 @@ public partial class Mech : MonoBehaviour
         return val >= (55f * Main.heatMultiplier);
     }
 
+    bool _forcedShutdown;
+    float forcedShutdownTimer;
     private bool forcedShutdown
     {
         get
@@ -979,6 +1372,7 @@ public partial class Mech : MonoBehaviour
         }
     }
 
+    bool _shutdownOverride;
     public bool shutdownOverride
     {
         get
@@ -1003,6 +1397,8 @@ public partial class Mech : MonoBehaviour
         }
     }
 
+    Coroutine missileLockCoroutine;
+    Coroutine missileLockingCoroutine;
     public void LockMissileAlarm()
     {
         if (missileLockCoroutine == null)
@@ -1053,6 +1449,7 @@ public partial class Mech : MonoBehaviour
     }
 
     //   |-> InteractiveObjects START
+    MainUI.RadarIcon _radarIcon;
     public MainUI.RadarIcon radarIcon
     {
         get
@@ -1066,6 +1463,7 @@ public partial class Mech : MonoBehaviour
         }
     }
 
+    LinkedList<Mech> _targetedBy;
     public LinkedList<Mech> targetedBy
     {
         get
@@ -1079,6 +1477,7 @@ public partial class Mech : MonoBehaviour
         }
     }
 
+    object _target;
     public object target
     {
         get
@@ -1097,9 +1496,9 @@ public partial class Mech : MonoBehaviour
 
                 targetStructureNode = null;
 
-                if (value != null && value is ANIM01.ZAnimDefRefNode)
+                if (value != null && value is ZAnimDefRefNode)
                 {
-                    ANIM01.ZAnimDefRefNode st = value as ANIM01.ZAnimDefRefNode;
+                    ZAnimDefRefNode st = value as ZAnimDefRefNode;
                     if (st.gameObject != null)
                     {
                         ZNodeInstance zni = st.gameObject.GetComponent<ZNodeInstance>();
@@ -1152,15 +1551,15 @@ public partial class Mech : MonoBehaviour
         get;set;
     }
 
-    public ANIM01.ZAnimDefRefNode targetStructure
+    public ZAnimDefRefNode targetStructure
     {
         get
         {
             if (target != null)
             {
-                if (target is ANIM01.ZAnimDefRefNode)
+                if (target is ZAnimDefRefNode)
                 {
-                    return target as ANIM01.ZAnimDefRefNode;
+                    return target as ZAnimDefRefNode;
                 }
                 else
                 {

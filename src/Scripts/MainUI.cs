@@ -9,6 +9,24 @@ using UnityEngine.UI;
 
 public partial class MainUI : MonoBehaviour
 {
+	public enum PrefabTypes
+	{
+		MainUIButton = 0,
+		MultiplayerPanel = 1,
+		AxisDebugger = 2,
+		Toggle = 3,
+		LabeledToggle = 4,
+		TopLeftInfo = 5,
+		TopRightInfo = 6,
+		PartySelector = 7,
+		LobbyScreen = 8,
+		OpPointNode = 9,
+		WeapGroupToggle = 10,
+		CommonBackground = 11,
+		Swipe = 12,
+		VersionLabel = 13
+	}
+
 	public GameObject[] prefabs;
 
 	private CanvasScaler _scalerComponent;
@@ -142,6 +160,14 @@ public partial class MainUI : MonoBehaviour
 	private Sprite _dropDownGraphic3;
 
 	private Sprite _sprite_MainUIButton;
+
+	private Sprite _mLabContainer1;
+
+	private Sprite _mLabContainer2;
+
+	private Sprite _mLabContainer3;
+
+	private Sprite _mLabContainer4;
 
 	private Sprite _main_line1;
 
@@ -747,5 +773,594 @@ public partial class MainUI : MonoBehaviour
 			}
 			return _sprite_Mechlab_Groups_green;
 		}
+	}
+
+	public Sprite sprite_Mechlab_Groups_red
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_Mechlab_Groups_red == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_icon5_red");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_Mechlab_Groups_red = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_Mechlab_Groups_red;
+		}
+	}
+
+	public Sprite sprite_Mechlab_mainEdit_green
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_Mechlab_mainEdit_green == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_icon2_green");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_Mechlab_mainEdit_green = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_Mechlab_mainEdit_green;
+		}
+	}
+
+	public Sprite sprite_Mechlab_mainEdit_red
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_Mechlab_mainEdit_red == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_icon2_red");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_Mechlab_mainEdit_red = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_Mechlab_mainEdit_red;
+		}
+	}
+
+	public Sprite sprite_Mechlab_overview_green
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_Mechlab_overview_green == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_icon1_green");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_Mechlab_overview_green = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_Mechlab_overview_green;
+		}
+	}
+
+	public Sprite sprite_Mechlab_overview_red
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_Mechlab_overview_red == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_icon1_red");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_Mechlab_overview_red = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_Mechlab_overview_red;
+		}
+	}
+
+	public Sprite sprite_Mechlab_glow
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_Mechlab_glow == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_icon_glow");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_Mechlab_glow = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_Mechlab_glow;
+		}
+	}
+
+	public Sprite sprite_HUD_enArrowUp
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_HUD_enArrowUp == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_arrow_enemy_up");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_HUD_enArrowUp = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_HUD_enArrowUp;
+		}
+	}
+
+	public Sprite sprite_HUD_enArrowLeft
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_HUD_enArrowLeft == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_arrow_enemy_left");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_HUD_enArrowLeft = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_HUD_enArrowLeft;
+		}
+	}
+
+	public Sprite sprite_HUD_enArrowRight
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_HUD_enArrowRight == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_arrow_enemy_right");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_HUD_enArrowRight = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_HUD_enArrowRight;
+		}
+	}
+
+	public Sprite sprite_HUD_allyArrowLeft
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_HUD_allyArrowLeft == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_arrow_ally_left");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_HUD_allyArrowLeft = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_HUD_allyArrowLeft;
+		}
+	}
+
+	public Sprite sprite_HUD_allyArrowRight
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_HUD_allyArrowRight == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_arrow_ally_right");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_HUD_allyArrowRight = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_HUD_allyArrowRight;
+		}
+	}
+
+	public Sprite sprite_HUD_reticleBlue
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_HUD_reticleBlue == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_reticle_blue");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_HUD_reticleBlue = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_HUD_reticleBlue;
+		}
+	}
+
+	public Sprite sprite_HUD_reticleGreen
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_HUD_reticleGreen == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_reticle_green");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_HUD_reticleGreen = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_HUD_reticleGreen;
+		}
+	}
+
+	public Sprite sprite_HUD_reticleYellow
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_HUD_reticleYellow == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_reticle_yellow");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_HUD_reticleYellow = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_HUD_reticleYellow;
+		}
+	}
+
+	public Sprite sprite_HUD_reticleRed
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_HUD_reticleRed == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_reticle_red");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_HUD_reticleRed = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_HUD_reticleRed;
+		}
+	}
+
+	public Sprite sprite_UI_cursorOrange
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_UI_cursorOrange == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "cursor_orange");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_UI_cursorOrange = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_UI_cursorOrange;
+		}
+	}
+
+	public Sprite sprite_hud_weapon_chain
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_hud_weapon_chain == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_weapon_chain");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_hud_weapon_chain = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_hud_weapon_chain;
+		}
+	}
+
+	public Sprite sprite_lab_togglel_green
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_lab_togglel_green == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_togglel_green");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_lab_togglel_green = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_lab_togglel_green;
+		}
+	}
+
+	public Sprite sprite_lab_toggler_green
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_lab_toggler_green == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_toggler_green");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_lab_toggler_green = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_lab_toggler_green;
+		}
+	}
+
+	public Sprite sprite_arrowdnmp_normal
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_arrowdnmp_normal == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "arrowdnmp_normal");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_arrowdnmp_normal = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_arrowdnmp_normal;
+		}
+	}
+
+	public Sprite sprite_dropDownGraphic1
+	{
+		get
+		{
+			if ((UnityEngine.Object)_dropDownGraphic1 == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "dropdown_graphic1");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				Vector4 border = new Vector4(3f, 3f, 3f, 3f);
+				_dropDownGraphic1 = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f, 0u, SpriteMeshType.FullRect, border);
+			}
+			return _dropDownGraphic1;
+		}
+	}
+
+	public Sprite sprite_dropDownGraphic2
+	{
+		get
+		{
+			if ((UnityEngine.Object)_dropDownGraphic2 == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "dropdown_graphic2");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				Vector4 border = new Vector4(3f, 3f, 3f, 3f);
+				_dropDownGraphic2 = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f, 0u, SpriteMeshType.FullRect, border);
+			}
+			return _dropDownGraphic2;
+		}
+	}
+
+	public Sprite sprite_MainUIButton
+	{
+		get
+		{
+			if ((UnityEngine.Object)_sprite_MainUIButton == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "main_button");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_sprite_MainUIButton = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _sprite_MainUIButton;
+		}
+	}
+
+	public Sprite mLabContainer1
+	{
+		get
+		{
+			if ((UnityEngine.Object)_mLabContainer1 == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_container1");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				Vector4 border = new Vector4(3f, 3f, 3f, 3f);
+				_mLabContainer1 = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f, 0u, SpriteMeshType.FullRect, border);
+			}
+			return _mLabContainer1;
+		}
+	}
+
+	public Sprite mLabContainer2
+	{
+		get
+		{
+			if ((UnityEngine.Object)_mLabContainer2 == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_container2");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				Vector4 border = new Vector4(3f, 3f, 3f, 3f);
+				_mLabContainer2 = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f, 0u, SpriteMeshType.FullRect, border);
+			}
+			return _mLabContainer2;
+		}
+	}
+
+	public Sprite mLabContainer3
+	{
+		get
+		{
+			if ((UnityEngine.Object)_mLabContainer3 == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_container3");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				Vector4 border = new Vector4(3f, 3f, 3f, 3f);
+				_mLabContainer3 = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f, 0u, SpriteMeshType.FullRect, border);
+			}
+			return _mLabContainer3;
+		}
+	}
+
+	public Sprite mLabContainer4
+	{
+		get
+		{
+			if ((UnityEngine.Object)_mLabContainer4 == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_container4");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				Vector4 border = new Vector4(3f, 3f, 3f, 3f);
+				_mLabContainer4 = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f, 0u, SpriteMeshType.FullRect, border);
+			}
+			return _mLabContainer4;
+		}
+	}
+
+	public Sprite main_line1
+	{
+		get
+		{
+			if ((UnityEngine.Object)_main_line1 == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "main_line1");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				Vector4 border = new Vector4(1f, 1f, 1f, 1f);
+				_main_line1 = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f, 0u, SpriteMeshType.FullRect, border);
+			}
+			return _main_line1;
+		}
+	}
+
+	public Sprite hud_compass
+	{
+		get
+		{
+			if ((UnityEngine.Object)_hud_compass == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_compass");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_hud_compass = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _hud_compass;
+		}
+	}
+
+	public Sprite hud_compassMask
+	{
+		get
+		{
+			if ((UnityEngine.Object)_hud_compassMask == (UnityEngine.Object)null)
+			{
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_compass_mask");
+				texture.wrapMode = TextureWrapMode.Clamp;
+				_hud_compassMask = Sprite.Create(rect: new Rect(0f, 0f, texture.width, texture.height), texture: texture, pivot: new Vector2(0.5f, 0.5f), pixelsPerUnit: 100f, extrude: 0u, meshType: SpriteMeshType.FullRect);
+			}
+			return _hud_compassMask;
+		}
+	}
+
+	public Material radarMat
+	{
+		get
+		{
+			if ((UnityEngine.Object)_radarMat == (UnityEngine.Object)null)
+			{
+				_radarMat = new Material(Shader.Find("UnMech3/UI/Radar"));
+			}
+			return _radarMat;
+		}
+	}
+
+	public Material radarMaskMat
+	{
+		get
+		{
+			if ((UnityEngine.Object)_radarMaskMat == (UnityEngine.Object)null)
+			{
+				_radarMaskMat = new Material(Shader.Find("UnMech3/UI/RadarMask"));
+			}
+			return _radarMaskMat;
+		}
+	}
+
+	public Material targetingTriangleMat
+	{
+		get
+		{
+			if ((UnityEngine.Object)_targetingTriangleMat == (UnityEngine.Object)null)
+			{
+				_targetingTriangleMat = new Material(Shader.Find("UnMech3/UI/TargetingTriangle"));
+			}
+			return _targetingTriangleMat;
+		}
+	}
+
+	public static Texture2D bogus
+	{
+		get
+		{
+			if ((UnityEngine.Object)_bogus == (UnityEngine.Object)null)
+			{
+				_bogus = new Texture2D(4, 4);
+				_bogus.name = "bogus";
+			}
+			return _bogus;
+		}
+	}
+
+	public Stage stage
+	{
+		get
+		{
+			return _stage;
+		}
+		set
+		{
+			if (value == Stage.Options_Goto)
+			{
+				stage_returnFromOptions = ((_stage == Stage.Pause) ? Stage.InGame : Stage.Options_BackToMain);
+			}
+			_stage = value;
+		}
+	}
+
+	public Main reader
+	{
+		get
+		{
+			return Main.reader;
+		}
+	}
+
+	public Dictionary<string, ZFont> fonts
+	{
+		get
+		{
+			return _fonts;
+		}
+	}
+
+	public ReticleZoom retZoom
+	{
+		get
+		{
+			if ((UnityEngine.Object)_retZoom == (UnityEngine.Object)null)
+			{
+				_retZoom = new GameObject("Zoom Lens").AddComponent<ReticleZoom>();
+			}
+			return _retZoom;
+		}
+	}
+
+	public TargetingTriangle targeting
+	{
+		get
+		{
+			if (_targeting == null && Main.reader.playerMech != null)
+			{
+				_targeting = new TargetingTriangle(Main.reader.playerMech);
+			}
+			return _targeting;
+		}
+		set
+		{
+			_targeting = value;
+		}
+	}
+
+	public ThrottleBar speedMeter
+	{
+		get
+		{
+			if (_speedMeter == null && Main.reader.playerMech != null)
+			{
+				_speedMeter = new ThrottleBar(Main.reader.playerMech);
+			}
+			return _speedMeter;
+		}
+		set
+		{
+			_speedMeter = value;
+		}
+	}
+
+	public HeatBar heatBar
+	{
+		get
+		{
+			if (_heatBar == null && Main.reader.playerMech != null)
+			{
+				_heatBar = new HeatBar(Main.reader.playerMech);
+			}
+			return _heatBar;
+		}
+		set
+		{
+			_heatBar = value;
+		}
+	}
+
+	private void FillMissionDropDown(Dropdown dropDown)
+	{
+		dropDown.ClearOptions();
+		List<Dropdown.OptionData> list = new List<Dropdown.OptionData>();
+		string path = reader.mech3ZbdLocation + "/" + reader.quickSettings.map;
+		if (Directory.Exists(path))
+		{
+			string[] files = Directory.GetFiles(path, "reader*.zbd");
+			Array.Sort(files, StringComparer.Ordinal);
+			foreach (string path2 in files)
+			{
+				string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(path2);
+				if (fileNameWithoutExtension != "reader")
+				{
+					list.Add(new Dropdown.OptionData(fileNameWithoutExtension));
+				}
+			}
+		}
+		dropDown.AddOptions(list);
 	}
 }

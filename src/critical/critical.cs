@@ -1811,7 +1811,7 @@ public class Critical
                     case CriticalBlueprint.SpecificType.ParticleCannon:
                     case CriticalBlueprint.SpecificType.BallisticAmmo:
                     case CriticalBlueprint.SpecificType.MissileLauncher:
-                    case CriticalBlueprint.SpecificType.BallisticLauncher:
+                    case CriticalBlueprint.SpecificType.BulletCannon:
                     case CriticalBlueprint.SpecificType.GaussCannon:
                         ls.Add(i, kvn);
                         i++;
@@ -1852,7 +1852,7 @@ public class Critical
             {
                 switch (bp.placementType)
                 {
-                    case CriticalBlueprint.PlacementType.SummonChassis:
+                    case CriticalBlueprint.PlacementType.SemiFixed:
                     case CriticalBlueprint.PlacementType.Fixed:
                         part = MechPart.AutoFixed;
                         break;

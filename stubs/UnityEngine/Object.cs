@@ -200,6 +200,11 @@ namespace UnityEngine
 			return component != null;
 		}
 
+		public Component[] GetComponents(Type type)
+		{
+			return components.FindAll(c => type.IsInstanceOfType(c) && !c.destroyed).ToArray();
+		}
+
 		public T[] GetComponents<T>()
 		{
 			List<T> list = new List<T>();
@@ -275,6 +280,7 @@ namespace UnityEngine
 		public Component GetComponent(Type type) { return owner.GetComponent(type); }
 		public bool TryGetComponent<T>(out T component) { return owner.TryGetComponent(out component); }
 		public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
+		public Component[] GetComponents(Type type) { return owner.GetComponents(type); }
 		public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }

@@ -9,7 +9,7 @@ public partial class Mech : MonoBehaviour
         switch (fireMode)
         {
             case Mech.FireMode.Single:
-            case Mech.FireMode.Chain:
+            case Mech.FireMode.Linked:
                 {
                     if (currentWeapon != null && currentWeapon.ammoDef != null && currentWeapon.recharge == 1f)
                     {
@@ -253,6 +253,15 @@ public partial class Mech : MonoBehaviour
 	}
 
 
+	AStar.Path path;
+	Vector3 aimInaccuracy;
+	Vector3 aimInaccuracyMax;
+	float aimInaccuracyTimer;
+	/// <summary>
+	/// Current drift of the AI's aim point towards its target
+	/// </summary>
+	Vector3 shit;
+
 	public void FollowPath()
 	{
 		if (path != null)
@@ -316,20 +325,20 @@ public partial class Mech : MonoBehaviour
 					state = State.GetUp;
                 switch (task.taskType)
 				{
-					case Task.TaskType.Idle:
+					case Task.TaskType.EngageAtWill:
 					case Task.TaskType.Escort:
 					case Task.TaskType.FullEngage:
                         TargetIdleSearch();
                         switch (task.taskType)
                         {
-                            case Task.TaskType.Idle:
+                            case Task.TaskType.EngageAtWill:
                             case Task.TaskType.FullEngage:
                                 if (target != null)
                                 {
                                     if (target != task.target)
                                         task.target = target;
                                 }
-                                if (task.taskType == Task.TaskType.Idle)
+                                if (task.taskType == Task.TaskType.EngageAtWill)
                                     task.taskType = Task.TaskType.FullEngage;
                                 break;
                         }
@@ -340,7 +349,7 @@ public partial class Mech : MonoBehaviour
 
                 switch (task.taskType)
                 {
-                    case Task.TaskType.Idle:
+                    case Task.TaskType.EngageAtWill:
                     case Task.TaskType.Escort:
                     case Task.TaskType.FullEngage:
                         if (targetMech != null) {
@@ -410,7 +419,7 @@ public partial class Mech : MonoBehaviour
             }
 
 
-			if (state != State.Normal)
+			if (state != State.Motion)
 			{
 				ResetAllMovementNeed();
 			}
@@ -555,6 +564,10 @@ public partial class Mech : MonoBehaviour
 		mNode.speedTarget = spNow * Mathf.Lerp(bias, 1f, 0.5f);
 	}
 
+	/// <summary>
+	/// Set by a weapon fired this frame, so that the heatsinks don't cool in the same cycle
+	/// </summary>
+	public bool skipCoolingThisCycle;
 	float temperature { get { return Main.temperature; } }
 	float Outside_Heatpoints
 	{
@@ -562,7 +575,7 @@ public partial class Mech : MonoBehaviour
 		{
 			if (temperature < -30)
 				return (temperature + 30) / 10f;
-			if (temperature < -30)
+			if (temperature > 50)
 				return (temperature - 50) / 10f;
 			return 0;
 		}
@@ -599,6 +612,8 @@ public partial class Mech : MonoBehaviour
 			}
 		}
 	}
+	int _heatsinkNumber;
+	float _heatsinkPower;
 	public int heatsinkNumber
 	{
 		get

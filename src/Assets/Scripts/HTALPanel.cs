@@ -43,7 +43,7 @@ public class HTALPanel : MonoBehaviour
                         switch (value.mechUser.controlMode)
                         {
                             //Cockpit or Remote Piloting where we are willing to give more info
-                            case Mech.ControlMode.Cockpit:
+                            case Mech.ControlMode.Player:
                             case Mech.ControlMode.AI:
 
                                 if (extras2 != null)

@@ -8,6 +8,41 @@ using System.Runtime.CompilerServices;
 
 public partial class Mech : MonoBehaviour
 {
+	// Locomotion clips, built at set up
+	public AnimationClip anim_Stand;
+	public AnimationClip anim_Step;
+	public AnimationClip anim_Walk;
+	public AnimationClip anim_Trot;
+	public AnimationClip anim_Run;
+	public AnimationClip anim_fallf;
+	public AnimationClip anim_fallb;
+	public AnimationClip anim_getupf;
+	public AnimationClip anim_getupb;
+	public AnimationClip anim_collapse;
+
+	// Ground covered (translation) and loop time (speed) of each gait clip
+	float animation_Translation_Step;
+	float animation_Translation_Walk;
+	float animation_Translation_Trot;
+	float animation_Translation_Run;
+	float animation_Speed_Step;
+	float animation_Speed_Walk;
+	float animation_Speed_Trot;
+	float animation_Speed_Run;
+
+	Vector3 hipStandPosition;
+	Vector3 getupForwardOffset;
+	bool startMoving;
+	float animTimeBeforeStop;
+
+	// Gait blend by speed, and when each foot is down (below 0) in a walk and a trot cycle
+	AnimationCurve speedBlendCurve;
+	AnimationCurve speedBlendCurveB;
+	AnimationCurve footStepCurve_walk_L;
+	AnimationCurve footStepCurve_walk_R;
+	AnimationCurve footStepCurve_trot_L;
+	AnimationCurve footStepCurve_trot_R;
+
 	public AnimationClip GenerateMechAnimation(MechAnimType animType, string motionName, Dictionary<string, Mech3DotNet.Types.Motion.Motion<Quaternion, Vector3>> motions, string customName = null)
 	{
 		Mech3DotNet.Types.Motion.Motion<Quaternion, Vector3> animRes = null;
@@ -356,6 +391,7 @@ public partial class Mech : MonoBehaviour
 		}
 	}
 
+	CustomAreaMechSpawner _localCamek;
 	internal CustomAreaMechSpawner localCamek {
 		get {
 			return _localCamek;
@@ -410,7 +446,7 @@ public partial class Mech : MonoBehaviour
 					var lastTorsoRotation = Quaternion.identity;
 					var lastClipSlerp = 0.0f;
 
-					if (cameraMode == CameraMode.Walk && controlMode == ControlMode.Mouse) {
+					if (cameraMode == CameraMode.First && controlMode == ControlMode.Player) {
 						myAnimator.StraightBlend(animSet[anim_Step.name], animSet[anim_Walk.name], 0.5f, myAnimator.normalizedTime);
 						lastClipChangeSlerp = true;
 						lastTorsoRotation = torso.rotation;

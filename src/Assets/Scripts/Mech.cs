@@ -234,6 +234,13 @@ public partial class Mech : MonoBehaviour
     float respawnTimer { get; set; }
     ZSound footTestSound;
     ZSound sound_destroyed;
+    ZSound sound_powerup;
+    ZSound sound_shutDown;
+    ZSound sound_landing;
+    ZSound sound_fallen;
+    ZSound sound_flush;
+    AudioSource engineSound;
+    AudioSource jumpJetSound;
 
     private float _footR_stepDown;
     private float _footL_stepDown;
@@ -399,6 +406,45 @@ public partial class Mech : MonoBehaviour
     private MeshRenderer _torsoMesh;
     public Transform rFoot;
     public Transform lFoot;
+
+    // Body parts, found by name in the model at set up
+    public Transform head;
+    public Transform rarm;
+    public Transform larm;
+    public Transform rhand;
+    public Transform lhand;
+    Quaternion rhandRotation;
+    Quaternion lhandRotation;
+    public Transform rThigh;
+    public Transform lThigh;
+    public Transform rCalf;
+    public Transform lCalf;
+    Transform rFootLeaf;
+    Transform lFootLeaf;
+
+    // Camera nodes of the external views
+    Transform cameraNodes_center;
+    Transform cameraNode_2;
+    Transform cameraNode_3;
+
+    /// <summary>
+    /// Where the arms and weapons aim, in the world
+    /// </summary>
+    public Transform aimPoint;
+
+    /// <summary>
+    /// Wanted torso twist in degrees: x sideways, y up and down
+    /// </summary>
+    public Vector3 torsoTwist;
+    public Quaternion torsoTwistRotation = Quaternion.identity;
+    Quaternion torsoTwistCameraRotation = Quaternion.identity;
+    /// <summary>
+    /// Torso push of landings, eased back to zero every frame
+    /// </summary>
+    public Vector3 torsoNudge;
+    Quaternion turningRotationPush = Quaternion.identity;
+    Quaternion cameraBanking = Quaternion.identity;
+    Vector3 legSlouch;
     GameObject _aimedObject;
     string _chassisCodename;
     string chassisCodename
@@ -673,6 +719,23 @@ public partial class Mech : MonoBehaviour
 
 
     public BoxCollider torsoCollider;
+    Rigidbody rBody;
+    public UnitColliderManager unitColliderManager;
+    /// <summary>
+    /// Tells the world regions which one this mech stands in
+    /// </summary>
+    public RegionCollidee regCol;
+
+    /// <summary>
+    /// The AI's current order
+    /// </summary>
+    public Task task;
+
+    /// <summary>
+    /// Damage dealt by each of the player's weapons since the last report on the HUD dock
+    /// </summary>
+    public Dictionary<Weapon, float> accumulatedDamage = new Dictionary<Weapon, float>();
+    public float accumulatedDamageDumpTimer;
 
     /// <summary>
     /// According to the data read in the simulation, how 'dangerous' is another mech
@@ -680,6 +743,19 @@ public partial class Mech : MonoBehaviour
     public Dictionary<Mech, float> threats
     {
         get;
+    } = new Dictionary<Mech, float>();
+
+    /// <summary>
+    /// Adds to how 'dangerous' the attacker is to this mech, by the damage it has dealt
+    /// </summary>
+    public void Threat(Mech attacker, float amount)
+    {
+        if (attacker != null)
+        {
+            float known = 0f;
+            threats.TryGetValue(attacker, out known);
+            threats[attacker] = known + amount;
+        }
     }
 
     public Main world
@@ -689,6 +765,12 @@ public partial class Mech : MonoBehaviour
             return Main.reader;
         }
     }
+    static int lastNetworkCharacterID;
+    /// <summary>
+    /// This mech's own character number among the characters of this client on NetBench
+    /// </summary>
+    int networkCharacterID = ++lastNetworkCharacterID;
+    NetBenchCharacter myNetworkControllerRaw;
     public NetBenchCharacter myNetworkController
     {
         get

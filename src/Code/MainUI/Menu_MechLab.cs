@@ -202,7 +202,7 @@ public partial class MainUI : MonoBehaviour
                     iField.ForceLabelUpdate();
                     iField.characterLimit = 24;
                     iField.onEndEdit.AddListener(delegate (string a) {
-                        Mech.Variant cloned = new Mech.Variant(workingChassis, true);
+                        Variant cloned = new Variant(workingChassis, true);
                         cloned.name = iField.text;
                         string dirPath = Application.persistentDataPath + "/variants/" + workingChassis.ToString();
                         if (!Directory.Exists(dirPath))
@@ -212,11 +212,11 @@ public partial class MainUI : MonoBehaviour
                         VariantMini vMini = cloned;
                         File.WriteAllText(dirPath + "/" + iField.text + ".json", JsonUtility.ToJson(vMini, true));
 
-                        Dictionary<string, Mech.Variant> d = null;
+                        Dictionary<string, Variant> d = null;
                         allVariants.TryGetValue(workingChassis, out d);
                         if (d == null)
                         {
-                            d = new Dictionary<string, Mech.Variant>();
+                            d = new Dictionary<string, Variant>();
                             allVariants.Add(workingChassis, d);
                         }
 
@@ -244,7 +244,7 @@ public partial class MainUI : MonoBehaviour
                         iField.ForceLabelUpdate();
                         iField.characterLimit = 24;
                         iField.onEndEdit.AddListener(delegate (string a) {
-                            Mech.Variant cloned = (Mech.Variant)(Mech.VariantMini)diagram.variant;
+                            Variant cloned = (Variant)(VariantMini)diagram.variant;
                             cloned.name = iField.text;
                             string dirPath = Application.persistentDataPath + "/variants/" + workingChassis.ToString();
                             if (!Directory.Exists(dirPath))
@@ -254,11 +254,11 @@ public partial class MainUI : MonoBehaviour
                             VariantMini vMini = cloned;
                             File.WriteAllText(dirPath + "/" + iField.text + ".json", JsonUtility.ToJson(vMini, true));
 
-                            Dictionary<string, Mech.Variant> d = null;
+                            Dictionary<string, Variant> d = null;
                             allVariants.TryGetValue(workingChassis, out d);
                             if (d == null)
                             {
-                                d = new Dictionary<string, Mech.Variant>();
+                                d = new Dictionary<string, Variant>();
                                 allVariants.Add(workingChassis, d);
                             }
 
@@ -283,7 +283,7 @@ public partial class MainUI : MonoBehaviour
                     {
                         if (!diagram.variant.readOnly)
                         {
-                            Dictionary<string, Mech.Variant> d = null;
+                            Dictionary<string, Variant> d = null;
                             allVariants.TryGetValue(workingChassis, out d);
                             if (d != null)
                             {
@@ -319,13 +319,13 @@ public partial class MainUI : MonoBehaviour
                     {
                         if (!diagram.variant.readOnly)
                         {
-                            Dictionary<string, Mech.Variant> d = null;
+                            Dictionary<string, Variant> d = null;
                             allVariants.TryGetValue(workingChassis, out d);
 
                             string pendingRemoval = null;
                             if (d != null)
                             {
-                                foreach (KeyValuePair<string, Mech.Variant> kvp in d)
+                                foreach (KeyValuePair<string, Variant> kvp in d)
                                 {
                                     if (kvp.Value == diagram.variant)
                                     {
@@ -346,7 +346,7 @@ public partial class MainUI : MonoBehaviour
                             {
                                 d.Remove(pendingRemoval);
 
-                                foreach (Mech.Variant item in d.Values)
+                                foreach (Variant item in d.Values)
                                 {
                                     ResetVariantDiagram(item);
                                     break;

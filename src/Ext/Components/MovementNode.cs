@@ -436,7 +436,7 @@ public class MovementNode : MonoBehaviour
 						{
 							if(speedVertical < -30)
 							{
-								if(!userMech.remoteAIorOnlinePlayer && userMech.state == Mech.MechState.Normal)
+								if(!userMech.remoteAIorOnlinePlayer && userMech.state == Mech.State.Motion)
 								{
 									if(speedForward + speedBackward >= 0)
 										userMech.myAnimator.state = CustomAnimator.State.FallenForward;
@@ -546,7 +546,7 @@ public class MovementNode : MonoBehaviour
 				{
 					speedForward = 0;
 					speedBackward = 0;
-					if(userMech.state == Mech.MechState.Normal && userMech.isLocalOrPlayer)
+					if(userMech.state == Mech.State.Motion && userMech.isLocalOrPlayer)
 						userMech.myAnimator.state = CustomAnimator.State.FallenBackward;
 				}
 			}

@@ -419,8 +419,8 @@ public partial class MainUI : MonoBehaviour {
                     UnityEngine.Object.Destroy(mainUI.mechLab.armorUI.main.gameObject);
                 }
             }
-            UnityEngine.Object.Destroy(main);
-            UnityEngine.Object.Destroy(vanMainContainer);
+            UnityEngine.Object.Destroy(main.gameObject);
+            UnityEngine.Object.Destroy(vanMainContainer.gameObject);
             _destroyed = true;
         }
 

@@ -16,9 +16,9 @@ namespace Mech3DotNet.Zbd
 			Converters = { new JsonStringEnumConverter(), new UnionConverterFactory() },
 		};
 
-		public static Dictionary<string, AnimDef> ReadAsDict(string path)
+		public static Dictionary<string, Types.Anim.AnimDef> ReadAsDict(string path)
 		{
-			return JsonSerializer.Deserialize<Dictionary<string, AnimDef>>(File.ReadAllText(path), Json);
+			return JsonSerializer.Deserialize<Dictionary<string, Types.Anim.AnimDef>>(File.ReadAllText(path), Json);
 		}
 	}
 }

@@ -317,8 +317,8 @@ public partial class MainUI : MonoBehaviour
 						{
 							switch (critical.blueprint.specificType)
 							{//Start here:
-								case (CriticalBlueprint.SpecificType.Armor):
-								case (CriticalBlueprint.SpecificType.Internal):
+								case (CriticalBlueprint.SpecificType.ModularArmor):
+								case (CriticalBlueprint.SpecificType.ModularInternal):
 									bool b_cockpitMoved = false;
 									if (critical.blueprint.isSplitModularCustomizable && (mechLab.diagram.variant.freeCriticalSpace > 0))
 									{//Armor and internals can self-rehome.
@@ -405,10 +405,10 @@ public partial class MainUI : MonoBehaviour
 													EngineJJRemoval(true);
 												}
 												break;
-											case (CriticalBlueprint.SpecificType.Ammo1):
-											case (CriticalBlueprint.SpecificType.Ammo2):
-											case (CriticalBlueprint.SpecificType.Ammo3):
-											case (CriticalBlueprint.SpecificType.Ammo4):
+											case (CriticalBlueprint.SpecificType.BallisticAmmo):
+											case (CriticalBlueprint.SpecificType.MissileAmmo):
+											case (CriticalBlueprint.SpecificType.PlasmaAmmo):
+											case (CriticalBlueprint.SpecificType.AMSAmmo):
 												//Check if there are compatible non-caseless weapons to connect to...
 												foreach (Critical romSolArt in mechLab.diagram.variant.criticals)
 												{
@@ -539,8 +539,8 @@ public partial class MainUI : MonoBehaviour
 										MessageBox.QuickMessageBox("You need to install a gyro first.");
 									}
 									break;
-								case (CriticalBlueprint.SpecificType.Armor):
-								case (CriticalBlueprint.SpecificType.Internal):
+								case (CriticalBlueprint.SpecificType.ModularArmor):
+								case (CriticalBlueprint.SpecificType.ModularInternal):
 									mechLab.diagram.mechPart = Critical.MechPart.TorsoL;
 									placeHolder = Critical.ArmorInternalCriticalInstall(blueprint, mechLab.diagram.variant);
 									break;
@@ -597,8 +597,8 @@ public partial class MainUI : MonoBehaviour
 											placeHolder.extraEngineHeatsink = true;
 										}
 										break;
-									case (CriticalBlueprint.SpecificType.Armor):
-									case (CriticalBlueprint.SpecificType.Internal):
+									case (CriticalBlueprint.SpecificType.ModularArmor):
+									case (CriticalBlueprint.SpecificType.ModularInternal):
 										if (placeHolder.blueprint.isSplitModularCustomizable == true)
 										{
 											pull = mechlab_ballistic.clip;

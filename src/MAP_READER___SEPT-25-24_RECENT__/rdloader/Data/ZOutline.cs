@@ -851,7 +851,7 @@ public class ZNodeInstance : MonoBehaviour {
     void OnDestroy () {
         ZAnimDefInstance ai = null;
         ai = gameObject.GetComponent <ZAnimDefInstance> ();
-        if (ai != null) {
+        if (ai == null) {
             var refnode = gameObject.GetComponent <ZAnimDefRefNode> ();
             if (refnode != null) {
                 if (refnode.parentAnimDef != null)

@@ -7,6 +7,16 @@ using UnityEngine.InputSystem;
 
 public partial class Mech : MonoBehaviour
 {
+	/// <summary>
+	/// Jump jet burn left, in jump jets' worth: drains while jumping, refills on the ground
+	/// </summary>
+	public float jumpjetFuel;
+	float oldThrottleStick;
+	float torsoTwistLockToggleTimer;
+	OpPointNode selOpPoint;
+	bool _legAutoReturning;
+	Vector3 legAutoReturnDirection;
+
 	void Update()
 	{
 		if (isLocalOrPlayer)
@@ -21,7 +31,7 @@ public partial class Mech : MonoBehaviour
 			if (variant.lifeSupport != null) { if (!variant.lifeSupport.functional) { state = State.Destroyed; } }
 			else { state = State.Destroyed; }
 
-			if (!mNode.airborne && state == State.Okay)
+			if (!mNode.airborne && state == State.Motion)
 			{
 				if (variant.WorkingLegActuators(Critical.MechPart.LegL) < 3 || variant.WorkingLegActuators(Critical.MechPart.LegR) < 3)
 					myAnimator.state = CustomAnimator.State.FallenForward;
@@ -77,7 +87,7 @@ public partial class Mech : MonoBehaviour
 				}
 				else
 				{
-					if (controlMode == ControlMode.Local)
+					if (controlMode == ControlMode.Player)
 					{
 						 HDock.AddEntry("Coolant pod not available.");
 					}
@@ -85,7 +95,7 @@ public partial class Mech : MonoBehaviour
 			}
 
 			//Zoom
-			if (controlMode == ControlMode.Local)
+			if (controlMode == ControlMode.Player)
 			{
 				if (InputNeedButton("Zoom"))
 				{
@@ -115,7 +125,7 @@ public partial class Mech : MonoBehaviour
 				retZoom.mode = ReticleZoom.Mode.Closed;
 			}
 			
-			if (networkedLocalPlayer && controlMode == ControlMode.Local)
+			if (networkedLocalPlayer && controlMode == ControlMode.Player)
 			if (ui.stage == MainUI.Stage.InGame)
 			if (respawnTimer <= 0f)
 			{
@@ -173,8 +183,8 @@ public partial class Mech : MonoBehaviour
 		AnimUpdate();
 		AI();
 
-		if (controlMode == ControlMode.Local)
-		if (state == State.Okay)
+		if (controlMode == ControlMode.Player)
+		if (state == State.Motion)
 		if (path == null)
 		{
 			bool keyboardButtonDown = false;
@@ -186,7 +196,7 @@ public partial class Mech : MonoBehaviour
 				float forwardP = 0f;
 				float backwardP = 0f;
 				
-				if (inputThrottleAxis > 0f && state == State.Okay)
+				if (inputThrottleAxis > 0f && state == State.Motion)
 				if (power)
 				{
 					mNode.speedTarget = 0f;
@@ -196,7 +206,7 @@ public partial class Mech : MonoBehaviour
 					net_fwdNeed = true;
 				}
 				
-				if (inputThrottleAxis < 0f && state == State.Okay)
+				if (inputThrottleAxis < 0f && state == State.Motion)
 				if (power)
 				{
 					mNode.speedTarget = 0f;
@@ -219,7 +229,7 @@ public partial class Mech : MonoBehaviour
 				
 				if (!keyboardButtonDown)
 				{
-					if (state == State.Okay)
+					if (state == State.Motion)
 					if (power)
 					{
 						//throttle speed step
@@ -312,7 +322,7 @@ public partial class Mech : MonoBehaviour
 				//Turning
 				
 				float turningP = InputNeedTurn();
-				if (state != State.Okay || !power)
+				if (state != State.Motion || !power)
 					turningP = 0f;
 				
 				
@@ -345,7 +355,7 @@ public partial class Mech : MonoBehaviour
 		
 		
 		//If op mode
-		if (state != State.Okay)
+		if (state != State.Motion)
 		{
 			mNode.speedTarget = 0f;
 			
@@ -390,7 +400,7 @@ public partial class Mech : MonoBehaviour
 				bool jumpingNow = false;
 				bool jumpNeed = false;
 
-				if (controlMode == ControlMode.Local || networkedLocalPlayer)
+				if (controlMode == ControlMode.Player || networkedLocalPlayer)
 				{
 					jumpNeed = InputNeedButton("Jump");
 				}
@@ -401,7 +411,7 @@ public partial class Mech : MonoBehaviour
 				
 				if (jumpNeed)
 				{
-					if (state == State.Okay)
+					if (state == State.Motion)
 					{
 						//draining
 						jumpjetFuel = Mathf.MoveTowards(jumpjetFuel, 0f, Time.deltaTime * 1.5f);
@@ -558,14 +568,14 @@ public partial class Mech : MonoBehaviour
 			
 			var zoomMult = 1f;
 			
-			if (retZoom)
+			if (reticleZoomed)
 			{
 				zoomMult = 0.5f;
 			}
 			
 			var mouseMult = Main.torsoTwistMouseSens * zoomMult;
 			
-			if (controlMode == ControlMode.Local)
+			if (controlMode == ControlMode.Player)
 			if (!_legAutoReturning)
 			{
 				if (!world.quickSettings.torsoAutoReturn)
@@ -586,7 +596,7 @@ public partial class Mech : MonoBehaviour
 				{
 					torsoTwistLock = false;
 				}
-				else if (controlMode == ControlMode.Local)
+				else if (controlMode == ControlMode.Player)
 				if (!_legAutoReturning)
 				{
 					var mouseDelta = Mouse.current.delta.ReadValue() / 6f;
@@ -627,12 +637,12 @@ public partial class Mech : MonoBehaviour
 				
 				if (UnityEngine.Random.Range(0, 2) == 0)
 				{
-					if (myAnimator.state == CustomAnimator.State.StandingUp)
+					if (myAnimator.state == CustomAnimator.State.Motion)
 						myAnimator.state = CustomAnimator.State.FallenBackward;
 				}
 				else
 				{
-					if (myAnimator.state == CustomAnimator.State.StandingUp)
+					if (myAnimator.state == CustomAnimator.State.Motion)
 						myAnimator.state = CustomAnimator.State.FallenForward;
 				}
 			}
@@ -669,7 +679,7 @@ public partial class Mech : MonoBehaviour
 			mNode.transform.position = hit.point;
 		}
 		
-		if (controlMode == ControlMode.Local)
+		if (controlMode == ControlMode.Player)
 		if (power)
 		{
 			var cam = Camera.main;
@@ -737,9 +747,9 @@ public partial class Mech : MonoBehaviour
 									if (aimedZAnimRef.parentAnimDef.health > 0f)
 									{
 										var act = aimedZAnimRef.parentAnimDef.activation;
-										if (act == AnimDef.AnimActivation.Ground ||
-											act == AnimDef.AnimActivation.Hybrid || 
-											act == AnimDef.AnimActivation.Sky
+										if (act == AnimDef.AnimActivation.CollideHit ||
+											act == AnimDef.AnimActivation.WeaponOrCollideHit || 
+											act == AnimDef.AnimActivation.WeaponHit
 										)
 										{
 											potentialTarget = aimedZAnimRef;
@@ -793,9 +803,9 @@ public partial class Mech : MonoBehaviour
 				}
 				
 				var act = targetStructure.parentAnimDef.activation;
-				if (act != AnimDef.AnimActivation.Ground &&
-					act != AnimDef.AnimActivation.Hybrid && 
-					act != AnimDef.AnimActivation.Sky
+				if (act != AnimDef.AnimActivation.CollideHit &&
+					act != AnimDef.AnimActivation.WeaponOrCollideHit && 
+					act != AnimDef.AnimActivation.WeaponHit
 				)
 				{
 					target = aimedZAnimRef; //attach to same akin
@@ -915,7 +925,7 @@ public partial class Mech : MonoBehaviour
 	
 	float InputNeedThrottle()
 	{
-		if (controlMode == ControlMode.Local && !MainUI.interfaceBusy)
+		if (controlMode == ControlMode.Player && !MainUI.interfaceBusy)
 		{
 			return (Main.inputAxes.upDown);
 		}
@@ -925,7 +935,7 @@ public partial class Mech : MonoBehaviour
 
 	float InputNeedTurn()
 	{
-		if (controlMode == ControlMode.Local 
+		if (controlMode == ControlMode.Player 
 		&& !MainUI.interfaceBusy)
 		{
 			return Main.inputAxes.leftRightP;
@@ -937,14 +947,14 @@ public partial class Mech : MonoBehaviour
 	bool InputNeedAnyButtonDown()
 	{
 		return (
-		(controlMode == ControlMode.Local && ((UnityEngine.InputSystem.Controls.ButtonControl)Keyboard.current.anyKey).wasPressedThisFrame)
+		(controlMode == ControlMode.Player && ((UnityEngine.InputSystem.Controls.ButtonControl)Keyboard.current.anyKey).wasPressedThisFrame)
 		);
 	}
 
 	bool InputNeedButtonDown(string iName)
 	{
 		return (
-		(controlMode == ControlMode.Local 
+		(controlMode == ControlMode.Player 
 		&& !MainUI.interfaceBusy && world.inputs.actions[iName].WasPressedThisFrame())
 		);
 	}
@@ -952,7 +962,7 @@ public partial class Mech : MonoBehaviour
 	bool InputNeedButton(string iName)
 	{
 		return (
-		(controlMode == ControlMode.Local 
+		(controlMode == ControlMode.Player 
 		&& !MainUI.interfaceBusy && world.inputs.actions[iName].IsPressed())
 		);
 	}

@@ -7,6 +7,8 @@ using UnityEngine.Networking;
 
 public partial class Mech : MonoBehaviour
 {
+    bool _began;
+
     public void SetUp()
     {
         if (!_began)
@@ -116,7 +118,7 @@ public partial class Mech : MonoBehaviour
                 lhand.localRotation = Quaternion.identity;
             }
 
-            rhandRotation = lhand.localRotation;
+            lhandRotation = lhand.localRotation;
 
 
             myAnimator.PlaySimple(myAnimator.animComp[anim_Stand.name], 0);
@@ -372,6 +374,7 @@ public partial class Mech : MonoBehaviour
         power = true;
     }
 
+    bool _mascEngaged;
     /// <summary>
     /// Gets if MASC is engaged.
     /// </summary>
@@ -563,6 +566,7 @@ public partial class Mech : MonoBehaviour
         }
     }
 
+    bool _inDeletionProcess;
     public bool inDeletionProcess { get { return _inDeletionProcess; } }
 
     /// <summary>Deletes a mech</summary>
@@ -709,6 +713,25 @@ public partial class Mech : MonoBehaviour
         }
 
         Del();
+    }
+
+    /// <summary>Spawns a bot of a custom area mech spawner that this client leads: driven here, shown to the others</summary>
+    public static Mech SpawnNetAILocal(VariantMini v, IFF newIFF, Vector3 position, CustomAreaMechSpawner camek)
+    {
+        GameObject go = new GameObject("Mech");
+        go.transform.position = position;
+
+        Mech m = go.AddComponent<Mech>();
+        m.variant = v;
+        m.chassis = m.variant.chassis;
+        m.iff = newIFF;
+        m.controlMode = ControlMode.NetAILocal;
+        m.localCamek = camek;
+        m.ResetSubID(true);
+
+        m.SetUp();
+        m.RespawnOnRemote(-2);
+        return m;
     }
 
     internal NetworkError SendReliableFile(NetBenchPacket p, int destiny = 1)

@@ -460,7 +460,7 @@ public partial class MainUI : MonoBehaviour
 						else
 						{
 							redArrow.gameObject.SetActive (false);
-							if (wep.ownerMech.fireMode == Mech.FireMode.Chain)
+							if (wep.ownerMech.fireMode == Mech.FireMode.Linked)
 							{
 								chainArrow.gameObject.SetActive (true);
 							}

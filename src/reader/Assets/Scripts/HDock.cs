@@ -4,11 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using MechLib;
 using static Main;
 using static MainUI.ZFont;
-using MechMath;
-using static MechMath.Angles;
 
 public class HDock : MonoBehaviour {
 

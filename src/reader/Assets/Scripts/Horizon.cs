@@ -1,9 +1,5 @@
-using MechLib.Missions;
 using UnityEngine;
-using MechMath;
 using UnityEngine.UI;
-using static MechMath.MechTransform;
-using static MechLib.MechObject;
 using static Main;
 
 public class Horizon : MonoBehaviour {

@@ -2,14 +2,9 @@ using Mech3DotNet;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using MechLib;
-using MechMath;
-using AStar;
+using static AStar;
 using UnityEngine.UI;
 using static Main;
-using static MechMath.MechTransform;
-using static MechMath.Angles;
-using static MechLib.MechObject;
 
 public class InOut {
 	public static void ReadHierarchy(Transform t, LinkedList<Transform> meshList) {

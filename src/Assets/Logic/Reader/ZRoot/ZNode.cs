@@ -315,7 +315,7 @@ public class ZNode
 				{
 					mc.enabled = enal;
 				}
-				object3D.flags.intersect_surface = false;
+				object3D.flags.altitude_surface = false;
 			}
 
 			foreach (Transform transf in unityOb.transform)
@@ -323,7 +323,7 @@ public class ZNode
 				var comp = transf.gameObject.GetComponent<ZNodeInstance>();
 				if (comp != null)
 				{
-					comp.zNode.SetIntersectSurface(enal, recursive);
+					comp.zNode.SetAltitudeSurface(enal, recursive);
 				}
 			}
 		}

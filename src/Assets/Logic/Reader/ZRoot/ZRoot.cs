@@ -6,7 +6,6 @@ using System;
 using Mech3DotNet;
 using Mech3DotNet.Types.Anim;
 using Mech3DotNet.Zbd;
-using IFF = Main.IFF;
 
 [System.Serializable]
 public class ZRoot

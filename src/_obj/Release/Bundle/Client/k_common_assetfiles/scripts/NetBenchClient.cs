@@ -16,6 +16,8 @@ public class NetBenchClient
 
 	public bool		keepAlive;
 
+	public NetBench	netBench; // the NetBench that holds this record, set as it hands it out (NetBench.myClientData)
+
 	private bool _serverVersionVerified;
 	public bool serverVersionVerified
 	{
