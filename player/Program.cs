@@ -17,14 +17,15 @@ static class Program
 			else if (args[i] == "--script")
 				script = args[i + 1];
 		}
-		if (scene != "netbench")
+		if (scene != "netbench" && scene != "game")
 		{
-			Console.Error.WriteLine("usage: player --scene netbench [--script FILE] [-ar]");
+			Console.Error.WriteLine("usage: player --scene game|netbench [--script FILE] [-ar]");
 			return 2;
 		}
 		EngineLoop.sceneBuilder = Build;
 		EngineLoop.Boot(typeof(NetBench).Assembly);
-		Build(scene);
+		UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+		EngineLoop.Frame();
 		if (script == null)
 		{
 			while (!EngineLoop.quitRequested)
@@ -88,10 +89,13 @@ static class Program
 		return 0;
 	}
 
-	// what the scene held, with the values it gave them
+	// what the scene held: the server's NetBench object, or the game's Main, which builds the rest
 	static void Build(string scene)
 	{
-		new GameObject("NetBench").AddComponent<NetBench>();
+		if (scene == "game")
+			new GameObject("Main").AddComponent<Main>();
+		else
+			new GameObject("NetBench").AddComponent<NetBench>();
 	}
 
 	// a frame, paced to the engine's step so that programs on loopback have time to answer
