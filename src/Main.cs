@@ -9,8 +9,10 @@ using Mech3DotNet.Types.Nodes.Mw;
 using Mech3DotNet.Zbd;
 using SimpleJSON;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 // The game's central object: the settings, the data of the MW3 installation, the world and the mechs in it.
 public class Main : MonoBehaviour
@@ -285,12 +287,129 @@ public class Main : MonoBehaviour
     public Dictionary<string, ZSound> sounds = new Dictionary<string, ZSound>();
     public bool skipCockpits;
 
-    // The world and the mission chosen last (the menu's dropdowns start on them).
+    // The world and the mission chosen last (the menu's dropdowns start on them). Then what the game scene held, with the
+    // values its inspector gave them: the camera, the event system, the Canvas with MainUI and its prefabs, NetBench as a
+    // client with NetWrapper; and the teams and the input actions. Without an installation at mech3GameLocation the
+    // settings file is written for the player to fill, and the game ends.
     void Awake()
     {
         reader = this;
         cWorld = quickSettings.map;
         cMap = quickSettings.mission;
+        if (string.IsNullOrEmpty(mech3GameLocation) || !Directory.Exists(mech3ZbdLocation))
+        {
+            SaveSettings();
+            Debug.LogError("No MechWarrior 3 installation at \"" + mech3GameLocation + "\": set mech3GameLocation in " + Application.persistentDataPath + "/settings.json to the game's folder, the one that holds zbd/");
+            Application.Quit();
+            return;
+        }
+        sounds = LoadSounds(mech3ZbdLocation, "soundsH.zbd");
+        TeamsSetUp();
+        InputsSetUp();
+
+        var mainCamera = new GameObject("Main Camera");
+        mainCamera.tag = "MainCamera";
+        mainCamera.AddComponent<Camera>();
+
+        new GameObject("EventSystem").AddComponent<EventSystem>();
+
+        var canvas = new GameObject("Canvas", typeof(RectTransform));
+        canvas.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        (canvas.transform as RectTransform).sizeDelta = new Vector2(Screen.width, Screen.height);
+        canvas.AddComponent<Canvas>();
+        canvas.AddComponent<CanvasScaler>();
+        var mainUI = canvas.AddComponent<MainUI>();
+        mainUI.prefabs = new GameObject[System.Enum.GetValues(typeof(MainUI.PrefabTypes)).Length];
+        for (int i = 0; i < mainUI.prefabs.Length; i++)
+        {
+            mainUI.prefabs[i] = Resources.Load<GameObject>("Prefabs/" + (MainUI.PrefabTypes)i);
+        }
+
+        var netBench = new GameObject("NetBench");
+        network = netBench.AddComponent<NetBench>();
+        network.allowHosting = false;
+        network.showUI = false;
+        netBenchWrapper = netBench.AddComponent<NetWrapper>();
+    }
+
+    // The teams of the IFF registry, once: the Inner Sphere's forces (the player's, team 0) against the Clan, with mercenaries
+    // and pirates; each team is the enemy of every other.
+    static void TeamsSetUp()
+    {
+        if (IFF.teams.Count > 0)
+        {
+            return;
+        }
+        new IFF("Inner Sphere", "Inner Sphere", "IS", IFF.TeamType.InnerSphere);
+        new IFF("Clan Smoke Jaguar", "Smoke Jaguar", "CSJ", IFF.TeamType.Clan);
+        new IFF("Mercenaries", "Mercenary", "MERC", IFF.TeamType.Mercenary);
+        new IFF("Pirates", "Pirate", "PIR", IFF.TeamType.Pirate);
+        foreach (IFF team in IFF.teams.Values)
+        {
+            foreach (IFF other in IFF.teams.Values)
+            {
+                if (other != team)
+                {
+                    team.SetBelligerance(other, IFF.Belligerance.Enemy);
+                }
+            }
+        }
+    }
+
+    // The actions by the names the game asks for, with their default keys, in one map (the options list it to rebind);
+    // the player's own bindings come from keymaps.json, which the options write. The axes are fed in Update.
+    static readonly string[,] defaultBindings =
+    {
+        { "Forward", "<Keyboard>/w" }, { "Backward", "<Keyboard>/s" }, { "Turn left", "<Keyboard>/a" }, { "Turn right", "<Keyboard>/d" },
+        { "Torso left", "<Keyboard>/leftArrow" }, { "Torso right", "<Keyboard>/rightArrow" }, { "Torso up", "<Keyboard>/upArrow" }, { "Torso down", "<Keyboard>/downArrow" },
+        { "Throttle stop", "<Keyboard>/x" }, { "Throttle 2", "<Keyboard>/2" }, { "Throttle 3", "<Keyboard>/3" }, { "Throttle 4", "<Keyboard>/4" },
+        { "Throttle 5", "<Keyboard>/5" }, { "Throttle 6", "<Keyboard>/6" }, { "Throttle 7", "<Keyboard>/7" }, { "Throttle 8", "<Keyboard>/8" },
+        { "Throttle 9", "<Keyboard>/9" }, { "Throttle max", "<Keyboard>/0" }, { "Throttle reverse", "<Keyboard>/minus" },
+        { "Fire", "<Mouse>/leftButton" }, { "Fire group 1", "<Keyboard>/f1" }, { "Fire group 2", "<Keyboard>/f2" }, { "Fire group 3", "<Keyboard>/f3" },
+        { "Fire group 4", "<Keyboard>/f4" }, { "Fire group 5", "<Keyboard>/f5" }, { "Fire group 6", "<Keyboard>/f6" },
+        { "Fire mode", "<Keyboard>/backslash" }, { "Next weapon", "<Keyboard>/enter" }, { "Next ammo", "<Keyboard>/n" },
+        { "Jump", "<Keyboard>/space" }, { "MASC toggle", "<Keyboard>/m" }, { "Lock torso", "<Keyboard>/l" },
+        { "Torso autoreturn toggle", "<Keyboard>/home" }, { "Center legs to torso", "<Keyboard>/c" },
+        { "Zoom", "<Keyboard>/z" }, { "Zoom lock", "<Keyboard>/b" }, { "External camera", "<Keyboard>/v" },
+        { "Target under reticle", "<Keyboard>/t" }, { "Next Enemy", "<Keyboard>/e" },
+        { "Next OpPoint", "<Keyboard>/pageDown" }, { "Previous OpPoint", "<Keyboard>/pageUp" },
+        { "Heat override", "<Keyboard>/o" }, { "Flush coolant", "<Keyboard>/f" }, { "Powerup", "<Keyboard>/p" },
+        { "Get up", "<Keyboard>/g" }, { "Eject", "<Keyboard>/delete" },
+        { "Radar zoom", "<Keyboard>/r" }, { "Info dock", "<Keyboard>/i" }, { "Chat all", "<Keyboard>/y" },
+    };
+
+    void InputsSetUp()
+    {
+        var actions = new InputActionAsset();
+        actions.name = "Controls";
+        InputActionMap map = actions.AddActionMap("Mech");
+        for (int i = 0; i < defaultBindings.GetLength(0); i++)
+        {
+            map.AddAction(defaultBindings[i, 0], InputActionType.Button, defaultBindings[i, 1]);
+        }
+        map.AddAction("Mouse", InputActionType.Value, "<Pointer>/delta");
+        string keymaps = Application.persistentDataPath + "/keymaps.json";
+        if (File.Exists(keymaps))
+        {
+            actions.LoadBindingOverridesFromJson(File.ReadAllText(keymaps));
+        }
+        inputs = gameObject.AddComponent<PlayerInput>();
+        inputs.actions = actions;
+    }
+
+    // The axes that piloting reads: each is the difference of the keys of its two directions; the mouse's motion as it is.
+    void Update()
+    {
+        if (inputs == null)
+        {
+            return;
+        }
+        InputActionAsset a = inputs.actions;
+        inputAxes.upDown = a["Forward"].ReadValue<float>() - a["Backward"].ReadValue<float>();
+        inputAxes.leftRight = a["Turn right"].ReadValue<float>() - a["Turn left"].ReadValue<float>();
+        inputAxes.twist = a["Torso right"].ReadValue<float>() - a["Torso left"].ReadValue<float>();
+        inputAxes.pitch = a["Torso up"].ReadValue<float>() - a["Torso down"].ReadValue<float>();
+        inputAxes.mouseAxis = a["Mouse"].ReadValue<Vector2>();
     }
 
     #endregion
@@ -434,6 +553,24 @@ public class Main : MonoBehaviour
             }
         }
         return textures;
+    }
+
+    // The sound archive, by file name without extension (ZSound.FromFile). The stand-in's archive is one JSON object:
+    // {"name.wav": {"length": seconds}}, each a blank clip of that length.
+    public static Dictionary<string, ZSound> LoadSounds(string zbdDir, string file)
+    {
+        var sounds = new Dictionary<string, ZSound>();
+        using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(zbdDir + "/" + file)))
+        {
+            foreach (JsonProperty entry in doc.RootElement.EnumerateObject())
+            {
+                var zs = new ZSound();
+                zs.name = Path.GetFileNameWithoutExtension(entry.Name);
+                zs.clip = AudioClip.Create(zs.name, (int)(entry.Value.GetProperty("length").GetSingle() * 22050), 1, 22050, false);
+                sounds[zs.name] = zs;
+            }
+        }
+        return sounds;
     }
 
     // A material shows its texture, or its colour (0-255 a channel) when it has none.

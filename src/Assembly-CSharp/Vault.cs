@@ -1,6 +1,57 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
 
+//The item catalogue (blueprints.tsv, beside the game): one CriticalBlueprint a row, its weapons defined by the "weapons" entry of reader.zbd.
 public class Vault {
+
+    static readonly string path = Path.Combine(AppContext.BaseDirectory, "blueprints.tsv");
+
+    public Vault() : this(File.ReadAllText(path), ZBallistic.ReadFromZRD(Mech3AxInterop.Wrapper.GetBlockEntry(Main.reader.rawMainReaderData, "weapons").dataAsText)) {
+    }
+
+    //First line names the columns after CriticalBlueprint's fields and properties; an empty cell keeps the default.
+    //weaponDfn names the weapon's ballistic by codename. Without a displayName of its own, an item shows its name.
+    public Vault(string tsv, ZBallistic[] weapons) {
+        Dictionary<string, ZBallistic> ballistics = new Dictionary<string, ZBallistic>();
+        foreach (ZBallistic b in weapons) {
+            ballistics[b.codename] = b;
+        }
+
+        string[] lines = tsv.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+        string[] header = lines[0].TrimEnd('\r').Split('\t');
+
+        for (int i = 1; i < lines.Length; i++) {
+            string[] cells = lines[i].TrimEnd('\r').Split('\t');
+            CriticalBlueprint bp = new CriticalBlueprint();
+
+            for (int c = 0; c < header.Length && c < cells.Length; c++) {
+                if (cells[c] == "") {
+                    continue;
+                }
+                if (header[c] == "weaponDfn") {
+                    bp.weaponDfn = ballistics[cells[c]];
+                    continue;
+                }
+                FieldInfo f = typeof(CriticalBlueprint).GetField(header[c]);
+                PropertyInfo p = typeof(CriticalBlueprint).GetProperty(header[c]);
+                Type t = f != null ? f.FieldType : p.PropertyType;
+                object v = t.IsEnum ? Enum.Parse(t, cells[c]) : Convert.ChangeType(cells[c], t, CultureInfo.InvariantCulture);
+                if (f != null) {
+                    f.SetValue(bp, v);
+                } else {
+                    p.SetValue(bp, v);
+                }
+            }
+
+            if (bp.displayName == null) {
+                bp.displayName = bp.name;
+            }
+            stockpile.Add(bp.id, bp);
+        }
+    }
 
     private SortedList<int,CriticalBlueprint> _stockpile;
     public SortedList<int,CriticalBlueprint> stockpile {

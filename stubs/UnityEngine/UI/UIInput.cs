@@ -1,5 +1,5 @@
 // Not a Unity API: the player's input for uGUI, behind EngineLoop.Click, Type and Screen. A click acts on the first
-// active, interactable Button, Toggle, InputField, Dropdown option or Slider under an active Canvas (in hierarchy
+// active, interactable Button, Toggle, InputField, Dropdown option or Slider on screen under an active Canvas (in hierarchy
 // order) whose label matches, with a pointer enter before and an exit after; typing goes to the focused field.
 using System;
 using System.Collections.Generic;
@@ -14,7 +14,7 @@ namespace UnityEngine.UI
 		// the InputField being edited, or the Slider that a click chose for a typed value
 		internal static Selectable focus;
 
-		// the active elements under active Canvases, in hierarchy order (a control hides what lies inside it)
+		// the active elements on screen under active Canvases, in hierarchy order (a control hides what lies inside it)
 		static List<Component> Elements()
 		{
 			List<Component> list = new List<Component>();
@@ -22,19 +22,20 @@ namespace UnityEngine.UI
 			{
 				if (!go.activeInHierarchy || go.transform.parent != null)
 					continue;
-				Walk(go.transform, false, list);
+				Walk(go.transform, null, list);
 			}
 			return list;
 		}
 
-		static void Walk(Transform t, bool underCanvas, List<Component> list)
+		static void Walk(Transform t, Transform canvasRoot, List<Component> list)
 		{
 			GameObject go = t.gameObject;
 			if (!go.activeInHierarchy)
 				return;
 			Canvas canvas = go.GetComponent<Canvas>();
-			underCanvas |= canvas != null && canvas.enabled;
-			if (underCanvas)
+			if (canvasRoot == null && canvas != null && canvas.enabled)
+				canvasRoot = t;
+			if (canvasRoot != null && OnScreen(t, canvasRoot))
 			{
 				foreach (Component c in go.components)
 				{
@@ -51,7 +52,24 @@ namespace UnityEngine.UI
 					list.Add(text);
 			}
 			foreach (Transform child in t.children.ToArray())
-				Walk(child, underCanvas, list);
+				Walk(child, canvasRoot, list);
+		}
+
+		// an element's rect lies at least in part on the screen: the screen-sized area around the root Canvas's origin,
+		// in the Canvas's units, as an overlay Canvas covers the screen. A page moved off screen is neither shown nor clicked.
+		// There is no layout pass: an element that a layout group places lies where its group lies
+		static bool OnScreen(Transform t, Transform canvasRoot)
+		{
+			while (t != canvasRoot && t.parent != null && t.parent.GetComponent<LayoutGroup>() != null)
+				t = t.parent;
+			if (!(t is RectTransform rt) || t == canvasRoot)
+				return true;
+			Rect r = rt.rect;
+			Vector3 a = canvasRoot.InverseTransformPoint(rt.TransformPoint(new Vector3(r.xMin, r.yMin, 0f)));
+			Vector3 b = canvasRoot.InverseTransformPoint(rt.TransformPoint(new Vector3(r.xMax, r.yMax, 0f)));
+			Vector3 scale = canvasRoot.lossyScale;
+			float w = UnityEngine.Screen.width / 2f / Mathf.Abs(scale.x), h = UnityEngine.Screen.height / 2f / Mathf.Abs(scale.y);
+			return Mathf.Max(a.x, b.x) > -w && Mathf.Min(a.x, b.x) < w && Mathf.Max(a.y, b.y) > -h && Mathf.Min(a.y, b.y) < h;
 		}
 
 		// the text on a control (its first child Text with words), or the label just before it, or its name
@@ -76,6 +94,9 @@ namespace UnityEngine.UI
 					labels.Add(before.text.Trim());
 			}
 			labels.Add(c.gameObject.name);
+			// an untitled toggle is also found by the label before it
+			if (c is Toggle && labels.Count == 1 && LabelBefore(c.transform) is Text title)
+				labels.Add(title.text.Trim());
 			return labels;
 		}
 
