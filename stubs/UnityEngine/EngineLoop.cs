@@ -24,7 +24,7 @@ namespace UnityEngine
 		{
 			public MonoBehaviour owner;
 			public string method;
-			public float time, repeat;
+			public float time;
 		}
 
 		// set by Application.Quit: the host stops running frames
@@ -217,13 +217,6 @@ namespace UnityEngine
 			}
 		}
 
-		// runs frames until Application.Quit, or n frames
-		public static void Run(int frames)
-		{
-			for (int i = 0; i < frames && !quitRequested; i++)
-				Frame();
-		}
-
 		// forgets every object and input: a new empty world (tests)
 		public static void Reset()
 		{
@@ -289,7 +282,7 @@ namespace UnityEngine
 					Send(b, "OnDisable");
 				Send(b, "OnDestroy");
 				StopCoroutines(b, x => true);
-				CancelInvoke(b, null);
+				CancelInvoke(b);
 			}
 			c.destroyed = true;
 		}
@@ -358,19 +351,14 @@ namespace UnityEngine
 			coroutines.Remove(co);
 		}
 
-		internal static void Invoke(MonoBehaviour owner, string method, float time, float repeat)
+		internal static void Invoke(MonoBehaviour owner, string method, float time)
 		{
-			invocations.Add(new Invocation { owner = owner, method = method, time = Time.time + time, repeat = repeat });
+			invocations.Add(new Invocation { owner = owner, method = method, time = Time.time + time });
 		}
 
-		internal static void CancelInvoke(MonoBehaviour owner, string method)
+		internal static void CancelInvoke(MonoBehaviour owner)
 		{
-			invocations.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			return invocations.Exists(i => i.owner == (object)owner && i.method == method);
+			invocations.RemoveAll(i => i.owner == (object)owner);
 		}
 
 		static void RunInvokes()
@@ -379,10 +367,7 @@ namespace UnityEngine
 			{
 				if (i.time > Time.time || !invocations.Contains(i))
 					continue;
-				if (i.repeat < 0f)
-					invocations.Remove(i);
-				else
-					i.time += Mathf.Max(i.repeat, Time.deltaTime);
+				invocations.Remove(i);
 				if (i.owner && i.owner.isActiveAndEnabled)
 				{
 					MethodInfo m = Method(i.owner.GetType(), i.method);

@@ -108,7 +108,6 @@ namespace UnityEngine
 		public static void Label(string text, params GUILayoutOption[] options) { GUI.Label(text); }
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Label(text); }
 		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Button(text); }
-		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Button(text); }
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.Toggle(value, text); }
 		public static string TextField(string text, params GUILayoutOption[] options) { return GUI.TextField(text, 0, '\0'); }
 		public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return GUI.TextField(text, maxLength, '\0'); }
@@ -116,7 +115,6 @@ namespace UnityEngine
 		public static string TextArea(string text, params GUILayoutOption[] options) { GUI.Label(text); return text; }
 
 		public static void BeginHorizontal(params GUILayoutOption[] options) { }
-		public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { }
 		public static void EndHorizontal() { }
 		public static void BeginVertical(params GUILayoutOption[] options) { }
 		public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }

@@ -79,19 +79,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void FromJsonOverwrite(string json, object objectToOverwrite)
-		{
-			if (string.IsNullOrEmpty(json))
-				return;
-			if (objectToOverwrite == null)
-				throw new ArgumentNullException(nameof(objectToOverwrite));
-			Type type = objectToOverwrite.GetType();
-			if (IsEngineObject(type) && !IsScriptObject(type))
-				throw new ArgumentException("Engine types cannot be overwritten from JSON outside of the Editor.");
-			using (JsonDocument doc = Parse(json))
-				ReadObject(doc.RootElement, objectToOverwrite, type);
-		}
-
 		// ---- type rules ----
 
 		static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);

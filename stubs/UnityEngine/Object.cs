@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -46,8 +45,6 @@ namespace UnityEngine
 			dontDestroyOnLoad = false;
 		}
 
-		public int GetInstanceID() { return instanceID; }
-
 		public override string ToString() { return name; }
 
 		public override bool Equals(object other) { return other is Object o ? this == o : other == null && destroyed; }
@@ -71,14 +68,8 @@ namespace UnityEngine
 		// wakes its active components once all are copied; without a parent it keeps the original's world pose
 		public static Object Instantiate(Object original) { return Cloner.Instantiate(original, null, true, null); }
 		public static Object Instantiate(Object original, Transform parent) { return Cloner.Instantiate(original, parent, false, null); }
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Cloner.Instantiate(original, parent, instantiateInWorldSpace, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Instantiate(original, null, false, (position, rotation)); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Cloner.Instantiate(original, parent, false, (position, rotation)); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
 
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
 
@@ -95,12 +86,6 @@ namespace UnityEngine
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
 			if (go != null)
 				go.transform.root.gameObject.dontDestroyOnLoad = true;
-		}
-
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			T[] found = FindObjectsOfType<T>();
-			return found.Length > 0 ? found[0] : null;
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object
@@ -189,17 +174,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public Component GetComponent(string type)
-		{
-			return components.Find(c => c.GetType().Name == type && !c.destroyed);
-		}
-
-		public bool TryGetComponent<T>(out T component)
-		{
-			component = GetComponent<T>();
-			return component != null;
-		}
-
 		public Component[] GetComponents(Type type)
 		{
 			return components.FindAll(c => type.IsInstanceOfType(c) && !c.destroyed).ToArray();
@@ -212,14 +186,6 @@ namespace UnityEngine
 				if (c is T t && !c.destroyed)
 					list.Add(t);
 			return list.ToArray();
-		}
-
-		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-
-		public T GetComponentInChildren<T>(bool includeInactive)
-		{
-			T[] all = GetComponentsInChildren<T>(includeInactive);
-			return all.Length > 0 ? all[0] : default(T);
 		}
 
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
@@ -239,27 +205,6 @@ namespace UnityEngine
 			foreach (Transform child in go.transform.children)
 				Collect(child.gameObject, includeInactive, list);
 		}
-
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = transform; t != null; t = t.parent)
-			{
-				T c = t.gameObject.GetComponent<T>();
-				if (c != null)
-					return c;
-			}
-			return default(T);
-		}
-
-		public bool CompareTag(string tag) { return this.tag == tag; }
-
-		public static GameObject Find(string name)
-		{
-			foreach (GameObject go in EngineLoop.Objects())
-				if (go.name == name && go.activeInHierarchy)
-					return go;
-			return null;
-		}
 	}
 
 	public partial class Component : Object
@@ -274,18 +219,9 @@ namespace UnityEngine
 
 		public Transform transform { get { return owner.transform; } }
 
-		public string tag { get { return owner.tag; } set { owner.tag = value; } }
-
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return owner.GetComponent(type); }
-		public bool TryGetComponent<T>(out T component) { return owner.TryGetComponent(out component); }
-		public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
-		public Component[] GetComponents(Type type) { return owner.GetComponents(type); }
-		public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
-		public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
 		public bool CompareTag(string tag) { return owner.tag == tag; }
 	}
 
@@ -313,27 +249,13 @@ namespace UnityEngine
 	{
 		internal bool awoken, started;
 
-		public bool useGUILayout { get; set; } = true;
-
-		public static void print(object message) { Debug.Log(message); }
-
 		public Coroutine StartCoroutine(IEnumerator routine) { return EngineLoop.StartCoroutine(this, routine); }
-
-		public Coroutine StartCoroutine(string methodName)
-		{
-			MethodInfo m = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-			return StartCoroutine((IEnumerator)m.Invoke(this, null));
-		}
 
 		public void StopCoroutine(Coroutine routine) { EngineLoop.StopCoroutines(this, c => c == routine); }
 		public void StopCoroutine(IEnumerator routine) { EngineLoop.StopCoroutines(this, c => c.routine == routine); }
 		public void StopAllCoroutines() { EngineLoop.StopCoroutines(this, c => true); }
 
-		public void Invoke(string methodName, float time) { EngineLoop.Invoke(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineLoop.Invoke(this, methodName, time, repeatRate); }
-		public void CancelInvoke() { EngineLoop.CancelInvoke(this, null); }
-		public void CancelInvoke(string methodName) { EngineLoop.CancelInvoke(this, methodName); }
-		public bool IsInvoking(string methodName) { return EngineLoop.IsInvoking(this, methodName); }
+		public void Invoke(string methodName, float time) { EngineLoop.Invoke(this, methodName, time); }
 	}
 
 	public class YieldInstruction { }
@@ -356,26 +278,4 @@ namespace UnityEngine
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current { get { return null; } }
-		public bool MoveNext() { return keepWaiting; }
-		public virtual void Reset() { }
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return !predicate(); } }
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return predicate(); } }
-	}
 }

@@ -21,14 +21,6 @@ namespace Mech3DotNet.Types
 		public float y;
 		public float z;
 		public float w;
-
-		public Quaternion(float x, float y, float z, float w)
-		{
-			this.x = x;
-			this.y = y;
-			this.z = z;
-			this.w = w;
-		}
 	}
 
 	public struct Color
@@ -36,24 +28,11 @@ namespace Mech3DotNet.Types
 		public float r;
 		public float g;
 		public float b;
-
-		public Color(float r, float g, float b)
-		{
-			this.r = r;
-			this.g = g;
-			this.b = b;
-		}
 	}
 
 	public struct Range
 	{
 		public float min;
 		public float max;
-
-		public Range(float min, float max)
-		{
-			this.min = min;
-			this.max = max;
-		}
 	}
 }

@@ -49,8 +49,6 @@ namespace UnityEngine.InputSystem
 				this.AddBinding(binding);
 		}
 
-		public bool triggered { get { return WasPressedThisFrame(); } }
-
 		public bool WasPressedThisFrame() { return enabled && pressFrame == Time.frameCount; }
 
 		public bool IsPressed() { return WasPressedThisFrame(); }
@@ -106,18 +104,6 @@ namespace UnityEngine.InputSystem
 				this.action = action;
 				this.phase = phase;
 			}
-
-			public InputControl control { get { return action.control; } }
-			public bool started { get { return phase == InputActionPhase.Started; } }
-			public bool performed { get { return phase == InputActionPhase.Performed; } }
-			public bool canceled { get { return phase == InputActionPhase.Canceled; } }
-
-			public TValue ReadValue<TValue>() where TValue : struct
-			{
-				if (control is InputControl<TValue> c && !(c is ButtonControl))
-					return c.ReadValue();
-				return (object)(canceled ? 0f : 1f) is TValue v ? v : default;
-			}
 		}
 	}
 
@@ -129,8 +115,6 @@ namespace UnityEngine.InputSystem
 
 		public ReadOnlyArray<InputAction> actions { get { return new ReadOnlyArray<InputAction>(actionList.ToArray()); } }
 
-		public bool enabled { get { return actionList.Exists(a => a.enabled); } }
-
 		public InputActionMap(string name = null) { this.name = name; }
 
 		public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
@@ -141,8 +125,6 @@ namespace UnityEngine.InputSystem
 			return found;
 		}
 
-		public InputAction this[string actionNameOrId] { get { return FindAction(actionNameOrId, true); } }
-
 		public void Enable() { actionList.ForEach(a => a.Enable()); }
 
 		public void Disable() { actionList.ForEach(a => a.Disable()); }
@@ -151,8 +133,6 @@ namespace UnityEngine.InputSystem
 	public class InputActionAsset : Object
 	{
 		internal readonly List<InputActionMap> maps = new List<InputActionMap>();
-
-		public ReadOnlyArray<InputActionMap> actionMaps { get { return new ReadOnlyArray<InputActionMap>(maps.ToArray()); } }
 
 		public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false)
 		{
@@ -177,10 +157,6 @@ namespace UnityEngine.InputSystem
 		}
 
 		public InputAction this[string actionNameOrId] { get { return FindAction(actionNameOrId, true); } }
-
-		public void Enable() { maps.ForEach(m => m.Enable()); }
-
-		public void Disable() { maps.ForEach(m => m.Disable()); }
 	}
 
 	public class InputActionReference : Object

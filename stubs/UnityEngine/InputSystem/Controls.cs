@@ -43,7 +43,6 @@ namespace UnityEngine.InputSystem.Controls
 
 		public bool isPressed { get { return pressFrame == Time.frameCount || value >= 0.5f; } }
 		public bool wasPressedThisFrame { get { return pressFrame == Time.frameCount; } }
-		public bool wasReleasedThisFrame { get { return pressFrame + 1 == Time.frameCount; } }
 
 		public override float ReadValue() { return isPressed ? 1f : 0f; }
 	}

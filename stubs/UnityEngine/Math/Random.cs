@@ -6,19 +6,6 @@ namespace UnityEngine
 	public static class Random
 	{
 		static System.Random rng = new System.Random(0);
-		static int currentSeed;
-
-		public static void InitState(int seed)
-		{
-			currentSeed = seed;
-			rng = new System.Random(seed);
-		}
-
-		public static int seed
-		{
-			get { return currentSeed; }
-			set { InitState(value); }
-		}
 
 		// Uniform in [0, 1], both ends included.
 		public static float value { get { return (float)(rng.Next(0, 16777217) / 16777216.0); } }
@@ -48,28 +35,5 @@ namespace UnityEngine
 		}
 
 		public static Vector3 insideUnitSphere { get { return onUnitSphere * (float)Math.Cbrt(rng.NextDouble()); } }
-
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				double t = rng.NextDouble() * 2.0 * Math.PI;
-				double r = Math.Sqrt(rng.NextDouble());
-				return new Vector2((float)(r * Math.Cos(t)), (float)(r * Math.Sin(t)));
-			}
-		}
-
-		// Uniformly distributed rotation (Shoemake's method).
-		public static Quaternion rotation
-		{
-			get
-			{
-				double u1 = rng.NextDouble(), u2 = rng.NextDouble() * 2.0 * Math.PI, u3 = rng.NextDouble() * 2.0 * Math.PI;
-				double a = Math.Sqrt(1.0 - u1), b = Math.Sqrt(u1);
-				return new Quaternion((float)(a * Math.Sin(u2)), (float)(a * Math.Cos(u2)), (float)(b * Math.Sin(u3)), (float)(b * Math.Cos(u3)));
-			}
-		}
-
-		public static Quaternion rotationUniform { get { return rotation; } }
 	}
 }

@@ -51,7 +51,6 @@ namespace UnityEngine.Networking
 
 		// ms; a connect request that gets no accept within this time fails with Timeout
 		public uint DisconnectTimeout { get; set; } = 2000;
-		public ushort PacketSize { get; set; } = 1500;
 
 		public byte AddChannel(QosType value)
 		{

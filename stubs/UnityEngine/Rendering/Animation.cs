@@ -37,7 +37,6 @@ namespace UnityEngine
 		public AnimationClip clip { get; internal set; }
 		public bool enabled { get; set; }
 		public float weight { get; set; }
-		public float speed { get; set; } = 1f;
 		public float time { get; set; }
 		public WrapMode wrapMode { get; set; }
 

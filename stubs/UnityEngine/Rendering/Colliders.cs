@@ -13,11 +13,6 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
 
-		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
-
-		// the world axis-aligned box around the collider
-		public abstract Bounds bounds { get; }
-
 		// the nearest entry along the ray (unit direction) in (0, maxDistance]; a ray that starts inside finds nothing
 		internal abstract bool Cast(Ray ray, float maxDistance, out float distance, out Vector3 normal);
 
@@ -25,18 +20,6 @@ namespace UnityEngine
 		internal abstract Vector3 Closest(Vector3 point);
 
 		internal Matrix4x4 localToWorld { get { return transform.localToWorldMatrix; } }
-
-		// the bounds of a local box seen through a matrix
-		internal static Bounds WorldBounds(Matrix4x4 m, Vector3 center, Vector3 size)
-		{
-			Bounds b = new Bounds(m.MultiplyPoint3x4(center), Vector3.zero);
-			for (int i = 0; i < 8; i++)
-			{
-				Vector3 corner = new Vector3((i & 1) == 0 ? -0.5f : 0.5f, (i & 2) == 0 ? -0.5f : 0.5f, (i & 4) == 0 ? -0.5f : 0.5f);
-				b.Encapsulate(m.MultiplyPoint3x4(center + Vector3.Scale(corner, size)));
-			}
-			return b;
-		}
 
 		internal Mesh renderedMesh
 		{
@@ -65,8 +48,6 @@ namespace UnityEngine
 			get { return boxSize ?? (renderedMesh == null ? Vector3.one : renderedMesh.bounds.size); }
 			set { boxSize = value; }
 		}
-
-		public override Bounds bounds { get { return WorldBounds(localToWorld, center, size); } }
 
 		internal override bool Cast(Ray ray, float maxDistance, out float distance, out Vector3 normal)
 		{
@@ -167,8 +148,6 @@ namespace UnityEngine
 			}
 		}
 
-		public override Bounds bounds { get { return new Bounds(worldCenter, Vector3.one * (2f * worldRadius)); } }
-
 		internal override bool Cast(Ray ray, float maxDistance, out float distance, out Vector3 normal)
 		{
 			Vector3 c = worldCenter, oc = ray.origin - c;
@@ -226,7 +205,7 @@ namespace UnityEngine
 			return cachedWorld;
 		}
 
-		public override Bounds bounds
+		public Bounds bounds
 		{
 			get
 			{

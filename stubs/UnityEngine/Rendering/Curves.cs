@@ -1,5 +1,5 @@
-// Stand-in for Unity's Gradient (with its keys) and AnimationCurve (with Keyframe): both evaluate for real,
-// the gradient by linear blending of its keys, the curve by Hermite segments over the keys' tangents.
+// Stand-in for Unity's Gradient (with its keys) and AnimationCurve (with Keyframe): the gradient holds its keys, sorted
+// by time; the curve evaluates for real, by Hermite segments over the keys' tangents.
 using System;
 
 namespace UnityEngine
@@ -51,46 +51,11 @@ namespace UnityEngine
 			this.alphaKeys = alphaKeys;
 		}
 
-		public Color Evaluate(float time)
-		{
-			Color c = Color.white;
-			if (colors.Length > 0)
-			{
-				Segment(Array.ConvertAll(colors, k => k.time), time, out int i, out float f);
-				c = Color.Lerp(colors[i].color, colors[Math.Min(i + 1, colors.Length - 1)].color, f);
-			}
-			if (alphas.Length > 0)
-			{
-				Segment(Array.ConvertAll(alphas, k => k.time), time, out int i, out float f);
-				c.a = Mathf.Lerp(alphas[i].alpha, alphas[Math.Min(i + 1, alphas.Length - 1)].alpha, f);
-			}
-			return c;
-		}
-
 		static T[] Sorted<T>(T[] keys, Func<T, float> time)
 		{
 			T[] copy = (T[])keys.Clone();
 			Array.Sort(copy, (a, b) => time(a).CompareTo(time(b)));
 			return copy;
-		}
-
-		// the key before t and how far t lies towards the next one (clamped at both ends)
-		static void Segment(float[] times, float t, out int index, out float f)
-		{
-			index = 0;
-			f = 0f;
-			if (t <= times[0])
-				return;
-			for (int i = 1; i < times.Length; i++)
-			{
-				if (t > times[i])
-					continue;
-				index = i - 1;
-				float span = times[i] - times[i - 1];
-				f = span <= 0f ? 1f : (t - times[i - 1]) / span;
-				return;
-			}
-			index = times.Length - 1;
 		}
 	}
 

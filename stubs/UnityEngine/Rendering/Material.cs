@@ -72,9 +72,7 @@ namespace UnityEngine
 
 		public bool HasProperty(string name) { return properties.ContainsKey(Shader.PropertyToID(name)); }
 
-		public void SetFloat(string name, float value) { Set(Shader.PropertyToID(name), value); }
 		public void SetFloat(int nameID, float value) { Set(nameID, value); }
-		public float GetFloat(string name) { return Get<float>(Shader.PropertyToID(name)); }
 		public float GetFloat(int nameID) { return Get<float>(nameID); }
 		public void SetColor(string name, Color value) { Set(Shader.PropertyToID(name), value); }
 		public void SetColor(int nameID, Color value) { Set(nameID, value); }

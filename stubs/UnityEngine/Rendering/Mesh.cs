@@ -60,22 +60,6 @@ namespace UnityEngine
 
 		public int[] GetTriangles(int submesh) { return subMeshes[submesh]; }
 
-		public void SetTriangles(int[] triangles, int submesh)
-		{
-			List<int[]> list = new List<int[]>(subMeshes);
-			list[submesh] = (int[])triangles.Clone();
-			subMeshes = list;
-		}
-
-		public void Clear()
-		{
-			vertexArray = new Vector3[0];
-			subMeshes = new List<int[]> { new int[0] };
-			uv = new Vector2[0];
-			normals = new Vector3[0];
-			bounds = new Bounds();
-		}
-
 		public void RecalculateBounds()
 		{
 			if (vertexArray.Length == 0)

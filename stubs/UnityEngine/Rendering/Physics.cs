@@ -10,8 +10,6 @@ namespace UnityEngine
 		public Vector3 normal { get; internal set; }
 		public float distance { get; internal set; }
 		public Collider collider { get; internal set; }
-		public Transform transform { get { return collider == null ? null : collider.transform; } }
-		public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
 	}
 
 	public struct LayerMask
@@ -19,11 +17,6 @@ namespace UnityEngine
 		// Unity's built-in layers, and the project's "Mech" layer: the mech collider parts that the code puts on it by name
 		// (Mech.cs) are the ones it puts on layer 10 by number (UnitColliderManager.cs) and recognizes as 10 (Weapon.cs)
 		static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, null, null, "Mech" };
-
-		public int value { get; set; }
-
-		public static implicit operator int(LayerMask mask) { return mask.value; }
-		public static implicit operator LayerMask(int intVal) { return new LayerMask { value = intVal }; }
 
 		public static int NameToLayer(string layerName) { return System.Array.IndexOf(names, layerName); }
 	}

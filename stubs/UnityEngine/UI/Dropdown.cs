@@ -12,7 +12,6 @@ namespace UnityEngine.UI
 		public class OptionData
 		{
 			public string text { get; set; }
-			public Sprite image { get; set; }
 
 			public OptionData() { }
 			public OptionData(string text) { this.text = text; }
@@ -51,13 +50,6 @@ namespace UnityEngine.UI
 		public void AddOptions(List<OptionData> list)
 		{
 			options.AddRange(list);
-			RefreshShownValue();
-		}
-
-		public void AddOptions(List<string> list)
-		{
-			foreach (string s in list)
-				options.Add(new OptionData(s));
 			RefreshShownValue();
 		}
 

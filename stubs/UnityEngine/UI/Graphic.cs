@@ -11,8 +11,6 @@ namespace UnityEngine.UI
 		public bool raycastTarget { get; set; } = true;
 
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
-
-		public virtual Texture mainTexture { get { return null; } }
 	}
 
 	public abstract partial class MaskableGraphic : Graphic
@@ -31,14 +29,12 @@ namespace UnityEngine.UI
 		float fill = 1f;
 		public float fillAmount { get { return fill; } set { fill = Mathf.Clamp01(value); } }
 
-		public override Texture mainTexture { get { return sprite != null ? sprite.texture : null; } }
+		public Texture mainTexture { get { return sprite != null ? sprite.texture : null; } }
 	}
 
 	public partial class RawImage : MaskableGraphic
 	{
 		public Texture texture { get; set; }
-
-		public override Texture mainTexture { get { return texture; } }
 	}
 
 	public partial class Text : MaskableGraphic

@@ -12,7 +12,6 @@ namespace UnityEngine.UI
 		public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
 		public float elasticity { get; set; } = 0.1f;
 		public float scrollSensitivity { get; set; } = 1f;
-		public Vector2 velocity { get; set; }
 		public float verticalNormalizedPosition { get; set; }
 	}
 }

@@ -1,5 +1,4 @@
-// Stand-in for uGUI's Slider and Scrollbar: the value is kept within its bounds (whole numbers when asked) and a
-// change raises onValueChanged.
+// Stand-in for uGUI's Slider and Scrollbar: the value is kept within its bounds and a change raises onValueChanged.
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
@@ -7,17 +6,15 @@ namespace UnityEngine.UI
 	public partial class Slider : Selectable
 	{
 		float low, high = 1f, current;
-		bool whole;
 
 		public UnityEvent<float> onValueChanged { get; set; } = new UnityEvent<float>();
 
 		public float minValue { get { return low; } set { low = value; Set(current, true); } }
 		public float maxValue { get { return high; } set { high = value; Set(current, true); } }
-		public bool wholeNumbers { get { return whole; } set { whole = value; Set(current, true); } }
 
 		public float value
 		{
-			get { return whole ? Mathf.Round(current) : current; }
+			get { return current; }
 			set { Set(value, true); }
 		}
 
@@ -26,8 +23,6 @@ namespace UnityEngine.UI
 		void Set(float input, bool notify)
 		{
 			float v = Mathf.Clamp(input, low, high);
-			if (whole)
-				v = Mathf.Round(v);
 			if (v == current)
 				return;
 			current = v;
