@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
-using System.Reflection;
 
 //The item catalogue (blueprints.tsv, beside the game): one CriticalBlueprint a row, its weapons defined by the "weapons" entry of reader.zbd.
 public class Vault {
@@ -20,11 +18,8 @@ public class Vault {
             ballistics[b.codename] = b;
         }
 
-        string[] lines = tsv.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-        string[] header = lines[0].TrimEnd('\r').Split('\t');
-
-        for (int i = 1; i < lines.Length; i++) {
-            string[] cells = lines[i].TrimEnd('\r').Split('\t');
+        string[] header;
+        foreach (string[] cells in TsvTable.Rows(tsv, out header)) {
             CriticalBlueprint bp = new CriticalBlueprint();
 
             for (int c = 0; c < header.Length && c < cells.Length; c++) {
@@ -35,15 +30,7 @@ public class Vault {
                     bp.weaponDfn = ballistics[cells[c]];
                     continue;
                 }
-                FieldInfo f = typeof(CriticalBlueprint).GetField(header[c]);
-                PropertyInfo p = typeof(CriticalBlueprint).GetProperty(header[c]);
-                Type t = f != null ? f.FieldType : p.PropertyType;
-                object v = t.IsEnum ? Enum.Parse(t, cells[c]) : Convert.ChangeType(cells[c], t, CultureInfo.InvariantCulture);
-                if (f != null) {
-                    f.SetValue(bp, v);
-                } else {
-                    p.SetValue(bp, v);
-                }
+                TsvTable.Set(bp, header[c], cells[c]);
             }
 
             if (bp.displayName == null) {

@@ -168,38 +168,30 @@ public partial class Mech : MonoBehaviour
         }
     }
 
-    public NetBenchPacket Network_TriggerPacket(NetWrapper.DataType dType, int destiny = -2)
+    // A game sub-packet about this mech: [dType][myNetSubID][data], from this client to destiny (-2: every client)
+    NetBenchPacket Network_Packet(NetWrapper.DataType dType, byte[] data, int destiny)
     {
         var req = new NBPCustomData();
         req.dType = dType;
         req.subID = myNetSubID;
+        req.data = data;
 
         return new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
+    }
+    public NetBenchPacket Network_TriggerPacket(NetWrapper.DataType dType, int destiny = -2)
+    {
+        return Network_Packet(dType, null, destiny);
     }
     public NetBenchPacket Network_IntPacket(NetWrapper.DataType dType, int value, int destiny = -2)
     {
-        var req = new NBPCustomData();
-        req.dType = dType;
-        req.subID = myNetSubID;
-        req.data = BitConverter.GetBytes(value);
-
-        return new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
+        return Network_Packet(dType, BitConverter.GetBytes(value), destiny);
     }
     public NetBenchPacket Network_FloatPacket(NetWrapper.DataType dType, float value, int destiny = -2)
     {
-        var req = new NBPCustomData();
-        req.dType = dType;
-        req.subID = myNetSubID;
-        req.data = BitConverter.GetBytes(value);
-
-        return new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
+        return Network_Packet(dType, BitConverter.GetBytes(value), destiny);
     }
     public void Network_InflictedHeatSend(float inflictedHeat, int destiny = -2)
     {
-        var req = new NBPCustomData();
-        req.dType = NetWrapper.DataType.InfHeatData;
-        req.subID = myNetSubID;
-
         MemoryStream str = new MemoryStream();
 
         using (BinaryWriter b = new BinaryWriter(str))
@@ -214,10 +206,7 @@ public partial class Mech : MonoBehaviour
             b.Write(inflictedHeat);
         }
 
-        req.data = str.ToArray();
-
-        var pk = new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
-        netBench.SendReliableFile(pk);
+        netBench.SendReliableFile(Network_Packet(NetWrapper.DataType.InfHeatData, str.ToArray(), destiny));
     }
 
     // State bundle entries, in the order they are written, with how many floats each carries
@@ -274,12 +263,7 @@ public partial class Mech : MonoBehaviour
             return null;
         }
 
-        var req = new NBPCustomData();
-        req.dType = NetWrapper.DataType.Vectors;
-        req.subID = myNetSubID;
-        req.data = str.ToArray();
-
-        return new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
+        return Network_Packet(NetWrapper.DataType.Vectors, str.ToArray(), destiny);
     }
 
     /// <summary>
@@ -491,10 +475,6 @@ public partial class Mech : MonoBehaviour
     }
     public NetBenchPacket Network_VariantHeader(int destiny = -2)
     {
-        var req = new NBPCustomData();
-        req.dType = NetWrapper.DataType.VariantData;
-        req.subID = myNetSubID;
-
         MemoryStream str = new MemoryStream();
 
         using (BinaryWriter b = new BinaryWriter(str))
@@ -503,19 +483,13 @@ public partial class Mech : MonoBehaviour
             b.Write((int)variant.chassis);
         }
 
-        req.data = str.ToArray();
-
-        return new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
+        return Network_Packet(NetWrapper.DataType.VariantData, str.ToArray(), destiny);
     }
     public void Network_SendVariantCriticals(int destiny = -2)
     {
         // In the variant's order, so that both sides number the criticals alike (CriticalHitInfo)
         foreach (Critical c in variant.criticals)
         {
-            var req = new NBPCustomData();
-            req.dType = NetWrapper.DataType.VariantData;
-            req.subID = myNetSubID;
-
             MemoryStream str = new MemoryStream();
 
             using (BinaryWriter b = new BinaryWriter(str))
@@ -532,10 +506,7 @@ public partial class Mech : MonoBehaviour
                 b.Write(c.customFloat2);
             }
 
-            req.data = str.ToArray();
-
-            var pk = new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
-            netBench.SendReliableFile(pk);
+            netBench.SendReliableFile(Network_Packet(NetWrapper.DataType.VariantData, str.ToArray(), destiny));
         }
     }
 
@@ -544,10 +515,6 @@ public partial class Mech : MonoBehaviour
 
     public void Network_VariantArmor(int destiny = -2)
     {
-        var req = new NBPCustomData();
-        req.dType = NetWrapper.DataType.VariantArmor;
-        req.subID = myNetSubID;
-
         MemoryStream str = new MemoryStream();
 
         using (BinaryWriter b = new BinaryWriter(str))
@@ -559,17 +526,10 @@ public partial class Mech : MonoBehaviour
             }
         }
 
-        req.data = str.ToArray();
-
-        var pk = new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
-        netBench.SendReliableFile(pk);
+        netBench.SendReliableFile(Network_Packet(NetWrapper.DataType.VariantArmor, str.ToArray(), destiny));
     }
     public void Network_VariantDamage(int destiny = -2)
     {
-        var req = new NBPCustomData();
-        req.dType = NetWrapper.DataType.VariantDamage;
-        req.subID = myNetSubID;
-
         MemoryStream str = new MemoryStream();
 
         using (BinaryWriter b = new BinaryWriter(str))
@@ -581,17 +541,10 @@ public partial class Mech : MonoBehaviour
             }
         }
 
-        req.data = str.ToArray();
-
-        var pk = new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
-        netBench.SendReliableFile(pk);
+        netBench.SendReliableFile(Network_Packet(NetWrapper.DataType.VariantDamage, str.ToArray(), destiny));
     }
     public void Network_VariantInternalDamage(int destiny = -2)
     {
-        var req = new NBPCustomData();
-        req.dType = NetWrapper.DataType.VariantInternalDamage;
-        req.subID = myNetSubID;
-
         MemoryStream str = new MemoryStream();
 
         using (BinaryWriter b = new BinaryWriter(str))
@@ -606,10 +559,7 @@ public partial class Mech : MonoBehaviour
             b.Write(variant.GetInternals_Damage(Critical.MechPart.LegR));
         }
 
-        req.data = str.ToArray();
-
-        var pk = new NetBenchPacket { data1 = req.sequenced, from = world.netBenchWrapper.netBench.myClientID, to = destiny };
-        netBench.SendReliableFile(pk);
+        netBench.SendReliableFile(Network_Packet(NetWrapper.DataType.VariantInternalDamage, str.ToArray(), destiny));
     }
 
     // Movement needs of this mech as the network knows them: set here and sent on change, or received for a remote mech
@@ -617,6 +567,13 @@ public partial class Mech : MonoBehaviour
     bool _net_bwdNeed;
     bool _net_jumping;
     public bool net_jumpNeed;
+    void NeedChange(bool was, bool now, NetWrapper.DataType need, NetWrapper.DataType unNeed)
+    {
+        if (now != was && networkedLocalPlayer)
+        {
+            netBench.SendReliableFile(Network_TriggerPacket(now ? need : unNeed));
+        }
+    }
     public bool net_fwdNeed
     {
         get
@@ -626,11 +583,7 @@ public partial class Mech : MonoBehaviour
 
         set
         {
-            if (value != _net_fwdNeed && networkedLocalPlayer)
-            {
-                netBench.SendReliableFile(Network_TriggerPacket(value ? NetWrapper.DataType.ForwardNeed : NetWrapper.DataType.ForwardUnNeed));
-            }
-
+            NeedChange(_net_fwdNeed, value, NetWrapper.DataType.ForwardNeed, NetWrapper.DataType.ForwardUnNeed);
             _net_fwdNeed = value;
         }
     }
@@ -643,11 +596,7 @@ public partial class Mech : MonoBehaviour
 
         set
         {
-            if (value != _net_bwdNeed && networkedLocalPlayer)
-            {
-                netBench.SendReliableFile(Network_TriggerPacket(value ? NetWrapper.DataType.BackwardNeed : NetWrapper.DataType.BackwardUnNeed));
-            }
-
+            NeedChange(_net_bwdNeed, value, NetWrapper.DataType.BackwardNeed, NetWrapper.DataType.BackwardUnNeed);
             _net_bwdNeed = value;
         }
     }
@@ -660,11 +609,7 @@ public partial class Mech : MonoBehaviour
 
         set
         {
-            if (value != _net_jumping && networkedLocalPlayer)
-            {
-                netBench.SendReliableFile(Network_TriggerPacket(value ? NetWrapper.DataType.JumpNeed : NetWrapper.DataType.JumpUnNeed));
-            }
-
+            NeedChange(_net_jumping, value, NetWrapper.DataType.JumpNeed, NetWrapper.DataType.JumpUnNeed);
             _net_jumping = value;
         }
     }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
-using System.Reflection;
 
 //The engine table (engines.tsv, beside the game): engine and gyro weights in tons for each engine rating, per engine and gyro family.
 public class EnginesReader
@@ -24,20 +22,16 @@ public class EnginesReader
 
     public EnginesReader(string tsv)                                             //First line names the columns, as the Row fields.
     {
-        string[] lines = tsv.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-        string[] header = lines[0].TrimEnd('\r').Split('\t');
-
-        for (int i = 1; i < lines.Length; i++)
+        string[] header;
+        foreach (string[] cells in TsvTable.Rows(tsv, out header))
         {
-            string[] cells = lines[i].TrimEnd('\r').Split('\t');
             Row row = new Row();
 
             for (int c = 0; c < header.Length && c < cells.Length; c++)
             {
-                FieldInfo f = typeof(Row).GetField(header[c]);
-                if (f != null)
+                if (typeof(Row).GetField(header[c]) != null)
                 {
-                    f.SetValue(row, Convert.ChangeType(cells[c], f.FieldType, CultureInfo.InvariantCulture));
+                    TsvTable.Set(row, header[c], cells[c]);
                 }
             }
 
