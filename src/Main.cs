@@ -4,6 +4,7 @@ using System.IO;
 using System.Text.Json;
 using Mech3DotNet;
 using Mech3DotNet.Types.Gamez;
+using Mech3DotNet.Types.Gamez.Mesh.Mw;
 using Mech3DotNet.Types.Motion;
 using Mech3DotNet.Types.Nodes.Mw;
 using Mech3DotNet.Zbd;
@@ -601,10 +602,12 @@ public class Main : MonoBehaviour
 
     #region Mech models
 
-    // mechlib.zbd: the models of the 'Mechs and their cockpits, with the materials they share. The stand-in's archive is
-    // one JSON object: "materials" as in gamez.zbd, and each model's file name ("mech_<chassis>.flt") to its nodes as in
-    // gamez.zbd (name, flags, parent: the index of the parent node, -1 for the model's root).
+    // mechlib.zbd: the models of the 'Mechs and their cockpits, with the materials and meshes they share. The stand-in's
+    // archive is one JSON object: "materials" and "meshes" as in gamez.zbd, and each model's file name ("mech_<chassis>.flt")
+    // to its nodes as in gamez.zbd (name, flags, parent: the index of the parent node, -1 for the model's root; translation,
+    // rotation, mesh).
     List<Mech3DotNet.Types.Gamez.Materials.Material> _mechlibMaterials;
+    static List<MeshMw> _mechlibMeshes;
     Dictionary<string, List<NodeMw>> _mechlibModels;
 
     public ZMaterial[] mechMaterials;
@@ -622,6 +625,10 @@ public class Main : MonoBehaviour
                     if (entry.Name == "materials")
                     {
                         _mechlibMaterials = entry.Value.Deserialize<List<Mech3DotNet.Types.Gamez.Materials.Material>>(options);
+                    }
+                    else if (entry.Name == "meshes")
+                    {
+                        _mechlibMeshes = entry.Value.Deserialize<List<MeshMw>>(options);
                     }
                     else
                     {
@@ -649,8 +656,8 @@ public class Main : MonoBehaviour
         return _mechlibModels[file.ToLowerInvariant()];
     }
 
-    // The model as objects under a holder: its root is the holder's first child, each node under its parent; a node with
-    // a mesh has a MeshFilter and MeshRenderer. The stand-in's meshes hold no polygons, so they use none of the materials.
+    // The model as objects under a holder: its root is the holder's first child, each node under its parent at its place;
+    // a node with a mesh of mechlib.zbd has a MeshFilter and a MeshRenderer with the materials of its polygons.
     public static GameObject LoadIndObject3D(List<NodeMw> nodes, ZMaterial[] materials)
     {
         var holder = new GameObject("Object3D");
@@ -663,13 +670,68 @@ public class Main : MonoBehaviour
         {
             NodeMw node = nodes[i];
             made[i].SetParent(node.parent >= 0 ? made[node.parent] : holder.transform, false);
-            if (node.flags != null && node.flags.hasMesh)
+            made[i].localPosition = ToUnityPosition(node.translation);
+            made[i].localRotation = ToUnityRotation(node.rotation);
+            if (node.mesh >= 0)
             {
-                made[i].gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh() { name = node.name };
-                made[i].gameObject.AddComponent<MeshRenderer>();
+                Material[] used;
+                made[i].gameObject.AddComponent<MeshFilter>().sharedMesh = MeshFromDotNet(_mechlibMeshes[node.mesh], materials, out used);
+                made[i].gameObject.AddComponent<MeshRenderer>().sharedMaterials = used;
             }
         }
         return holder;
+    }
+
+    // A place of the data in Unity's space, mirrored on X where the data is (mirrorData).
+    public static Vector3 ToUnityPosition(Mech3DotNet.Types.Vec3 v)
+    {
+        return new Vector3(mirrorData ? -v.x : v.x, v.y, v.z);
+    }
+
+    // A turn of the data (Euler angles in radians) in Unity's space; the mirror on X reverses the turns about Y and Z.
+    public static Quaternion ToUnityRotation(Mech3DotNet.Types.Vec3 r)
+    {
+        float s = mirrorData ? -1f : 1f;
+        return Quaternion.Euler(r.x * Mathf.Rad2Deg, s * r.y * Mathf.Rad2Deg, s * r.z * Mathf.Rad2Deg);
+    }
+
+    // A mesh of the data: a submesh for each material its polygons use, each polygon a fan of triangles (wound the other way
+    // where the mirror turns the faces inside out); used gives the materials of the submeshes in order.
+    public static Mesh MeshFromDotNet(MeshMw source, ZMaterial[] materials, out Material[] used)
+    {
+        var mesh = new Mesh();
+        var vertices = new Vector3[source.vertices.Count];
+        for (int i = 0; i < vertices.Length; i++)
+        {
+            vertices[i] = ToUnityPosition(source.vertices[i]);
+        }
+        mesh.vertices = vertices;
+        var byMaterial = new SortedDictionary<int, List<int>>();
+        foreach (PolygonMw polygon in source.polygons)
+        {
+            List<int> tris;
+            if (!byMaterial.TryGetValue(polygon.materialIndex, out tris))
+            {
+                byMaterial[polygon.materialIndex] = tris = new List<int>();
+            }
+            List<int> v = polygon.vertexIndices;
+            for (int i = 1; i + 1 < v.Count; i++)
+            {
+                tris.Add(v[0]);
+                tris.Add(mirrorData ? v[i + 1] : v[i]);
+                tris.Add(mirrorData ? v[i] : v[i + 1]);
+            }
+        }
+        mesh.subMeshCount = byMaterial.Count;
+        used = new Material[byMaterial.Count];
+        int sub = 0;
+        foreach (KeyValuePair<int, List<int>> kvp in byMaterial)
+        {
+            mesh.SetTriangles(kvp.Value.ToArray(), sub);
+            used[sub++] = kvp.Key < materials.Length ? materials[kvp.Key].finalMaterial : dummyMaterial;
+        }
+        mesh.RecalculateNormals();
+        return mesh;
     }
 
     // A legacy clip with one curve per animated property of each part found under root, the frames spread over the loop time.

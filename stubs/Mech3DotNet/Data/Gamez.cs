@@ -1,5 +1,6 @@
 // Stand-in for Mech3DotNet's gamez.zbd data (Mech3DotNet.Types.Gamez): the materials, meshes and nodes of a world, read from a JSON archive.
 using System.Collections.Generic;
+using Mech3DotNet.Types;
 using Mech3DotNet.Types.Gamez.Materials;
 using Mech3DotNet.Types.Gamez.Mesh.Mw;
 using Mech3DotNet.Types.Gamez.Mesh.Ng;
@@ -21,7 +22,18 @@ namespace Mech3DotNet.Types.Gamez.Materials
 
 namespace Mech3DotNet.Types.Gamez.Mesh.Mw
 {
-	public sealed class MeshMw { }
+	// A mesh: its vertices and its polygons, each a fan of vertex indices with the index of its material.
+	public sealed class MeshMw
+	{
+		public List<Vec3> vertices = new List<Vec3>();
+		public List<PolygonMw> polygons = new List<PolygonMw>();
+	}
+
+	public sealed class PolygonMw
+	{
+		public List<int> vertexIndices = new List<int>();
+		public int materialIndex;
+	}
 }
 
 namespace Mech3DotNet.Types.Gamez.Mesh.Ng

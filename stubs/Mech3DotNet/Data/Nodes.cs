@@ -23,12 +23,16 @@ namespace Mech3DotNet.Types.Nodes
 		public Vec3 b;
 	}
 
-	// What the nodes of the three games share here: the name, flags, parent and boxes that the project's ZEmpty mirrors.
+	// What the nodes of the three games share here: the name, flags, parent and boxes that the project's ZEmpty mirrors;
+	// the place and turn (Euler angles in radians) under the parent, and the index of the node's mesh, -1 for none.
 	public abstract class NodeBase
 	{
 		public string name;
 		public NodeFlags flags;
 		public int parent = -1;
+		public Vec3 translation;
+		public Vec3 rotation;
+		public int mesh = -1;
 		public BoundingBox unk116;
 		public BoundingBox unk140;
 		public BoundingBox unk164;

@@ -60,6 +60,8 @@ namespace UnityEngine
 
 		public int[] GetTriangles(int submesh) { return subMeshes[submesh]; }
 
+		public void SetTriangles(int[] triangles, int submesh) { subMeshes[submesh] = (int[])triangles.Clone(); }
+
 		public void RecalculateBounds()
 		{
 			if (vertexArray.Length == 0)
