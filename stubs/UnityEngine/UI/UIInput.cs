@@ -57,11 +57,13 @@ namespace UnityEngine.UI
 
 		// an element's rect lies at least in part on the screen: the screen-sized area around the root Canvas's origin,
 		// in the Canvas's units, as an overlay Canvas covers the screen. A page moved off screen is neither shown nor clicked.
-		// There is no layout pass: an element that a layout group places lies where its group lies
+		// There is no layout pass: an element that a layout group places, or that lies in one so placed, lies where the
+		// outermost such group lies
 		static bool OnScreen(Transform t, Transform canvasRoot)
 		{
-			while (t != canvasRoot && t.parent != null && t.parent.GetComponent<LayoutGroup>() != null)
-				t = t.parent;
+			for (Transform p = t; p != canvasRoot && p.parent != null; p = p.parent)
+				if (p.parent.GetComponent<LayoutGroup>() != null)
+					t = p.parent;
 			if (!(t is RectTransform rt) || t == canvasRoot)
 				return true;
 			Rect r = rt.rect;
@@ -72,13 +74,14 @@ namespace UnityEngine.UI
 			return Mathf.Max(a.x, b.x) > -w && Mathf.Min(a.x, b.x) < w && Mathf.Max(a.y, b.y) > -h && Mathf.Min(a.y, b.y) < h;
 		}
 
-		// the text on a control (its first child Text with words), or the label just before it, or its name
+		// the text on a control (its first child Text with words, shown or not: a hover label names its icon), or the label
+		// just before it, or its picture, or its name
 		static List<string> Labels(Component c)
 		{
 			List<string> labels = new List<string>();
 			if (c is Button || c is Toggle)
 			{
-				foreach (Text t in c.GetComponentsInChildren<Text>())
+				foreach (Text t in c.GetComponentsInChildren<Text>(true))
 					if (t.text.Trim() != "")
 					{
 						labels.Add(t.text.Trim());
@@ -93,6 +96,9 @@ namespace UnityEngine.UI
 				if (before != null)
 					labels.Add(before.text.Trim());
 			}
+			// an untitled button is also found by its picture (lab_toggler_green)
+			if (c is Button && labels.Count == 0 && ((Selectable)c).image is Image i && i.sprite != null && i.sprite.name != "")
+				labels.Add(i.sprite.name);
 			labels.Add(c.gameObject.name);
 			// an untitled toggle is also found by the label before it
 			if (c is Toggle && labels.Count == 1 && LabelBefore(c.transform) is Text title)
