@@ -14,7 +14,7 @@ namespace UnityEngine.UI
 		// the InputField being edited, or the Slider that a click chose for a typed value
 		internal static Selectable focus;
 
-		// the active elements on screen under active Canvases, in hierarchy order (a control hides what lies inside it)
+		// the active elements on screen under active Canvases, in hierarchy order (a control hides the texts inside it)
 		static List<Component> Elements()
 		{
 			List<Component> list = new List<Component>();
@@ -27,7 +27,7 @@ namespace UnityEngine.UI
 			return list;
 		}
 
-		static void Walk(Transform t, Transform canvasRoot, List<Component> list)
+		static void Walk(Transform t, Transform canvasRoot, List<Component> list, bool inControl = false)
 		{
 			GameObject go = t.gameObject;
 			if (!go.activeInHierarchy)
@@ -44,15 +44,19 @@ namespace UnityEngine.UI
 					if (c is Button || c is Toggle || c is InputField || c is Dropdown || c is Slider)
 					{
 						list.Add(c);
+						// the texts inside a control are its own; a button may hold other controls (a row's toggles)
+						if (c is Button)
+							foreach (Transform child in t.children.ToArray())
+								Walk(child, canvasRoot, list, true);
 						return;
 					}
 				}
 				Text text = go.GetComponent<Text>();
-				if (text != null && text.enabled)
+				if (text != null && text.enabled && !inControl)
 					list.Add(text);
 			}
 			foreach (Transform child in t.children.ToArray())
-				Walk(child, canvasRoot, list);
+				Walk(child, canvasRoot, list, inControl);
 		}
 
 		// an element's rect lies at least in part on the screen: the screen-sized area around the root Canvas's origin,
