@@ -21,6 +21,32 @@ static class World
 		return dir;
 	}
 
+	static string Repo()
+	{
+		string dir = AppContext.BaseDirectory;
+		while (!File.Exists(Path.Combine(dir, "UnMech3.sln")))
+			dir = Path.GetDirectoryName(dir);
+		return dir;
+	}
+
+	// the game as its start joins it: a new world with its settings pointing at the stand-in installation (stubs/mech3),
+	// or the same folder again (a second start), the Main object built as the scene holds it, and the splash run
+	public static string Game(string dir = null)
+	{
+		bool again = dir != null;
+		dir = New(dir);
+		Directory.CreateDirectory(dir);
+		if (!again)
+			File.WriteAllText(Path.Combine(dir, "settings.json"), "{\"mech3GameLocation\": \"" + Path.Combine(Repo(), "stubs", "mech3") + "\"}");
+		EngineLoop.Boot(typeof(Main).Assembly);
+		EngineLoop.sceneBuilder = scene => new GameObject("Main").AddComponent<Main>();
+		UnityEngine.SceneManagement.SceneManager.LoadScene("game");
+		Frames(100);
+		return dir;
+	}
+
+	public static bool Shows(string line) { return EngineLoop.Screen().Contains(line); }
+
 	public static void Frames(int n)
 	{
 		for (int i = 0; i < n; i++)

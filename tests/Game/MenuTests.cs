@@ -2,84 +2,58 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The game as its start joins it: the Main object builds the scene on the stand-in installation (stubs/mech3), the
 // menu is driven through the engine stand-in's input, and what it shows is read from the screen print.
 public class MenuTests
 {
-	static string Repo()
-	{
-		string dir = System.AppContext.BaseDirectory;
-		while (!File.Exists(Path.Combine(dir, "UnMech3.sln")))
-			dir = Path.GetDirectoryName(dir);
-		return dir;
-	}
-
-	// a new world with its settings pointing at the stand-in installation, or the same folder again (a second start)
-	static string Start(string dir = null)
-	{
-		bool again = dir != null;
-		dir = World.New(dir);
-		Directory.CreateDirectory(dir);
-		if (!again)
-			File.WriteAllText(Path.Combine(dir, "settings.json"), "{\"mech3GameLocation\": \"" + Path.Combine(Repo(), "stubs", "mech3") + "\"}");
-		EngineLoop.Boot(typeof(Main).Assembly);
-		EngineLoop.sceneBuilder = scene => new GameObject("Main").AddComponent<Main>();
-		SceneManager.LoadScene("game");
-		World.Frames(100);
-		return dir;
-	}
-
-	static bool Shows(string line) { return EngineLoop.Screen().Contains(line); }
-
 	[Fact]
 	public void StartShowsTheMainMenu()
 	{
-		Start();
+		World.Game();
 		Assert.True(Main.reader.network && Main.reader.netBenchWrapper && !Main.reader.network.allowHosting);
 		foreach (string button in new[] { "[M E C H L A B]", "[I N S T A N T   A C T I O N]", "[M U L T I P L A Y E R]", "[O P T I O N S]", "[Q U I T]" })
-			Assert.True(Shows(button), button);
+			Assert.True(World.Shows(button), button);
 	}
 
 	[Fact]
 	public void MultiplayerPageKeepsTheNameAndGoesBack()
 	{
-		Start();
+		World.Game();
 		World.Click("MULTIPLAYER");
 		World.Frames(30);
-		Assert.True(Shows("{Sinclair}") && Shows("{127.0.0.1}") && Shows("{2400}"));
+		Assert.True(World.Shows("{Sinclair}") && World.Shows("{127.0.0.1}") && World.Shows("{2400}"));
 		World.Click("Player name:");
 		World.Type("Kerensky");
 		Assert.Equal("Kerensky", Main.reader.quickSettings.playerName);
 		World.Click("BACK");
 		World.Frames(30);
-		Assert.True(Shows("[M U L T I P L A Y E R]"));
-		Assert.False(Shows("[CONNECT]"));
+		Assert.True(World.Shows("[M U L T I P L A Y E R]"));
+		Assert.False(World.Shows("[CONNECT]"));
 	}
 
 	[Fact]
 	public void InstantActionNeedsAMechFromTheMechlab()
 	{
-		Start();
+		World.Game();
 		World.Click("INSTANT ACTION");
 		World.Frames(30);
 		World.Click("c2");
-		Assert.True(Shows("<readerc2m1 v>"));
+		Assert.True(World.Shows("<readerc2m1 v>"));
 		World.Click("LAUNCH");
 		World.Frames(5);
-		Assert.True(Shows("[A 'Mech must be selected on the Mechlab.]"));
+		Assert.True(World.Shows("[A 'Mech must be selected on the Mechlab.]"));
 		World.Click("A 'Mech must be selected on the Mechlab.");
 		World.Click("BACK");
 		World.Frames(30);
-		Assert.False(Shows("[LAUNCH]"));
+		Assert.False(World.Shows("[LAUNCH]"));
 	}
 
 	[Fact]
 	public void OptionsAreSavedAndShownAtTheNextStart()
 	{
-		string dir = Start();
+		string dir = World.Game();
 		World.Click("OPTIONS");
 		World.Frames(30);
 		World.Click("audio");
@@ -94,7 +68,7 @@ public class MenuTests
 		World.Frames(30);
 		Assert.Contains("<Keyboard>/k", File.ReadAllText(Path.Combine(dir, "keymaps.json")));
 
-		Start(dir);
+		World.Game(dir);
 		Assert.Equal(0.5f, Main.reader.quickSettings.soundVolume);
 		Assert.True(Main.reader.quickSettings.torsoAutoReturn);
 		Assert.Equal("<Keyboard>/k", Main.reader.inputs.actions["Radar zoom"].bindings[0].effectivePath);
@@ -103,7 +77,7 @@ public class MenuTests
 	[Fact]
 	public void ConsoleAnswersItsCommandsAndEndsTheProgram()
 	{
-		Start();
+		World.Game();
 		EngineLoop.PressKey(Key.F12);
 		World.Frames(5);
 		World.Type("coord");
@@ -120,7 +94,7 @@ public class MenuTests
 	[Fact]
 	public void QuitEndsTheProgram()
 	{
-		Start();
+		World.Game();
 		World.Click("QUIT");
 		World.Frames(3);
 		Assert.True(EngineLoop.quitRequested);
@@ -129,7 +103,7 @@ public class MenuTests
 	[Fact]
 	public void AnUnknownFontNameGivesTheFirstFont()
 	{
-		Start();
+		World.Game();
 		MainUI.ZFont known = MainUI.ZFont.GetByName(MainUI.mainUI.fonts, "main_red");
 		Assert.Same(MainUI.mainUI.fonts["main_red"], known);
 		Assert.Same(MainUI.mainUI.fonts.Values.First(), MainUI.ZFont.GetByName(MainUI.mainUI.fonts, "no such font"));
