@@ -2017,6 +2017,7 @@ public class Critical
                         }
                         break;
 
+                    case CriticalBlueprint.PlacementType.SemiFixed:
                     case CriticalBlueprint.PlacementType.Fixed:
                         {
                             //size restricted, multi, Critical off parts or engine stuffs
