@@ -150,7 +150,7 @@ public partial class MainUI : MonoBehaviour
                 }
                 string thisFile = path + "/" + "Empty" + ".json";
                 tv.name = "Empty";
-                variants.Add(thisFile, tv);
+                variants.Add(tv.name, tv);
             }
             if(variants.Count > 0)
             {

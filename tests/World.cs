@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -38,6 +39,9 @@ static class World
 		Directory.CreateDirectory(dir);
 		if (!again)
 			File.WriteAllText(Path.Combine(dir, "settings.json"), "{\"mech3GameLocation\": \"" + Path.Combine(Repo(), "stubs", "mech3") + "\"}");
+		// what a new process starts without: the game's own statics
+		Main.lastMechlabVariant = null;
+		typeof(Main).GetField("_variantSelection", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
 		EngineLoop.Boot(typeof(Main).Assembly);
 		EngineLoop.sceneBuilder = scene => new GameObject("Main").AddComponent<Main>();
 		UnityEngine.SceneManagement.SceneManager.LoadScene("game");

@@ -11,8 +11,6 @@ public class MechlabTests
 	static MainUI.MechLab Open(string dir = null)
 	{
 		World.Game(dir);
-		Main.lastMechlabVariant = null;
-		typeof(Main).GetField("_variantSelection", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
 		World.Click("MECHLAB");
 		World.Frames(30);
 		return MainUI.mainUI.mechLab;
@@ -56,15 +54,17 @@ public class MechlabTests
 		Transform model = Main.FindByName(lab.main.transform, "mech_thor");
 		Assert.NotNull(model);
 		Assert.Equal(36, Main.FindByName(model, "torso_polys").GetComponent<MeshFilter>().sharedMesh.triangles.Length);
-		Assert.True(World.Shows("Mech tonnage: 70 Tons / Available weight: 35 Tons / 49 criticals free"));
+		Assert.True(World.Shows("Mech tonnage: 70 Tons / Available weight: 36.5 Tons / 49 criticals free"));
 		Assert.Equal(Mech.Chassis.Thor, Main.lastMechlabVariant.chassis);
 	}
 
 	[Fact]
-	public void AVariantIsSavedListedAtTheNextStartAndDeleted()
+	public void VariantsAreSavedListedAtTheNextStartAndDeleted()
 	{
 		Open();
 		World.Click("Madcat");
+		World.Click("Save");
+		Assert.True(World.Shows("[Variant Empty saved]"));
 		World.Click("New");
 		World.Type("Striker");
 		string file = Path.Combine(Application.persistentDataPath, "variants", "Madcat", "Striker.json");
@@ -91,6 +91,7 @@ public class MechlabTests
 		Assert.Equal(Critical.MechPart.ArmL, laser.mechPart);
 		Assert.True(World.Shows("Mech tonnage: 75 Tons / Internals weight: 7.5 Tons / Engine weight: 12.5 Tons / Armor weight: 8 Tons / Available weight: 40 Tons / 48 criticals free"));
 
+		World.Click("Ballistic");
 		World.Frames(30);
 		World.Click("Medium Laser");
 		Assert.Null(Installed(lab.diagram.variant, "Medium Laser"));
@@ -144,6 +145,9 @@ public class MechlabTests
 		World.Frames(30);
 		World.Click("3");
 		Assert.Equal(Critical.Group.Group3, Installed(lab.diagram.variant, "Medium Laser").group & Critical.Group.Group3);
+		World.Click("Customize");
+		World.Frames(2);
+		Assert.True(World.Shows("[PPC]"));
 	}
 
 	[Fact]

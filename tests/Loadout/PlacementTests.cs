@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The mechlab's placement rules as the game holds them: the game started on the stand-in installation (Main.reader,
@@ -9,27 +8,6 @@ using Xunit;
 // mechlab builds it, and items installed and removed through Critical.Add and Critical.owner as the mechlab does.
 public class PlacementTests
 {
-	static string Repo()
-	{
-		string dir = System.AppContext.BaseDirectory;
-		while (!File.Exists(Path.Combine(dir, "UnMech3.sln")))
-			dir = Path.GetDirectoryName(dir);
-		return dir;
-	}
-
-	// the game started as MenuTests.Start does; gives the persistent data folder
-	static string Start()
-	{
-		string dir = World.New();
-		Directory.CreateDirectory(dir);
-		File.WriteAllText(Path.Combine(dir, "settings.json"), "{\"mech3GameLocation\": \"" + Path.Combine(Repo(), "stubs", "mech3") + "\"}");
-		EngineLoop.Boot(typeof(Main).Assembly);
-		EngineLoop.sceneBuilder = scene => new GameObject("Main").AddComponent<Main>();
-		SceneManager.LoadScene("game");
-		World.Frames(100);
-		return dir;
-	}
-
 	static CriticalBlueprint Bp(int id) { return Main.vault.GetFromID(id); }
 
 	static int Free(Variant v, Critical.MechPart p) { return Critical.AvailableCriticalSpaceOnPart(v, p); }
@@ -37,7 +15,7 @@ public class PlacementTests
 	[Fact]
 	public void AnItemThatFitsIsInstalledAndAFullLocationRefusesIt()
 	{
-		Start();
+		World.Game();
 		Variant v = new Variant(Mech.Chassis.Madcat, true);
 		Assert.Equal(9, Free(v, Critical.MechPart.ArmL));
 		float used = v.usedWeight;
@@ -62,7 +40,7 @@ public class PlacementTests
 	[Fact]
 	public void TooMuchWeightIsInstalledAndShownAsOverweight()
 	{
-		Start();
+		World.Game();
 		Variant v = new Variant(Mech.Chassis.Bushwacker, true);
 		Assert.Equal(23f, v.availWeight);
 
@@ -75,7 +53,7 @@ public class PlacementTests
 	[Fact]
 	public void FixedItemsTakeTheirOwnPartsAndOnlyOneEngineGoesIn()
 	{
-		Start();
+		World.Game();
 		Variant v = new Variant(Mech.Chassis.Madcat, true);
 		Critical engine = v.engine;
 		v.gyro.owner = null;
@@ -109,7 +87,7 @@ public class PlacementTests
 	[Fact]
 	public void SemiFixedItemsTakeTheirCriticalsInEachOfTheirParts()
 	{
-		Start();
+		World.Game();
 		Variant v = new Variant(Mech.Chassis.Madcat, true);
 		CriticalBlueprint legGear = new CriticalBlueprint { id = 900, name = "Leg gear", specificType = CriticalBlueprint.SpecificType.Special, weight = 1f, critsAny = 1, critsLL = 1, critsRL = 1 };
 		Assert.Equal(CriticalBlueprint.PlacementType.SemiFixed, legGear.placementType);
@@ -129,7 +107,7 @@ public class PlacementTests
 	[Fact]
 	public void EngineRatingSetsEngineAndGyroWeightHeatSinksAndJumpJets()
 	{
-		Start();
+		World.Game();
 		Variant v = new Variant(Mech.Chassis.Madcat, true);
 		Critical engine = v.engine;
 		for (int i = 0; i < 4; i++)
@@ -156,7 +134,7 @@ public class PlacementTests
 	[Fact]
 	public void HeatSinksKeepOneTypeAndUseTheEnginesRoom()
 	{
-		Start();
+		World.Game();
 		Variant v = new Variant(Mech.Chassis.Madcat, true);
 
 		Assert.NotNull(Critical.Add(v, Bp(502), Critical.MechPart.TorsoC));
@@ -171,7 +149,7 @@ public class PlacementTests
 	[Fact]
 	public void AmmoJumpJetsAndEquipmentGoWhereTheirRulesLetThem()
 	{
-		Start();
+		World.Game();
 		Variant v = new Variant(Mech.Chassis.Madcat, true);
 
 		Critical gauss = Critical.Add(v, Bp(103), Critical.MechPart.TorsoR);
@@ -201,7 +179,7 @@ public class PlacementTests
 	[Fact]
 	public void ArmorMaximaFollowInternalsAndTonnageGivesThePoints()
 	{
-		Start();
+		World.Game();
 		Variant v = new Variant(Mech.Chassis.Madcat, true);
 		int[] expected = { 9, 32, 32, 46, 46, 32, 32, 24, 24, 32, 32 };
 		Critical.ArmorPointLocation[] locs = { Critical.ArmorPointLocation.Head, Critical.ArmorPointLocation.TorsoL, Critical.ArmorPointLocation.TorsoL_B,
@@ -228,7 +206,7 @@ public class PlacementTests
 	[Fact]
 	public void AVariantSavedAsTheMechlabSavesItReadsBackTheSame()
 	{
-		string dir = Start();
+		string dir = World.Game();
 		Variant v = new Variant(Mech.Chassis.Madcat, true);
 		v.name = "Striker";
 		Critical.Add(v, Bp(101), Critical.MechPart.ArmL).group = Critical.Group.Group2;

@@ -559,6 +559,8 @@ public partial class MainUI : MonoBehaviour
                     Button btn = newButton.gameObject.AddComponent<Button>();
                     btn.onClick.AddListener(() => {
                         page = MechLab.Page.Weapons;
+                        stockpileUI.filters = CriticalBlueprint.Filter.None;
+                        weaponTypeDisplay = weaponTypeDisplay;
                         glow1.color = Color.clear;
                         glow3.color = Color.clear;
                         glow2.color = Color.white;

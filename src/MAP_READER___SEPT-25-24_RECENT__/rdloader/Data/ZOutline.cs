@@ -311,7 +311,7 @@ public class ZMechDFN {
                     break;
             }
             copy.share = ZRDnode (tNode, "firepoints/" + j + "/share") [0];
-            copy.radius = ZRDnode (tNode, "firepoints/" + j + "/share") [0];
+            copy.radius = ZRDnode (tNode, "firepoints/" + j + "/radius") [0];
             if (!firePoints.ContainsKey (copy.part))
                 firePoints.Add (copy.part, new List <ZMechDFNFirepoint> ());
 
