@@ -51,6 +51,11 @@ static class Program
 				if (GUI.clickMissed)
 					Console.Error.WriteLine("no control to click: " + rest);
 				break;
+			case "hover":
+				if (!EngineLoop.Hover(rest))
+					Console.Error.WriteLine("no control to hover: " + rest);
+				Frame();
+				break;
 			case "type":
 				EngineLoop.Type(rest);
 				Frame();

@@ -387,6 +387,11 @@ namespace UnityEngine
 				GUI.pendingClick = label;
 		}
 
+		public static bool Hover(string label)
+		{
+			return UI.UIInput.Hover(label);
+		}
+
 		public static void Type(string text)
 		{
 			if (!UI.UIInput.Type(text))

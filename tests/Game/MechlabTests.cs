@@ -93,6 +93,8 @@ public class MechlabTests
 
 		World.Click("Ballistic");
 		World.Frames(30);
+		EngineLoop.Hover("Gauss Rifle");
+		Assert.Contains(EngineLoop.Screen(), l => l.StartsWith("GaussCannon Weapon / Heat:"));
 		World.Click("Medium Laser");
 		Assert.Null(Installed(lab.diagram.variant, "Medium Laser"));
 	}

@@ -160,7 +160,13 @@ namespace UnityEngine.UI
 			}
 		}
 
-		static bool Find(string label)
+		// the pointer rests on the control that the label names (its hover effects show until the next click)
+		internal static bool Hover(string label)
+		{
+			return Find(label, true);
+		}
+
+		static bool Find(string label, bool hover = false)
 		{
 			string wanted = label.Trim();
 			List<Component> elements = Elements();
@@ -179,6 +185,11 @@ namespace UnityEngine.UI
 							Act(d, () => { d.shown = false; d.value = option; });
 							return true;
 						}
+					}
+					if (Labels(c).Exists(match) && hover)
+					{
+						Send<IPointerEnterHandler>(s.transform, h => h.OnPointerEnter(new PointerEventData(EventSystem.current)));
+						return true;
 					}
 					if (Labels(c).Exists(match))
 					{
