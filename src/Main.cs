@@ -785,7 +785,9 @@ public class Main : MonoBehaviour
 
     #region World
 
-    // Loads the world of cWorld with its textures and materials (as the console's "cgamez"), then hands over to WorldReady.
+    // Loads the world of cWorld with its textures and materials (as the console's "cgamez"), builds its nodes, then the
+    // mission of cMap: the world's animations, the AI nets and regions, the valves, the player's 'Mech and the mission's
+    // AI mechs (which also puts the player at the mission's start); then hands over to WorldReady.
     public IEnumerator LoadWorld()
     {
         loadingWorld = true;
@@ -793,17 +795,97 @@ public class Main : MonoBehaviour
         yield return null;
         world = ZRoot.GetCachedOrNew(cWorld);
         world.missionName = cMap;
-        ui.ProgressLoadingBar(0.5f);
-        yield return null;
+        world.abbreviatedMissionName = cMap != null ? cMap.Replace("reader" + cWorld, "") : null;
         if (world.manifestTextures == null)
         {
             world.manifestTextures = LoadTextures(mech3ZbdLocation, cWorld, "rtexture.zbd");
         }
         world.materials = MaterialsFromDotNet(world.materialsDotNet, world.manifestTextures);
+        BuildNodes(world);
+        ui.ProgressLoadingBar(0.5f);
+        yield return null;
+        AnimDef.SetupWorldAnimMachine();
+        world.LoadAINets();
+        world.LoadAINets(AStar.Net.NetType.Region);
+        world.LoadValves();
+        MechMaterialDataSetup();
+        SpawnPlayer();
+        world.LoadAIVehiclesAndMechs();
         ui.ProgressLoadingBar(1f);
         yield return null;
         ui.stage = MainUI.Stage.WorldReady;
         loadingWorld = false;
+    }
+
+    // Every gamez node as a ZNode by its index, and a GameObject of its name under its parent's, at its place, with its
+    // ZNodeInstance: the node named "World" is the world, a node with a parent or a mesh an Object3D, another an Empty.
+    // A mesh shows with its materials and is hit through a MeshCollider on the Default layer, which the walking and the
+    // weapons' raycasts see.
+    static void BuildNodes(ZRoot root)
+    {
+        List<NodeMw> source = root.nodesDotNet_mw;
+        for (int i = 0; i < source.Count; i++)
+        {
+            NodeMw node = source[i];
+            var zn = new ZNode() { realIndex = i };
+            if (node.name == "World")
+            {
+                zn.zWorld = new ZWorld() { name = node.name };
+                zn.abstractNodeType = ZNode.NodeType.World;
+            }
+            else if (node.parent >= 0 || node.mesh >= 0)
+            {
+                var o = new ZObject3D() { name = node.name, parent = node.parent, mesh_index = node.mesh, flags = ZNodeBitFlags.FromDotNet(node.flags) };
+                o.transformation = new ZTransformation() { translation = ToUnityPosition(node.translation), rotation = ToUnityRotation(node.rotation).eulerAngles };
+                o.bboxes.unk116.asBlock = node.unk116;
+                o.bboxes.unk140.asBlock = node.unk140;
+                o.bboxes.unk164.asBlock = node.unk164;
+                zn.object3D = o;
+                zn.abstractNodeType = ZNode.NodeType.Object3d;
+            }
+            else
+            {
+                zn.empty = new ZEmpty() { name = node.name, parent = -1, flags = ZNodeBitFlags.FromDotNet(node.flags) };
+            }
+            zn.unityOb = new GameObject(node.name);
+            zn.unityOb.AddComponent<ZNodeInstance>().zNode = zn;
+            root.nodes[i] = zn;
+        }
+        for (int i = 0; i < source.Count; i++)
+        {
+            NodeMw node = source[i];
+            Transform t = root.nodes[i].unityOb.transform;
+            if (node.parent >= 0)
+            {
+                t.SetParent(root.nodes[node.parent].unityOb.transform, false);
+            }
+            t.localPosition = ToUnityPosition(node.translation);
+            t.localRotation = ToUnityRotation(node.rotation);
+            if (node.mesh >= 0)
+            {
+                Material[] used;
+                Mesh mesh = MeshFromDotNet(root.meshesDotNet_mw[node.mesh], root.materials, out used);
+                t.gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;
+                t.gameObject.AddComponent<MeshRenderer>().sharedMaterials = used;
+                t.gameObject.AddComponent<MeshCollider>().sharedMesh = mesh;
+            }
+        }
+    }
+
+    // The player's 'Mech, as a respawn makes it: a repaired copy of the variant taken out of the mechlab, on the team of
+    // the settings, under the player's control.
+    void SpawnPlayer()
+    {
+        GameObject go = new GameObject("Mech");
+        Mech m = go.AddComponent<Mech>();
+        VariantMini v = (VariantMini)nextVariant;
+        v.FullRepair();
+        m.variant = v;
+        m.chassis = m.variant.chassis;
+        m.iff = IFF.teams[quickSettings.team];
+        m.controlMode = Mech.ControlMode.Player;
+        m.SetUp();
+        playerMech = m;
     }
 
     public void DeleteWorld()
@@ -817,6 +899,7 @@ public class Main : MonoBehaviour
             world.ClearNodeData();
             world = null;
         }
+        fineTuneCallAnimEvents.Clear();
         TransformOperator.ReleaseAll();
     }
 

@@ -6,8 +6,8 @@ public class QuickSettings {
     public string mech3GameLocation;
 
 
-    public string map;
-    public string mission;
+    public string map = "c1";
+    public string mission = "readerc1m1";
     public Mech.Chassis chassis;
     public int team;
     public float appliedTorsoTwist = 10;

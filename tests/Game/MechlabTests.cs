@@ -51,7 +51,7 @@ public class MechlabTests
 		MainUI.MechLab lab = Open();
 		World.Click("Thor");
 		World.Frames(2);
-		Transform model = Main.FindByName(lab.main.transform, "mech_thor");
+		Transform model = Main.FindByName(lab.main.transform, "thor");
 		Assert.NotNull(model);
 		Assert.Equal(36, Main.FindByName(model, "torso_polys").GetComponent<MeshFilter>().sharedMesh.triangles.Length);
 		Assert.True(World.Shows("Mech tonnage: 70 Tons / Available weight: 36.5 Tons / 49 criticals free"));
@@ -62,18 +62,18 @@ public class MechlabTests
 	public void VariantsAreSavedListedAtTheNextStartAndDeleted()
 	{
 		Open();
-		World.Click("Madcat");
+		World.Click("Bushwacker");
 		World.Click("Save");
 		Assert.True(World.Shows("[Variant Empty saved]"));
 		World.Click("New");
 		World.Type("Striker");
-		string file = Path.Combine(Application.persistentDataPath, "variants", "Madcat", "Striker.json");
+		string file = Path.Combine(Application.persistentDataPath, "variants", "Bushwacker", "Striker.json");
 		Assert.True(File.Exists(file));
 
 		Open(Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(file))));
-		World.Click("Madcat");
+		World.Click("Bushwacker");
 		World.Click("Striker");
-		Assert.True(World.Shows("Madcat: Striker"));
+		Assert.True(World.Shows("Bushwacker: Striker"));
 		World.Click("Delete");
 		Assert.False(File.Exists(file));
 		Assert.True(World.Shows("[Variant Striker deleted.]"));
@@ -83,13 +83,13 @@ public class MechlabTests
 	public void AComponentGoesInTheChosenPartAndComesOutAgain()
 	{
 		MainUI.MechLab lab = Open();
-		World.Click("Madcat");
+		World.Click("Bushwacker");
 		World.Click("Customize");
 		World.Click("Left arm");
 		World.Click("Medium Laser");
 		Critical laser = Installed(lab.diagram.variant, "Medium Laser");
 		Assert.Equal(Critical.MechPart.ArmL, laser.mechPart);
-		Assert.True(World.Shows("Mech tonnage: 75 Tons / Internals weight: 7.5 Tons / Engine weight: 12.5 Tons / Armor weight: 8 Tons / Available weight: 40 Tons / 48 criticals free"));
+		Assert.True(World.Shows("Mech tonnage: 55 Tons / Internals weight: 5.5 Tons / Engine weight: 12.5 Tons / Armor weight: 8 Tons / Available weight: 22 Tons / 48 criticals free"));
 
 		World.Click("Ballistic");
 		World.Frames(30);

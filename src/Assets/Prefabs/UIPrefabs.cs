@@ -104,6 +104,27 @@ public static class UIPrefabs
         MakeDropdown(Prefab("UIPrefabs/Dropdown", 160, 30).transform);
         MakeScrollView(Prefab("UIPrefabs/Scroll View", 200, 200).transform);
 
+        // The HTAL armor panel (HTALPanel.Create): a picture a location, rear torsos beside the front ones, whose materials
+        // show the armor left; the three lines under it
+        {
+            GameObject htal = Prefab("UIPrefabs/HTALPanelPrefab", 160, 200);
+            HTALPanel panel = htal.AddComponent<HTALPanel>();
+            panel.head = HtalPart(htal, "Head", 0, 80);
+            panel.torsoL = HtalPart(htal, "Left torso", -24, 48);
+            panel.torsoC = HtalPart(htal, "Center torso", 0, 48);
+            panel.torsoR = HtalPart(htal, "Right torso", 24, 48);
+            panel.torsoL_R = HtalPart(htal, "Left torso rear", -24, 16);
+            panel.torsoC_R = HtalPart(htal, "Center torso rear", 0, 16);
+            panel.torsoR_R = HtalPart(htal, "Right torso rear", 24, 16);
+            panel.armL = HtalPart(htal, "Left arm", -48, 40);
+            panel.armR = HtalPart(htal, "Right arm", 48, 40);
+            panel.legL = HtalPart(htal, "Left leg", -16, -24);
+            panel.legR = HtalPart(htal, "Right leg", 16, -24);
+            panel.extras1 = Label(htal.transform, "", 160, new Vector2(0, -64));
+            panel.extras2 = Label(htal.transform, "", 160, new Vector2(0, -80));
+            panel.extras3 = Label(htal.transform, "", 160, new Vector2(0, -96));
+        }
+
         // The skin of the lobby's OnGUI: a panel's box, then its labels' style
         var skin = new GUISkin();
         skin.customStyles = new GUIStyle[] { new GUIStyle(), new GUIStyle() };
@@ -152,6 +173,13 @@ public static class UIPrefabs
         InputField field = rt.gameObject.AddComponent<InputField>();
         field.textComponent = Label(rt, "", width - 10, Vector2.zero);
         return field;
+    }
+
+    static Image HtalPart(GameObject panel, string name, float x, float y)
+    {
+        Image part = Child(panel.transform, name, 20, 28, new Vector2(x, y)).gameObject.AddComponent<Image>();
+        part.material = new Material(Shader.Find("UnMech3/UI/Default"));
+        return part;
     }
 
     // a box with the check mark as its graphic, unchecked

@@ -620,6 +620,7 @@ public class ZRoot
 			}
 
 			_nodes = null;
+			_rootNodes = null;
 		}
 
 		if (unknownPurposeNodes != null)
