@@ -96,6 +96,45 @@ public class WorldTests
 	}
 
 	[Fact]
+	public void JumpJetsMascTheCameraAndAFallWithItsGettingUp()
+	{
+		World.Game();
+		World.Click("MECHLAB");
+		World.Frames(30);
+		World.Click("Bushwacker");
+		World.Click("Customize");
+		World.Click("Equipment");
+		World.Click("Left leg");
+		World.Click("Jump Jet");
+		World.Click("Right leg");
+		World.Click("Jump Jet");
+		World.Click("Left torso");
+		World.Click("MASC");
+		World.Click("Done");
+		World.Frames(3);
+		World.Click("INSTANT ACTION");
+		World.Frames(30);
+		World.Click("LAUNCH");
+		World.Until(() => Main.reader.playerMech != null && Main.reader.playerMech.power, "powered up");
+		Mech mech = Main.reader.playerMech;
+
+		Hold("Jump", 10);
+		Assert.True(mech.mNode.transform.position.y > 0.2f, mech.mNode.transform.position.ToString());
+		World.Until(() => !mech.mNode.airborne, "landed");
+		Assert.Equal(0f, mech.mNode.transform.position.y, 3);
+		Hold("MASC toggle", 1);
+		Assert.True(mech.mascEngaged);
+		Hold("External camera", 1);
+		Assert.Equal(Mech.CameraMode.ThirdSide, mech.cameraMode);
+
+		mech.instability = mech.maxInstability + 1;
+		World.Until(() => mech.state == Mech.State.Fallen, "fallen");
+		World.Frames(100);
+		Hold("Get up", 1);
+		Assert.Equal(Mech.State.GetUp, mech.state);
+	}
+
+	[Fact]
 	public void PauseMenuResumesGoesToTheOptionsAndBackAndExitsForASecondLaunch()
 	{
 		Launch();

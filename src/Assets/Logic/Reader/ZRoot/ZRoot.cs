@@ -151,6 +151,7 @@ public class ZRoot
 										var aiMech = new GameObject("Mech");
 										aiMech.transform.position = location;
 										var mech = aiMech.AddComponent<Mech>();
+										MainUI.MechLab.ReadChassisVariants(chassis);
 										var variantsPool = MainUI.MechLab.allVariants[chassis];
 										VariantMini variant = (VariantMini) variantsPool.ElementAt(UnityEngine.Random.Range(0, variantsPool.Values.Count)).Value;
 										mech.variant = variant;
