@@ -956,10 +956,11 @@ public class Main : MonoBehaviour
         return (value - from1) / (to1 - from1) * (to2 - from2) + from2;
     }
 
-    // The angle from referenceVector to otherVector, signed by the side of otherVector around normal.
+    // The angle from referenceVector to otherVector around normal: negative to the right (as the AI steers and twists its
+    // torso towards a point: right when negative), positive to the left.
     public static float SignedVectorAngle(Vector3 referenceVector, Vector3 otherVector, Vector3 normal)
     {
-        Vector3 perpVector = Vector3.Cross(normal, referenceVector);
+        Vector3 perpVector = Vector3.Cross(referenceVector, normal);
         float angle = Vector3.Angle(referenceVector, otherVector);
         angle *= Mathf.Sign(Vector3.Dot(perpVector, otherVector));
         return angle;

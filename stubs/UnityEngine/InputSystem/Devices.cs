@@ -78,7 +78,12 @@ namespace UnityEngine.InputSystem
 
 		public ButtonControl leftButton { get; } = new ButtonControl("leftButton");
 
-		Mouse() { position.layout = delta.layout = leftButton.layout = "Mouse"; }
+		// the cursor rests at the screen's centre until it is moved
+		Mouse()
+		{
+			position.layout = delta.layout = leftButton.layout = "Mouse";
+			position.value = new Vector2(Screen.width / 2f, Screen.height / 2f);
+		}
 
 		// moves the cursor, which the device reports as its position
 		public void WarpCursorPosition(Vector2 position) { this.position.value = position; }
