@@ -656,8 +656,9 @@ public class Main : MonoBehaviour
         return _mechlibModels[file.ToLowerInvariant()];
     }
 
-    // The model as objects under a holder: its root is the holder's first child, each node under its parent at its place;
-    // a node with a mesh of mechlib.zbd has a MeshFilter and a MeshRenderer with the materials of its polygons.
+    // The model as objects under a holder: its root is the holder's first child, each node under its parent at its place,
+    // with its ZNodeInstance (an Object3D, whose bounding boxes size the torso's collider); a node with a mesh of
+    // mechlib.zbd has a MeshFilter and a MeshRenderer with the materials of its polygons.
     public static GameObject LoadIndObject3D(List<NodeMw> nodes, ZMaterial[] materials)
     {
         var holder = new GameObject("Object3D");
@@ -665,6 +666,7 @@ public class Main : MonoBehaviour
         for (int i = 0; i < nodes.Count; i++)
         {
             made[i] = new GameObject(nodes[i].name).transform;
+            made[i].gameObject.AddComponent<ZNodeInstance>().zNode = new ZNode() { realIndex = i, object3D = Object3DFromDotNet(nodes[i]), abstractNodeType = ZNode.NodeType.Object3d };
         }
         for (int i = 0; i < nodes.Count; i++)
         {
@@ -835,12 +837,7 @@ public class Main : MonoBehaviour
             }
             else if (node.parent >= 0 || node.mesh >= 0)
             {
-                var o = new ZObject3D() { name = node.name, parent = node.parent, mesh_index = node.mesh, flags = ZNodeBitFlags.FromDotNet(node.flags) };
-                o.transformation = new ZTransformation() { translation = ToUnityPosition(node.translation), rotation = ToUnityRotation(node.rotation).eulerAngles };
-                o.bboxes.unk116.asBlock = node.unk116;
-                o.bboxes.unk140.asBlock = node.unk140;
-                o.bboxes.unk164.asBlock = node.unk164;
-                zn.object3D = o;
+                zn.object3D = Object3DFromDotNet(node);
                 zn.abstractNodeType = ZNode.NodeType.Object3d;
             }
             else
@@ -870,6 +867,17 @@ public class Main : MonoBehaviour
                 t.gameObject.AddComponent<MeshCollider>().sharedMesh = mesh;
             }
         }
+    }
+
+    // An Object3D node of the data: its name, parent, mesh, flags, place and bounding boxes in Unity's space.
+    static ZObject3D Object3DFromDotNet(NodeMw node)
+    {
+        var o = new ZObject3D() { name = node.name, parent = node.parent, mesh_index = node.mesh, flags = ZNodeBitFlags.FromDotNet(node.flags) };
+        o.transformation = new ZTransformation() { translation = ToUnityPosition(node.translation), rotation = ToUnityRotation(node.rotation).eulerAngles };
+        o.bboxes.unk116.asBlock = node.unk116;
+        o.bboxes.unk140.asBlock = node.unk140;
+        o.bboxes.unk164.asBlock = node.unk164;
+        return o;
     }
 
     // The player's 'Mech, as a respawn makes it: a repaired copy of the variant taken out of the mechlab, on the team of

@@ -8,7 +8,7 @@ using Xunit;
 public class WorldTests
 {
 	// the game started, the Madcat's stock variant chosen in the mechlab, LAUNCH on the first area and mission
-	static Main Launch()
+	internal static Main Launch()
 	{
 		World.Game();
 		World.Click("MECHLAB");
@@ -24,7 +24,7 @@ public class WorldTests
 		return Main.reader;
 	}
 
-	static string Console(string command)
+	internal static string Console(string command)
 	{
 		if (!(bool)typeof(MainUI).GetField("console", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainUI.mainUI))
 			EngineLoop.PressKey(Key.F12);
@@ -34,7 +34,7 @@ public class WorldTests
 		return EngineLoop.Screen().FirstOrDefault(l => l.StartsWith("{W E L D A T R A"));
 	}
 
-	static void Hold(string action, int frames)
+	internal static void Hold(string action, int frames)
 	{
 		for (int i = 0; i < frames; i++)
 		{

@@ -1,6 +1,7 @@
 // Stand-in for Unity's RectTransform (the Transform of a UI element): anchors, pivot and size with Unity's maths
 // against the parent's rect; there is no layout pass, so a parent's later resize does not move its children.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -14,7 +15,23 @@ namespace UnityEngine
 
 		public Vector2 anchorMin { get { return min; } set { Vector2 a = anchoredPosition; min = value; anchoredPosition = a; } }
 		public Vector2 anchorMax { get { return max; } set { Vector2 a = anchoredPosition; max = value; anchoredPosition = a; } }
-		public Vector2 pivot { get { return pivotPoint; } set { Vector2 a = anchoredPosition; pivotPoint = value; anchoredPosition = a; } }
+		// a new pivot moves the rect about the element's place; the children keep their places against the rect's anchors
+		public Vector2 pivot
+		{
+			get { return pivotPoint; }
+			set
+			{
+				Vector2 a = anchoredPosition;
+				List<(RectTransform, Vector2)> kept = new List<(RectTransform, Vector2)>();
+				foreach (Transform child in children)
+					if (child is RectTransform rt)
+						kept.Add((rt, rt.anchoredPosition));
+				pivotPoint = value;
+				anchoredPosition = a;
+				foreach ((RectTransform rt, Vector2 at) in kept)
+					rt.anchoredPosition = at;
+			}
+		}
 
 		Vector2 ParentSize { get { return parent is RectTransform p ? p.rect.size : Vector2.zero; } }
 

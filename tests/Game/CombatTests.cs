@@ -1,0 +1,53 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Combat in the stand-in area c1, as instant action runs it: the player's stock Madcat against the mission's AI Madcat,
+// weapons fired through the input actions, the damage, heat and HUD that follow.
+public class CombatTests
+{
+	// the mission's AI mech, held still 100 m ahead of the player and targeted
+	static Mech Opponent(Main main)
+	{
+		Mech ai = main.mechs.First(m => m != main.playerMech);
+		ai.controlMode = Mech.ControlMode.Empty;
+		ai.mNode.TeleportToPosition(new Vector3(0, 0, 100));
+		World.Frames(2);
+		WorldTests.Hold("Next Enemy", 1);
+		return ai;
+	}
+
+	static float Damage(Mech mech)
+	{
+		return mech.variant.armor.Values.Sum(a => a.damage);
+	}
+
+	[Fact]
+	public void ABeamHitsTheTargetsArmorAndHeatsTheShooter()
+	{
+		Main main = WorldTests.Launch();
+		Mech ai = Opponent(main);
+		Assert.Same(ai, main.playerMech.targetMech);
+		Assert.Equal("Large Laser", main.playerMech.currentWeapon.crit.blueprint.name);
+		WorldTests.Hold("Fire", 20);
+		Assert.True(main.playerMech.heat > 0f);
+		Assert.True(Damage(ai) > 0f);
+		Assert.True(World.Shows("Inner Sphere Madcat") && World.Shows("Madcat") && World.Shows("Heat: " + Mathf.RoundToInt(main.playerMech.heat)), string.Join("\n", EngineLoop.Screen()));
+	}
+
+	[Fact]
+	public void MissilesLockOnTheTargetAndSpendTheirAmmo()
+	{
+		Main main = WorldTests.Launch();
+		Mech ai = Opponent(main);
+		Mech player = main.playerMech;
+		while (player.currentWeapon.crit.blueprint.name != "LRM 5")
+			WorldTests.Hold("Next weapon", 1);
+		Weapon lrm = player.currentWeapon;
+		int rounds = lrm.crit.usingAmmo.ammoRounds;
+		World.Until(() => lrm.lockOn >= lrm.crit.blueprint.customFloat9, "missile lock");
+		WorldTests.Hold("Fire", 1);
+		Assert.Equal(rounds - 5, lrm.crit.usingAmmo.ammoRounds);
+		World.Until(() => Damage(ai) > 0f, "missiles hit");
+	}
+}
