@@ -443,13 +443,13 @@ public class NetWrapper : MonoBehaviour
                             if (patchPduOrigContent is CustomAreaData)
                             {
                                 patchedCArea = (CustomAreaData)patchPduOrigContent;
-                                bool previousState = patchedCArea.launched;
-                                object patchPduObjContent = netBench.DeserializeData(patchedCArea.pdu.data0);
+                                bool previousState = customAreas[patchedCArea.ID].launched;
+                                object patchPduObjContent = netBench.DeserializeData(origPdu.data0);
                                 if (patchPduObjContent != null && patchPduObjContent is CustomAreaData)
                                 {
                                     UI_CustomAreaRemove(patchedCArea.ID);
                                     CustomAreaData patchedCArea2 = patchPduObjContent as CustomAreaData;
-                                    patchedCArea2.pdu = patchedCArea.pdu;
+                                    patchedCArea2.pdu = origPdu;
                                     UI_CustomAreaAdd(patchedCArea2.ID, patchedCArea2);
                                     patchedCArea = patchedCArea2;
                                 }
@@ -495,7 +495,7 @@ public class NetWrapper : MonoBehaviour
                                 patchedOPoint = (OpPoint)patchPduOrigContent;
 
                                 OpPoint oldItem = null;
-                                int oldDepBy = patchedOPoint.deployedBy;
+                                int oldDepBy = customOpPoints[origPdu.id].deployedBy;
                                 object newPduData = netBench.DeserializeData(origPdu.data0);
                                 if (newPduData != null && newPduData is OpPoint)
                                 {
@@ -508,7 +508,7 @@ public class NetWrapper : MonoBehaviour
                                     customOpPoints.Add(patchedCArea2.pdu.id, patchedCArea2);
                                     patchedOPoint = patchedCArea2;
                                 }
-                                if (oldDepBy != oldItem.deployedBy)
+                                if (oldDepBy != patchedOPoint.deployedBy)
                                 {
                                     patchedOPoint.ReDeploy();
                                 }
@@ -517,7 +517,7 @@ public class NetWrapper : MonoBehaviour
                             {
                                 patchedCamec = (CustomAreaMechSpawner)patchPduOrigContent;
                                 CustomAreaMechSpawner oldItem = null;
-                                int oldDepBy = patchedCamec.deployedBy;
+                                int oldDepBy = customAMekSpawn[origPdu.id].deployedBy;
                                 object newPduData = netBench.DeserializeData(origPdu.data0);
                                 if (newPduData != null && newPduData is CustomAreaMechSpawner)
                                 {
@@ -531,7 +531,7 @@ public class NetWrapper : MonoBehaviour
                                 }
 
                                 
-                                if (oldDepBy != oldItem.deployedBy)
+                                if (oldDepBy != patchedCamec.deployedBy)
                                 {
                                     patchedCamec.ReDeploy(false);
                                 }

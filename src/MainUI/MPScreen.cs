@@ -310,7 +310,7 @@ public class MPScreen : MonoBehaviour
                             IFF team = IFF.teams[opn.iff];
 
                             Text opName = node.transform.GetChild(0).GetChild(0).GetComponent<Text>();
-                            opName.text = team.demonym + " " + OpPointGenericType(n, team.teamType) + " " + OpPointGenericName(n, team.teamType);
+                            opName.text = team.demonym + " " + OpPointGenericType(intN, team.teamType) + " " + OpPointGenericName(intN, team.teamType);
 
                             if (opn.iff == ui.reader.quickSettings.team)
                             {
