@@ -185,13 +185,19 @@ namespace UnityEngine
 			foreach (MethodInfo m in afterSceneLoad.ToArray())
 				RunStatic(m);
 			afterSceneLoad.Clear();
-			foreach (MonoBehaviour b in Running())
+			// as in Unity, what a Start adds starts in the same frame, before the updates
+			for (bool more = true; more; )
 			{
-				if (!b.started && b.isActiveAndEnabled)
+				more = false;
+				foreach (MonoBehaviour b in Running())
 				{
-					b.started = true;
-					if (Send(b, "Start") is IEnumerator routine)
-						StartCoroutine(b, routine);
+					if (!b.started && b.isActiveAndEnabled)
+					{
+						more = true;
+						b.started = true;
+						if (Send(b, "Start") is IEnumerator routine)
+							StartCoroutine(b, routine);
+					}
 				}
 			}
 			Broadcast("FixedUpdate");
