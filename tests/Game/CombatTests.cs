@@ -50,4 +50,55 @@ public class CombatTests
 		Assert.Equal(rounds - 5, lrm.crit.usingAmmo.ammoRounds);
 		World.Until(() => Damage(ai) > 0f, "missiles hit");
 	}
+
+	[Fact]
+	public void DamagePassesFromArmorToTheInternalsAndFromALostLimbToTheNextLocation()
+	{
+		Main main = WorldTests.Launch();
+		Mech ai = Opponent(main);
+		Variant v = ai.variant;
+		UnitColliderPart arm = ai.unitColliderManager.parts.First(p => p.part == Critical.MechPart.ArmL);
+		float armor = v.armor[Critical.ArmorPointLocation.ArmL].total;
+		arm.Damage(null, armor + 3f, 0f, Vector3.zero, Critical.MechPart.ArmL, Vector3.zero);
+		Assert.Equal(armor, v.armor[Critical.ArmorPointLocation.ArmL].damage);
+		Assert.Equal(3f, v.GetInternals_Damage(Critical.MechPart.ArmL));
+		Assert.Equal(0f, v.armor[Critical.ArmorPointLocation.TorsoL].damage);
+
+		arm.Damage(null, 40f, 0f, Vector3.zero, Critical.MechPart.ArmL, Vector3.zero);
+		Assert.True(v.PartBlownOff(Critical.MechPart.ArmL));
+		Assert.False(ai.larm.gameObject.activeSelf);
+		Assert.DoesNotContain(v.criticals, c => c.mechPart == Critical.MechPart.ArmL && c.functional);
+		Assert.Equal(0f, v.armor[Critical.ArmorPointLocation.TorsoL].damage);
+		arm.Damage(null, 5f, 0f, Vector3.zero, Critical.MechPart.ArmL, Vector3.zero);
+		Assert.Equal(5f, v.armor[Critical.ArmorPointLocation.TorsoL].damage);
+	}
+
+	[Fact]
+	public void HeatShutsTheMechDownUntilItCoolsUnlessOverridden()
+	{
+		Main main = WorldTests.Launch();
+		Mech player = main.playerMech;
+		player.heat = 56f;
+		player.heat = 57f;
+		Assert.False(player.power);
+		World.Until(() => player.power, "powered up once cooled");
+		Assert.True(player.heat < 35f);
+
+		WorldTests.Hold("Heat override", 1);
+		Assert.True(player.shutdownOverride);
+		player.heat = 56f;
+		player.heat = 57f;
+		Assert.True(player.power);
+	}
+
+	[Fact]
+	public void ADestroyedMechIsTheTargetsEndAndKersnapDestroysIt()
+	{
+		Main main = WorldTests.Launch();
+		Mech ai = Opponent(main);
+		Assert.EndsWith("Target mech Madcat destroyed.}", WorldTests.Console("kersnap"));
+		Assert.Equal(Mech.State.Destroyed, ai.state);
+		World.Frames(30);
+		Assert.Null(main.playerMech.targetMech);
+	}
 }

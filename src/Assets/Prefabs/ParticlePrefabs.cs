@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// The particle effects of Resources "Prefabs/Particles/" (ParticleMachine): a ParticleSystem with its renderer, whose
-/// look ParticleMachine sets; the fire also carries its smoke as its first child.
+/// look ParticleMachine sets; the fire also carries its smoke as its first child. The two particle materials of
+/// "Materials/" that ParticleMachine copies are blank.
 /// </summary>
 public static class ParticlePrefabs
 {
@@ -18,6 +19,8 @@ public static class ParticlePrefabs
             effect.AddComponent<ParticleSystem>();
             effect.AddComponent<ParticleSystemRenderer>();
         }
+        Resources.Register("Materials/ParticlesAdditive", new Material(Shader.Find("UnMech3/Particles/Additive")));
+        Resources.Register("Materials/ParticlesAlpha", new Material(Shader.Find("UnMech3/Particles/Alpha")));
         GameObject smoke = new GameObject("Smoke");
         smoke.transform.SetParent(Resources.Load<GameObject>("Prefabs/Particles/Fire1").transform, false);
         smoke.AddComponent<ParticleSystem>();
