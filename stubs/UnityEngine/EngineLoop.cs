@@ -120,6 +120,34 @@ namespace UnityEngine
 			}
 		}
 
+		// a message with one argument (OnTriggerEnter2D(Collider2D) ...), to an active, started behaviour that has it
+		internal static void Send(MonoBehaviour b, string message, object argument)
+		{
+			if (!b.started || !b.isActiveAndEnabled || b.destroyed)
+				return;
+			MethodInfo m = null;
+			for (Type t = b.GetType(); t != null && m == null && t != typeof(MonoBehaviour); t = t.BaseType)
+				foreach (MethodInfo candidate in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (candidate.Name == message && candidate.GetParameters().Length == 1 && candidate.GetParameters()[0].ParameterType.IsInstanceOfType(argument))
+						m = candidate;
+			if (m == null)
+				return;
+			object previous = current;
+			current = b;
+			try
+			{
+				m.Invoke(b, new[] { argument });
+			}
+			catch (TargetInvocationException e)
+			{
+				Debug.LogException(e.InnerException);
+			}
+			finally
+			{
+				current = previous;
+			}
+		}
+
 		internal static void Awaken(Component c)
 		{
 			if (c is MonoBehaviour b && !b.awoken)
@@ -195,6 +223,7 @@ namespace UnityEngine
 				}
 			}
 			Broadcast("FixedUpdate");
+			Physics2D.Step();
 			StepCoroutines(w => w is WaitForFixedUpdate);
 			Broadcast("Update");
 			RunInvokes();

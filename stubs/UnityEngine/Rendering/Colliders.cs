@@ -1,6 +1,6 @@
 // Stand-in for Unity's colliders (Box, Sphere, Mesh), Rigidbody, Collision/ContactPoint and the 2D colliders: plain
 // holders, except that the 3D colliders answer the physics queries with plain geometry in world space through their
-// Transform. No dynamics and no collision or trigger events.
+// Transform, and the 2D colliders raise the trigger events (Physics2D's step). No dynamics and no collision events.
 using System;
 using System.Collections.Generic;
 
@@ -331,20 +331,145 @@ namespace UnityEngine
 		public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
 	}
 
-	public class Collider2D : Behaviour
+	public abstract class Collider2D : Behaviour
 	{
 		public bool isTrigger { get; set; }
+
+		// the Rigidbody2D on its object or the nearest parent
+		public Rigidbody2D attachedRigidbody
+		{
+			get
+			{
+				for (Transform t = transform; t != null; t = t.parent)
+					if (t.GetComponent<Rigidbody2D>() is Rigidbody2D body && body)
+						return body;
+				return null;
+			}
+		}
+
+		// a point of the collider's plane (x, y of its Transform's space) in the world's x, y
+		internal Vector2 World(Vector2 p) { return transform.TransformPoint(new Vector3(p.x, p.y, 0f)); }
+
+		internal abstract bool Overlaps(Collider2D other);
 	}
 
-	public class CircleCollider2D : Collider2D { }
+	public class CircleCollider2D : Collider2D
+	{
+		public float radius { get; set; } = 0.5f;
+		public Vector2 offset { get; set; }
+
+		internal Vector2 center { get { return World(offset); } }
+
+		internal float worldRadius
+		{
+			get
+			{
+				Vector3 s = transform.lossyScale;
+				return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y));
+			}
+		}
+
+		internal override bool Overlaps(Collider2D other)
+		{
+			if (other is CircleCollider2D c)
+				return (c.center - center).magnitude <= worldRadius + c.worldRadius;
+			return other.Overlaps(this);
+		}
+	}
 
 	public class PolygonCollider2D : Collider2D
 	{
 		public Vector2[] points { get; set; } = new Vector2[0];
+
+		Vector2[] worldPoints { get { return Array.ConvertAll(points, World); } }
+
+		static bool Inside(Vector2[] poly, Vector2 p)
+		{
+			bool inside = false;
+			for (int i = 0, j = poly.Length - 1; i < poly.Length; j = i++)
+				if ((poly[i].y > p.y) != (poly[j].y > p.y) && p.x < poly[j].x + (p.y - poly[j].y) * (poly[i].x - poly[j].x) / (poly[i].y - poly[j].y))
+					inside = !inside;
+			return inside;
+		}
+
+		static float SegmentDistance(Vector2 p, Vector2 a, Vector2 b)
+		{
+			float abx = b.x - a.x, aby = b.y - a.y, ab2 = abx * abx + aby * aby;
+			float t = ab2 < 1e-12f ? 0f : Mathf.Clamp01(((p.x - a.x) * abx + (p.y - a.y) * aby) / ab2);
+			return new Vector2(a.x + abx * t - p.x, a.y + aby * t - p.y).magnitude;
+		}
+
+		internal override bool Overlaps(Collider2D other)
+		{
+			Vector2[] poly = worldPoints;
+			if (poly.Length == 0)
+				return false;
+			if (other is CircleCollider2D c)
+			{
+				Vector2 center = c.center;
+				if (Inside(poly, center))
+					return true;
+				for (int i = 0, j = poly.Length - 1; i < poly.Length; j = i++)
+					if (SegmentDistance(center, poly[j], poly[i]) <= c.worldRadius)
+						return true;
+				return false;
+			}
+			// two polygons: a corner of one inside the other (or on its edge)
+			Vector2[] others = ((PolygonCollider2D)other).worldPoints;
+			foreach (Vector2 p in others)
+				if (Inside(poly, p))
+					return true;
+			foreach (Vector2 p in poly)
+				if (Inside(others, p))
+					return true;
+			return false;
+		}
 	}
 
 	public class Rigidbody2D : Component
 	{
 		public bool isKinematic { get; set; }
+	}
+
+	public static class Physics2D
+	{
+		static readonly List<(Collider2D a, Collider2D b)> touching = new List<(Collider2D, Collider2D)>();
+
+		static bool Live(Collider2D c) { return c && c.isActiveAndEnabled; }
+
+		// the step after FixedUpdate: a pair of enabled 2D colliders on active objects, one a trigger, one with a
+		// Rigidbody2D, that begins to overlap sends OnTriggerEnter2D to the behaviours of each collider's object (the
+		// other collider as argument); a pair that stops (or loses a collider) sends OnTriggerExit2D
+		internal static void Step()
+		{
+			Collider2D[] all = Object.FindObjectsOfType<Collider2D>();
+			List<(Collider2D, Collider2D)> now = new List<(Collider2D, Collider2D)>();
+			for (int i = 0; i < all.Length; i++)
+				for (int j = i + 1; j < all.Length; j++)
+				{
+					Collider2D a = all[i], b = all[j];
+					Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+					if (!Live(a) || !Live(b) || !(a.isTrigger || b.isTrigger) || (ra == null && rb == null) || ra == rb || !a.Overlaps(b))
+						continue;
+					now.Add((a, b));
+					if (!touching.Contains((a, b)) && !touching.Contains((b, a)))
+						Raise("OnTriggerEnter2D", a, b);
+				}
+			foreach ((Collider2D a, Collider2D b) in touching)
+				if (!now.Contains((a, b)) && !now.Contains((b, a)))
+					Raise("OnTriggerExit2D", a, b);
+			touching.Clear();
+			touching.AddRange(now);
+		}
+
+		static void Raise(string message, Collider2D a, Collider2D b)
+		{
+			if (a)
+				foreach (MonoBehaviour m in a.gameObject.GetComponents<MonoBehaviour>())
+					EngineLoop.Send(m, message, b);
+			if (b)
+				foreach (MonoBehaviour m in b.gameObject.GetComponents<MonoBehaviour>())
+					EngineLoop.Send(m, message, a);
+		}
 	}
 }

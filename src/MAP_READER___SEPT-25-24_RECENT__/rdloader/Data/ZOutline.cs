@@ -886,7 +886,7 @@ public class ZRegInstance : MonoBehaviour {
 
     void Start () {
         Init ();
-        if (myNet.netType == AStar.Net.NetType.RoadSegment) {
+        if (myNet.netType != AStar.Net.NetType.AINet) {
             var ot = gameObject.AddComponent <PolygonCollider2D> ();
             ot.isTrigger = true;
             Vector2 [] pts;

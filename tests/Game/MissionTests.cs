@@ -1,0 +1,52 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+// The mission's scripts and the world's animations on the stand-in area c1 (stubs/mech3/zbd/c1): a region's valves, the
+// anim.zbd sequences, and world objects that weapon fire damages and destroys.
+public class MissionTests
+{
+	// the game started, the Madcat's stock variant chosen in the mechlab, LAUNCH on the first area and mission
+	static Main Launch()
+	{
+		World.Game();
+		World.Click("MECHLAB");
+		World.Frames(30);
+		World.Click("Madcat");
+		World.Click("Done");
+		World.Frames(3);
+		World.Click("INSTANT ACTION");
+		World.Frames(30);
+		World.Click("LAUNCH");
+		World.Until(() => MainUI.mainUI.stage == MainUI.Stage.InGame, "in game");
+		World.Frames(120);
+		return Main.reader;
+	}
+
+	static void Console(string command)
+	{
+		if (!(bool)typeof(MainUI).GetField("console", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainUI.mainUI))
+			EngineLoop.PressKey(Key.F12);
+		World.Frames(20);
+		World.Type(command);
+		World.Frames(2);
+	}
+
+	[Fact]
+	public void EnteringTheGateRegionRunsItsValveAndTheAlarmSoundsFiveSecondsLater()
+	{
+		Main main = Launch();
+		Mech player = main.playerMech;
+		AudioSource betty = player.betty.source;
+		Valve alarm = Valve.worldValves.Single(v => v.valveName == "v_alarm");
+		Assert.Empty(alarm.delayedUpdates);
+		EngineLoop.TriggerAction("Throttle max");
+		World.Until(() => alarm.delayedUpdates.Count > 0, "the region entered");
+		Assert.InRange(player.transform.position.z, 19.5f, 22f);
+		World.Frames(240);
+		Assert.False(betty.isPlaying);
+		World.Until(() => betty.isPlaying, "the alarm");
+		Assert.Empty(alarm.delayedUpdates);
+	}
+}
