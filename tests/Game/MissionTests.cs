@@ -49,4 +49,38 @@ public class MissionTests
 		World.Until(() => betty.isPlaying, "the alarm");
 		Assert.Empty(alarm.delayedUpdates);
 	}
+
+	[Fact]
+	public void AnimseqRunsTheDoorsSequenceAtItsMirroredPlaceAndRunsItAgain()
+	{
+		Main main = Launch();
+		Transform door = main.world.nodes[3].unityOb.transform;
+		Console("animseq door_open");
+		World.Frames(3);
+		Assert.Equal(new Vector3(30, 8, 60), door.position);
+		door.position = new Vector3(30, 0, 60);
+		Console("animseq door_open");
+		World.Frames(3);
+		Assert.Equal(new Vector3(30, 8, 60), door.position);
+	}
+
+	// the rule: a WeaponHit AnimDef loses health to hits on its node and runs its Initial sequences at 0; an OnCall one
+	// takes no damage
+	[Fact]
+	public void HitsLowerAWeaponHitAnimsHealthAndItsDestroyedSequenceRunsAtZero()
+	{
+		Main main = Launch();
+		AnimDef bunker = main.world.worldAnimation["bunker_destroyed"], door = main.world.worldAnimation["door_open"];
+		GameObject node = bunker.mainManagerNode.unityOb;
+		Weapon.ProjectileDef.Collide(node, 25f, 0f, Vector3.zero, node.transform.position, null);
+		Weapon.ProjectileDef.Collide(door.mainManagerNode.unityOb, 25f, 0f, Vector3.zero, Vector3.zero, null);
+		Assert.Equal(5f, bunker.health);
+		Assert.Equal(0f, door.health);
+		World.Frames(3);
+		Assert.True(node.activeSelf);
+		Weapon.ProjectileDef.Collide(node, 25f, 0f, Vector3.zero, node.transform.position, null);
+		Assert.Equal(0f, bunker.health);
+		World.Frames(3);
+		Assert.False(node.activeSelf);
+	}
 }

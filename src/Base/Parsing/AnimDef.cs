@@ -907,7 +907,7 @@ public class AnimDef
                     if (!owner.ranAtLeastOnce)
                         owner.ranAtLeastOnce = true;
                 }
-                if (currentEventExecution != rootEvent && !executing)
+                if (!executing)
                 {
                     executing = true;
                     currentEventExecution = rootEvent;
@@ -2924,7 +2924,7 @@ public class AnimDef
                     var sd = new ObjectTranslateState();
                     sd.common = new CommonExt(sd, owner);
                     sd.common.name = data.node;
-                    sd.translate = Conversions.ToUnity(data.translate);
+                    sd.translate = Main.ToUnityPosition(data.translate);
                     return sd;
                 }
 
@@ -2932,7 +2932,7 @@ public class AnimDef
                 {
                     if (common.actualNode != null)
                     {
-                        common.actualNode.transform.position = translate;
+                        common.actualNode.transform.localPosition = translate;
                     }
                 }
             }
