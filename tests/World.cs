@@ -41,6 +41,7 @@ static class World
 			File.WriteAllText(Path.Combine(dir, "settings.json"), "{\"mech3GameLocation\": \"" + Path.Combine(Repo(), "stubs", "mech3") + "\"}");
 		// what a new process starts without: the game's own statics
 		Main.lastMechlabVariant = null;
+		ZRoot.cachedWorlds.Clear();
 		typeof(Main).GetField("_variantSelection", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
 		EngineLoop.Boot(typeof(Main).Assembly);
 		EngineLoop.sceneBuilder = scene => new GameObject("Main").AddComponent<Main>();

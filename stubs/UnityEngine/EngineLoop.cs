@@ -265,6 +265,7 @@ namespace UnityEngine
 			pendingScene = null;
 			quitRequested = false;
 			GUI.Reset();
+			Random.Reset();
 		}
 
 		internal static void LoadScene(string name) { pendingScene = name; }

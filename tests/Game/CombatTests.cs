@@ -101,4 +101,46 @@ public class CombatTests
 		World.Frames(30);
 		Assert.Null(main.playerMech.targetMech);
 	}
+
+	[Fact]
+	public void InGroupModeTheTriggerFiresTheWholeGroupUntilTheAmmoRunsOut()
+	{
+		Main main = WorldTests.Launch();
+		Mech player = main.playerMech;
+		Opponent(main);
+		WorldTests.Hold("Fire mode", 1);
+		Assert.Equal(Mech.FireMode.Group, player.fireMode);
+		WorldTests.Hold("Fire", 1);
+		Assert.All(player.weapons.Values, w => Assert.True(w.recharge < 1f || w.burstFireTasks.Count > 0, w.crit.blueprint.name));
+		Critical ammo = player.weapons.Values.First(w => w.crit.usingAmmo != null).crit.usingAmmo;
+		World.Until(() =>
+		{
+			EngineLoop.TriggerAction("Fire");
+			return player.weapons.Values.All(w => w.crit.blueprint.name != "LRM 5" || w.crit.usingAmmo == null);
+		}, "the missiles' ammo spent");
+		Assert.Equal(0, ammo.ammoRounds);
+	}
+
+	[Fact]
+	public void TheAIWalksItsNetTowardsThePlayerAndFires()
+	{
+		Main main = WorldTests.Launch();
+		Mech ai = main.mechs.First(m => m != main.playerMech);
+		Vector3 start = ai.mNode.transform.position;
+		World.Until(() => Vector3.Distance(ai.mNode.transform.position, start) > 10f, "the AI walks");
+		Assert.Same(main.playerMech, ai.targetMech);
+		World.Until(() => Damage(main.playerMech) > 0f, "the AI's fire hits the player");
+	}
+
+	[Fact]
+	public void AnAntiMissileSystemShootsDownIncomingMissiles()
+	{
+		Main main = WorldTests.Launch(v =>
+		{
+			Critical.Add(v, Main.vault.GetFromID(554), Critical.MechPart.TorsoC);
+			Critical.Add(v, Main.vault.GetFromID(203), Critical.MechPart.TorsoC);
+		});
+		Critical ams = main.playerMech.variant.criticals.First(c => c.blueprint.specificType == CriticalBlueprint.SpecificType.AMS);
+		World.Until(() => ams.usingAmmo.ammoRounds < 12, "a missile shot down");
+	}
 }

@@ -7,13 +7,15 @@ using Xunit;
 // piloting through the input actions, the pause menu and the console's world commands.
 public class WorldTests
 {
-	// the game started, the Madcat's stock variant chosen in the mechlab, LAUNCH on the first area and mission
-	internal static Main Launch()
+	// the game started, the Madcat's stock variant chosen in the mechlab (with what customize adds to it), LAUNCH on
+	// the first area and mission
+	internal static Main Launch(System.Action<Variant> customize = null)
 	{
 		World.Game();
 		World.Click("MECHLAB");
 		World.Frames(30);
 		World.Click("Madcat");
+		customize?.Invoke(Main.lastMechlabVariant);
 		World.Click("Done");
 		World.Frames(3);
 		World.Click("INSTANT ACTION");

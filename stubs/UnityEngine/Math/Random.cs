@@ -7,6 +7,9 @@ namespace UnityEngine
 	{
 		static System.Random rng = new System.Random(0);
 
+		// a new world starts from the same seed (EngineLoop.Reset)
+		internal static void Reset() { rng = new System.Random(0); }
+
 		// Uniform in [0, 1], both ends included.
 		public static float value { get { return (float)(rng.Next(0, 16777217) / 16777216.0); } }
 

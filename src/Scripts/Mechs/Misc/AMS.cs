@@ -7,9 +7,9 @@ public class AMS : MonoBehaviour
 {
     public Critical critical;
 
-    // The AMS blueprint carries no reach or rate that the code reads: these are its defaults
-    const float reach = 60f;
-    const float reloadTime = 0.25f;
+    // Its reach is its blueprint's range, and the time between two shots its fire delta
+    float reach { get { return critical.blueprint.ammoRange; } }
+    float reloadTime { get { return critical.blueprint.fireDelta; } }
     float reload;
 
     void LateUpdate()

@@ -270,6 +270,7 @@ public partial class Mech : MonoBehaviour
             #endregion
             #endregion
             torsoCollider = torso.gameObject.AddComponent<BoxCollider>();
+            torsoCollider.enabled = false;
 
             if (torsoPolygons.gameObject.GetComponent<ZNodeInstance>() != null)
             {
