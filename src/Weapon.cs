@@ -112,7 +112,7 @@ public class Weapon
                         if (rayHit)
                         {
                             fullHit = ht.point;
-                            Collide(ht.collider.gameObject, owner.def.damage / owner.laserFireTime * Time.deltaTime, owner.crit.blueprint.heatInflict, Vector3.zero * owner.impactForce, ht.point, mechOwner, owner);
+                            Collide(ht.collider.gameObject, owner.def.damage / owner.laserFireTime * Time.deltaTime, owner.crit.blueprint.heatInflict / owner.laserFireTime * Time.deltaTime, Vector3.zero * owner.impactForce, ht.point, mechOwner, owner);
                         }
 
                         bullet.position = owner.firePoint.gun.position;
@@ -1184,7 +1184,7 @@ public class Weapon
                 gckArray[0].color = Color.white;
                 gckArray[0].time = 0f;
                 gckArray[1].color = Color.white;
-                gckArray[0].time = 1f;
+                gckArray[1].time = 1f;
 
                 gakArray[0].alpha = 0.0f;
                 gakArray[0].time = 0f;

@@ -143,4 +143,60 @@ public class CombatTests
 		Critical ams = main.playerMech.variant.criticals.First(c => c.blueprint.specificType == CriticalBlueprint.SpecificType.AMS);
 		World.Until(() => ams.usingAmmo.ammoRounds < 12, "a missile shot down");
 	}
+
+	[Fact]
+	public void InternalDamageHitsCriticalsAndAStruckAmmoBinExplodes()
+	{
+		Main main = WorldTests.Launch();
+		Mech player = main.playerMech;
+		Variant v = player.variant;
+		UnitColliderPart arm = player.unitColliderManager.parts.First(p => p.part == Critical.MechPart.ArmR);
+		arm.Damage(null, v.armor[Critical.ArmorPointLocation.ArmR].total, 0f, Vector3.zero, Critical.MechPart.ArmR, Vector3.zero);
+		while (!v.criticals.Any(c => c.mechPart == Critical.MechPart.ArmR && c.hits > 0f) && !v.PartBlownOff(Critical.MechPart.ArmR))
+			arm.Damage(null, 1f, 0f, Vector3.zero, Critical.MechPart.ArmR, Vector3.zero);
+		Assert.False(v.PartBlownOff(Critical.MechPart.ArmR));
+
+		Critical ammo = v.criticals.First(c => c.blueprint.name == "LRM Ammo" && c.mechPart == Critical.MechPart.TorsoL);
+		ammo.hits += Critical.criticalHitMultiplier;
+		Assert.False(ammo.functional);
+		Assert.True(v.armor[Critical.ArmorPointLocation.TorsoL].damage > 0f);
+		World.Frames(2);
+		Assert.True(World.Shows("LRM Ammo destroyed."));
+	}
+
+	[Fact]
+	public void TheHudFollowsSpeedZoomRadarAndTheTarget()
+	{
+		Main main = WorldTests.Launch();
+		Mech ai = Opponent(main);
+		Assert.True(World.Shows("1km") && World.Shows("0.0 Kph"));
+		WorldTests.Hold("Radar zoom", 1);
+		Assert.Equal(MainUI.RadarUI.DisplayMode.Large, MainUI.mainUI.radarUI.displayMode);
+		WorldTests.Hold("Zoom", 1);
+		Assert.Equal(ReticleZoom.Mode.Open, MainUI.mainUI.retZoom.mode);
+		Assert.Same(ai, MainUI.mainUI.targeting.targetedMech);
+		Assert.NotNull(ai.radarIcon);
+		EngineLoop.TriggerAction("Throttle max");
+		World.Frames(100);
+		Assert.True(World.Shows("54.0 Kph"));
+	}
+
+	[Fact]
+	public void BeamsHitAWorldObjectUntilItIsDestroyed()
+	{
+		Main main = WorldTests.Launch();
+		main.mechs.First(m => m != main.playerMech).controlMode = Mech.ControlMode.Empty;
+		AnimDef bunker = main.world.worldAnimation["bunker_destroyed"];
+		Transform node = main.playerMech.mNode.transform;
+		Vector3 towards = bunker.mainManagerNode.unityOb.transform.position - node.position;
+		node.rotation = Quaternion.LookRotation(new Vector3(towards.x, 0f, towards.z));
+		World.Frames(2);
+		World.Until(() =>
+		{
+			EngineLoop.TriggerAction("Fire");
+			return bunker.health <= 0f;
+		}, "the bunker destroyed");
+		World.Frames(2);
+		Assert.False(bunker.mainManagerNode.unityOb.activeSelf);
+	}
 }
