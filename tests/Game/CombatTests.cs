@@ -17,9 +17,10 @@ public class CombatTests
 		return ai;
 	}
 
+	// armor and internal structure lost, over all locations
 	static float Damage(Mech mech)
 	{
-		return mech.variant.armor.Values.Sum(a => a.damage);
+		return mech.variant.armor.Values.Sum(a => a.damage) + mech.variant.internals.Keys.Sum(p => mech.variant.GetInternals_Damage(p));
 	}
 
 	[Fact]
@@ -198,5 +199,23 @@ public class CombatTests
 		}, "the bunker destroyed");
 		World.Frames(2);
 		Assert.False(bunker.mainManagerNode.unityOb.activeSelf);
+	}
+
+	[Fact]
+	public void AGaussRifleFiresAShellThatHitsAndCountsItsAmmoDown()
+	{
+		Main main = WorldTests.Launch(v =>
+		{
+			Critical.Add(v, Main.vault.GetFromID(103), Critical.MechPart.TorsoR);
+			Critical.Add(v, Main.vault.GetFromID(200), Critical.MechPart.LegR);
+		});
+		Mech ai = Opponent(main);
+		Mech player = main.playerMech;
+		while (player.currentWeapon.crit.blueprint.name != "Gauss Rifle")
+			WorldTests.Hold("Next weapon", 1);
+		Weapon gauss = player.currentWeapon;
+		WorldTests.Hold("Fire", 1);
+		Assert.Equal(7, gauss.crit.usingAmmo.ammoRounds);
+		World.Until(() => Damage(ai) > 0f, "the shell hits");
 	}
 }
