@@ -2039,7 +2039,7 @@ public class NetBench : MonoBehaviour
 					if (othercl.id != packet.from && othercl.fullAuth)
 					{
 						SendReliableFile( packet, othercl.id );
-						SendReliableFile( new NetBenchPacket{ msgType=NetBenchPacket.MessageType.CHStore, from=othercl.id, data1=Encoding.ASCII.GetBytes(othercl.devHsh)}, packet.from );
+						if (othercl.devHsh != null) SendReliableFile( new NetBenchPacket{ msgType=NetBenchPacket.MessageType.CHStore, from=othercl.id, data1=Encoding.ASCII.GetBytes(othercl.devHsh)}, packet.from );
 					}
 
 				}

@@ -188,6 +188,7 @@ public partial class MainUI : MonoBehaviour
                 index++;
             }
             MPScreen.main.worlds.options = data;
+            MPScreen.main.worlds.onValueChanged.RemoveAllListeners();
             MPScreen.main.worlds.onValueChanged.AddListener(delegate (int x)
             {
                 MPScreen.main.area = reader.netBenchWrapper.customAreas[reallyStupid[MPScreen.main.worlds.value]];

@@ -9,11 +9,11 @@ using UnityEngine;
 using Xunit;
 
 // A game process inside the test process: its own load context holds its own copy of the engine stand-in, the game and
-// these tests (so its own Main.reader, MainUI.mainUI, NetBench.globalNetBench and engine loop), and its own
-// persistentDataPath. The test drives it through GameSide's static methods; only plain values cross over.
+// these tests (so its own Main.reader, MainUI.mainUI, NetBench.globalNetBench and engine loop), its own BinaryFormatter
+// (whose type cache is static) and its own persistentDataPath. The test drives it through GameSide's static methods; only plain values cross over.
 class Game : AssemblyLoadContext
 {
-	static readonly string[] own = { "UnityEngine", "Assembly-CSharp", "Mech3DotNet", "SimpleJSON", "tests" };
+	static readonly string[] own = { "UnityEngine", "Assembly-CSharp", "Mech3DotNet", "SimpleJSON", "tests", "System.Runtime.Serialization.Formatters" };
 
 	readonly Type side;
 	public readonly string dir;
@@ -96,7 +96,7 @@ public static class GameSide
 
 	public static string Screen() { return string.Join("\n", EngineLoop.Screen()); }
 
-	public static void Action(string name) { EngineLoop.TriggerAction(name); EngineLoop.Frame(); }
+	public static void Action(string name) { Assert.True(EngineLoop.TriggerAction(name), "no enabled input action: " + name); EngineLoop.Frame(); }
 
 	// console commands (one a line), the console opened and closed again around them
 	public static void Console(string commands)
@@ -140,6 +140,18 @@ public static class GameSide
 	public static bool Admin() { return Main.reader.netBenchWrapper.admin; }
 
 	public static string Areas() { return string.Join(",", Main.reader.netBenchWrapper.customAreas.Values.Select(a => a.ID + " " + a.name)); }
+
+	public static void Key(string key) { EngineLoop.PressKey(Enum.Parse<UnityEngine.InputSystem.Key>(key)); EngineLoop.Frame(); }
+
+	public static void Hold(string action, int frames) { for (int i = 0; i < frames; i++) Action(action); }
+
+	static Mech MechOf(string mode) { return Main.reader.mechs.FirstOrDefault(m => m.controlMode.ToString() == mode); }
+
+	// where the mech of that control mode stands (x, z), NaN without one
+	public static float[] Where(string mode) { Mech m = MechOf(mode); return m == null ? new[] { float.NaN, float.NaN } : new[] { m.mNode.transform.position.x, m.mNode.transform.position.z }; }
+
+	// the damage to the armor and internals of the mech of that control mode
+	public static float Damage(string mode) { Variant v = MechOf(mode).variant; return v.armor.Values.Sum(a => a.damage) + v.internals.Values.Sum(i => i.damage); }
 
 	// the mechs in this game: "<control mode> <chassis> <network id>"
 	public static string Mechs() { return string.Join(",", Main.reader.mechs.Select(m => m.controlMode + " " + m.chassis + " " + m.validNetworkID)); }

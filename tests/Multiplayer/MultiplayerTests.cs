@@ -29,6 +29,30 @@ public class MultiplayerTests
 		return all;
 	}
 
+	// the first game logs in as admin and makes two areas on c1 with the area editor (the dropdown fires on a change, and
+	// an area submitted has ID 0, the first one listed): both lobbies list them
+	static void Areas(Game[] g)
+	{
+		g[0].Console("adminlogin s3cret");
+		Game.Until(() => g[0].Get<bool>(nameof(GameSide.Admin)), "admin", g);
+		g[0].Console("newareadata Lobby\nareageo 1\nareaspawnpoint 0,0,0\nareasubmit");
+		g[0].Console("newareadata Arena\nareageo 1\nareaforceid 1\nareaspawnpoint 0,0,0\nareasubmit");
+		Game.Until(() => g.All(x => x.Get<string>(nameof(GameSide.Areas)) == "0 Lobby,1 Arena"), "areas listed", g);
+		Game.Frames(20, g);
+	}
+
+	// Bravo on another team, both pick Arena and LAUNCH; each sees the other's mech
+	static void Launch(Game[] g)
+	{
+		g[1].Click("Smoke Jaguar");
+		foreach (Game x in g)
+			x.Click("Arena");
+		foreach (Game x in g)
+			x.Click("LAUNCH");
+		Game.Until(() => g.All(x => x.Get<string>(nameof(GameSide.Stage)) == "InGame"), "in game", g);
+		Game.Until(() => g.All(x => x.Get<string>(nameof(GameSide.Mechs)).Contains("Networked")), "the other's mech", g);
+	}
+
 	[Fact]
 	public void TwoGamesConnectAndAreListedWithTheirHashes()
 	{
@@ -51,5 +75,52 @@ public class MultiplayerTests
 		Game.Frames(700, g);
 		Assert.Equal("Main", g.Get<string>(nameof(GameSide.Stage)));
 		Assert.True(g.Shows("[M U L T I P L A Y E R]"));
+	}
+
+	[Fact]
+	// the slot last edited is the mech launched
+	public void InTheLobbyChatTeamSlotsAndAreasThenLaunch()
+	{
+		Game[] g = Start(2);
+		g[0].Click("InputField");
+		g[0].Type("hello lobby");
+		Game.Until(() => g[1].Shows("hello lobby"), "lobby chat", g);
+		g[1].Click("Smoke Jaguar");
+		Assert.True(g[1].Shows("<Smoke Jaguar v>"));
+		g[1].Click("100ton Empty");
+		Game.Frames(30, g);
+		g[1].Click("Bushwacker");
+		g[1].Click("Done");
+		string saved = Path.Combine(g[1].dir, "usermechs.json");
+		Game.Until(() => File.Exists(saved) && File.ReadAllText(saved).Contains("\"mech\":" + (int)Mech.Chassis.Bushwacker), "the slots saved", g);
+		Areas(g);
+		Launch(g);
+		Assert.Equal("Player Madcat 1,Networked Bushwacker 2", g[0].Get<string>(nameof(GameSide.Mechs)));
+		Assert.Equal("Player Bushwacker 2,Networked Madcat 1", g[1].Get<string>(nameof(GameSide.Mechs)));
+	}
+
+	[Fact]
+	public void InTheAreaTheOthersMechMovesFiresDealsDamageChatsAndLeaves()
+	{
+		Game[] g = Start(2);
+		Areas(g);
+		Launch(g);
+		g[0].Do(nameof(GameSide.Hold), "Throttle max", 60);
+		Game.Frames(300, g);
+		g[0].Do(nameof(GameSide.Hold), "Throttle stop", 1);
+		Game.Frames(30, g);
+		float[] there = g[0].Get<float[]>(nameof(GameSide.Where), "Player"), seen = g[1].Get<float[]>(nameof(GameSide.Where), "Networked");
+		Assert.True(there[1] > 50f);
+		Assert.Equal(there[1], seen[1], 1f);
+		g[1].Do(nameof(GameSide.Hold), "Next Enemy", 1);
+		g[1].Do(nameof(GameSide.Hold), "Fire", 20);
+		Game.Until(() => g[1].Get<float>(nameof(GameSide.Damage), "Networked") > 0f && g[0].Get<float>(nameof(GameSide.Damage), "Player") > 0f, "the hit, on both", g);
+		g[1].Do(nameof(GameSide.Action), "Chat all");
+		g[1].Type("hello area");
+		Game.Until(() => g[0].Shows("hello area"), "chat in the mission", g);
+		g[1].Do(nameof(GameSide.Key), "Escape");
+		Game.Frames(2, g);
+		g[1].Click("Exit");
+		Game.Until(() => !g[0].Get<string>(nameof(GameSide.Mechs)).Contains("Networked"), "the other's mech gone", g);
 	}
 }
