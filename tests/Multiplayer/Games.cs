@@ -141,6 +141,11 @@ public static class GameSide
 
 	public static string Areas() { return string.Join(",", Main.reader.netBenchWrapper.customAreas.Values.Select(a => a.ID + " " + a.name)); }
 
+	// the op points: "<shard> <team>"
+	public static string OpPoints() { return string.Join(",", Main.reader.netBenchWrapper.customOpPoints.Values.Select(o => o.pdu.shardChannel + " " + IFF.teams[o.iff].shortName)); }
+
+	public static float JumpjetFuel() { return Main.reader.playerMech.jumpjetFuel; }
+
 	public static void Key(string key) { EngineLoop.PressKey(Enum.Parse<UnityEngine.InputSystem.Key>(key)); EngineLoop.Frame(); }
 
 	public static void Hold(string action, int frames) { for (int i = 0; i < frames; i++) Action(action); }

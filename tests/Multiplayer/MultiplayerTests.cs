@@ -100,6 +100,7 @@ public class MultiplayerTests
 	}
 
 	[Fact]
+	// and a cheat works for the admin alone
 	public void InTheAreaTheOthersMechMovesFiresDealsDamageChatsAndLeaves()
 	{
 		Game[] g = Start(2);
@@ -115,6 +116,10 @@ public class MultiplayerTests
 		g[1].Do(nameof(GameSide.Hold), "Next Enemy", 1);
 		g[1].Do(nameof(GameSide.Hold), "Fire", 20);
 		Game.Until(() => g[1].Get<float>(nameof(GameSide.Damage), "Networked") > 0f && g[0].Get<float>(nameof(GameSide.Damage), "Player") > 0f, "the hit, on both", g);
+		g[0].Console("weldatra");
+		g[1].Console("weldatra");
+		Assert.Equal(float.PositiveInfinity, g[0].Get<float>(nameof(GameSide.JumpjetFuel)));
+		Assert.NotEqual(float.PositiveInfinity, g[1].Get<float>(nameof(GameSide.JumpjetFuel)));
 		g[1].Do(nameof(GameSide.Action), "Chat all");
 		g[1].Type("hello area");
 		Game.Until(() => g[0].Shows("hello area"), "chat in the mission", g);
@@ -122,5 +127,22 @@ public class MultiplayerTests
 		Game.Frames(2, g);
 		g[1].Click("Exit");
 		Game.Until(() => !g[0].Get<string>(nameof(GameSide.Mechs)).Contains("Networked"), "the other's mech gone", g);
+	}
+
+	[Fact]
+	public void TheAdminEditsAreasAndOpPointsFromABatchAndEndsTheSession()
+	{
+		Game[] g = Start(2);
+		g[1].Console("adminlogin wrong");
+		Areas(g);
+		Assert.False(g[1].Get<bool>(nameof(GameSide.Admin)));
+		Assert.True(g[0].Shows("2 PDUs in server") && !g[1].Shows("2 PDUs in server"));
+		File.WriteAllText(Path.Combine(g[0].dir, "third.txt"), "newareadata Third\nareageo 1\nareaforceid 2\nareaspawnpoint 0,0,0\nareasubmit\nareaspawnpointteam 10,0,20,5,CSJ,1");
+		g[0].Console("readbatch third.txt");
+		Game.Until(() => g.All(x => x.Get<string>(nameof(GameSide.Areas)) == "0 Lobby,1 Arena,2 Third" && x.Get<string>(nameof(GameSide.OpPoints)) == "1 CSJ"), "the batch's area and op point", g);
+		g[0].Console("areadel 2");
+		Game.Until(() => g.All(x => x.Get<string>(nameof(GameSide.Areas)) == "0 Lobby,1 Arena"), "the area deleted", g);
+		g[0].Console("killsrv");
+		Game.Until(() => !server.running && g.All(x => x.Get<string>(nameof(GameSide.Stage)) == "Main"), "the session ended, both back in the main menu", g);
 	}
 }
