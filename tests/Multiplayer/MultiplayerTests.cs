@@ -145,4 +145,22 @@ public class MultiplayerTests
 		g[0].Console("killsrv");
 		Game.Until(() => !server.running && g.All(x => x.Get<string>(nameof(GameSide.Stage)) == "Main"), "the session ended, both back in the main menu", g);
 	}
+
+	[Fact]
+	public void TheServerKicksAndBansAGameAndItsRestoredSessionBringsTheAreasBack()
+	{
+		Game[] g = Start(2);
+		Areas(g);
+		World.Click("2 Bravo 127.0.0.1 > Kick");
+		Game.Until(() => g[1].Get<string>(nameof(GameSide.Stage)) == "Main", "Bravo kicked", g);
+		World.Click("1 Alpha 127.0.0.1 > Ban");
+		Game.Until(() => g[0].Get<string>(nameof(GameSide.Stage)) == "Main" && server.clients.Count == 0, "Alpha banned", g);
+		World.Click("Unban");
+		World.Click("Disconnect");
+		Assert.True(File.Exists(Path.Combine(Application.dataPath, "lastsession.json")));
+		World.Click("Restore previous session");
+		Assert.Equal(2, server.persistentData.Count);
+		g[1].Do(nameof(GameSide.Join), "Bravo", port);
+		Game.Until(() => g[1].Get<string>(nameof(GameSide.Areas)) == "0 Lobby,1 Arena", "the areas back", g);
+	}
 }
