@@ -144,6 +144,8 @@ public static class GameSide
 	// the op points: "<shard> <team>"
 	public static string OpPoints() { return string.Join(",", Main.reader.netBenchWrapper.customOpPoints.Values.Select(o => o.pdu.shardChannel + " " + IFF.teams[o.iff].shortName)); }
 
+	public static bool Hidden(int area) { return Main.reader.netBenchWrapper.customAreas.Values.First(a => a.ID == area).hidden; }
+
 	public static float JumpjetFuel() { return Main.reader.playerMech.jumpjetFuel; }
 
 	public static void Key(string key) { EngineLoop.PressKey(Enum.Parse<UnityEngine.InputSystem.Key>(key)); EngineLoop.Frame(); }

@@ -130,7 +130,7 @@ public class MultiplayerTests
 	}
 
 	[Fact]
-	public void TheAdminEditsAreasAndOpPointsFromABatchAndEndsTheSession()
+	public void TheAdminEditsPatchesAndDeletesAreasAndOpPointsFromABatchAndEndsTheSession()
 	{
 		Game[] g = Start(2);
 		g[1].Console("adminlogin wrong");
@@ -140,6 +140,8 @@ public class MultiplayerTests
 		File.WriteAllText(Path.Combine(g[0].dir, "third.txt"), "newareadata Third\nareageo 1\nareaforceid 2\nareaspawnpoint 0,0,0\nareasubmit\nareaspawnpointteam 10,0,20,5,CSJ,1");
 		g[0].Console("readbatch third.txt");
 		Game.Until(() => g.All(x => x.Get<string>(nameof(GameSide.Areas)) == "0 Lobby,1 Arena,2 Third" && x.Get<string>(nameof(GameSide.OpPoints)) == "1 CSJ"), "the batch's area and op point", g);
+		g[0].Console("areavisible 1,false");
+		Game.Until(() => g[1].Get<bool>(nameof(GameSide.Hidden), 1), "the area patched, read back by the other game", g);
 		g[0].Console("areadel 2");
 		Game.Until(() => g.All(x => x.Get<string>(nameof(GameSide.Areas)) == "0 Lobby,1 Arena"), "the area deleted", g);
 		g[0].Console("killsrv");
