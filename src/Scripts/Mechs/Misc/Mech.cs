@@ -708,6 +708,7 @@ public partial class Mech : MonoBehaviour
                     }
 
                     m.SetUp();
+                    world.playerMech = m;
                     m.RespawnOnRemote(-2, true);
                 }
             };
