@@ -7,36 +7,10 @@ using Xunit;
 // anim.zbd sequences, and world objects that weapon fire damages and destroys.
 public class MissionTests
 {
-	// the game started, the Madcat's stock variant chosen in the mechlab, LAUNCH on the first area and mission
-	static Main Launch()
-	{
-		World.Game();
-		World.Click("MECHLAB");
-		World.Frames(30);
-		World.Click("Madcat");
-		World.Click("Done");
-		World.Frames(3);
-		World.Click("INSTANT ACTION");
-		World.Frames(30);
-		World.Click("LAUNCH");
-		World.Until(() => MainUI.mainUI.stage == MainUI.Stage.InGame, "in game");
-		World.Frames(120);
-		return Main.reader;
-	}
-
-	static void Console(string command)
-	{
-		if (!(bool)typeof(MainUI).GetField("console", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainUI.mainUI))
-			EngineLoop.PressKey(Key.F12);
-		World.Frames(20);
-		World.Type(command);
-		World.Frames(2);
-	}
-
 	[Fact]
 	public void EnteringTheGateRegionRunsItsValveAndTheAlarmSoundsFiveSecondsLater()
 	{
-		Main main = Launch();
+		Main main = WorldTests.Launch();
 		Mech player = main.playerMech;
 		AudioSource betty = player.betty.source;
 		Valve alarm = Valve.worldValves.Single(v => v.valveName == "v_alarm");
@@ -53,13 +27,13 @@ public class MissionTests
 	[Fact]
 	public void AnimseqRunsTheDoorsSequenceAtItsMirroredPlaceAndRunsItAgain()
 	{
-		Main main = Launch();
+		Main main = WorldTests.Launch();
 		Transform door = main.world.nodes[3].unityOb.transform;
-		Console("animseq door_open");
+		WorldTests.Console("animseq door_open");
 		World.Frames(3);
 		Assert.Equal(new Vector3(30, 8, 60), door.position);
 		door.position = new Vector3(30, 0, 60);
-		Console("animseq door_open");
+		WorldTests.Console("animseq door_open");
 		World.Frames(3);
 		Assert.Equal(new Vector3(30, 8, 60), door.position);
 	}
@@ -69,7 +43,7 @@ public class MissionTests
 	[Fact]
 	public void HitsLowerAWeaponHitAnimsHealthAndItsDestroyedSequenceRunsAtZero()
 	{
-		Main main = Launch();
+		Main main = WorldTests.Launch();
 		AnimDef bunker = main.world.worldAnimation["bunker_destroyed"], door = main.world.worldAnimation["door_open"];
 		GameObject node = bunker.mainManagerNode.unityOb;
 		Weapon.ProjectileDef.Collide(node, 25f, 0f, Vector3.zero, node.transform.position, null);

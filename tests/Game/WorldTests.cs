@@ -183,9 +183,6 @@ public class WorldTests
 		Transform door = main.world.nodes[3].unityOb.transform;
 		Console("animseq no_such_anim");
 		Assert.Equal(new Vector3(30, 0, 60), door.position);
-		Console("animseq door_open");
-		World.Frames(3);
-		Assert.Equal(new Vector3(30, 8, 60), door.position);
 		Assert.EndsWith("Unlimited jumpjets granted.}", Console("weldatra"));
 		Assert.True(float.IsPositiveInfinity(main.playerMech.jumpjetFuel));
 		Assert.EndsWith("Heat tracking removed.}", Console("tampere"));
