@@ -195,7 +195,7 @@ public class NetWrapper : MonoBehaviour
                     Main.reader.world.worldAnimation.TryGetValue(key, out extAnim);
                     if (extAnim != null)
                     {
-                        extAnim.SetHealthProcess(state.life);
+                        extAnim.SetHealthProcess(state.life, false);
                     }
                 }
             }
@@ -411,7 +411,7 @@ public class NetWrapper : MonoBehaviour
                                                     Main.reader.world.worldAnimation.TryGetValue(state.nodeName, out extAnim);
                                                     if (extAnim != null)
                                                     {
-                                                        extAnim.SetHealthProcess(state.life);
+                                                        extAnim.SetHealthProcess(state.life, false);
                                                     }
                                                 }
                                             }else if(exState.pdu.id != pdu.id)
@@ -545,7 +545,7 @@ public class NetWrapper : MonoBehaviour
                                     Main.reader.world.worldAnimation.TryGetValue(flagState.nodeName, out extAnim);
                                     if (extAnim != null)
                                     {
-                                        extAnim.SetHealthProcess(flagState.life);
+                                        extAnim.SetHealthProcess(flagState.life, false);
                                     }
                                 }
                             }

@@ -160,6 +160,24 @@ public static class GameSide
 	// the damage to the armor and internals of the mech of that control mode
 	public static float Damage(string mode) { Variant v = MechOf(mode).variant; return v.armor.Values.Sum(a => a.damage) + v.internals.Values.Sum(i => i.damage); }
 
+	// the op point nodes in this game's world: their control modes
+	public static string OpPointNodes() { return string.Join(",", Main.reader.opPointNodes.Select(n => n.controlMode)); }
+
+	// the player's mech turned towards the bunker; its health in this game
+	public static void FaceBunker()
+	{
+		Transform node = Main.reader.playerMech.mNode.transform;
+		Vector3 towards = Main.reader.world.worldAnimation["bunker_destroyed"].mainManagerNode.unityOb.transform.position - node.position;
+		node.rotation = Quaternion.LookRotation(new Vector3(towards.x, 0f, towards.z));
+	}
+
+	public static float BunkerHealth() { return Main.reader.world.worldAnimation["bunker_destroyed"].health; }
+
+	// the hits of a critical (by its index in the variant's order) of the mech of that control mode; set on the player's
+	public static float CriticalHits(string mode, int index) { return MechOf(mode).variant.orderedCriticals[index].hits; }
+
+	public static void HitCritical(int index, float hits) { Main.reader.playerMech.variant.orderedCriticals[index].hits = hits; }
+
 	// the mechs in this game: "<control mode> <chassis> <network id>"
 	public static string Mechs() { return string.Join(",", Main.reader.mechs.Select(m => m.controlMode + " " + m.chassis + " " + m.validNetworkID)); }
 }

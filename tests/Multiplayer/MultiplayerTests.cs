@@ -165,4 +165,29 @@ public class MultiplayerTests
 		g[1].Do(nameof(GameSide.Join), "Bravo", port);
 		Game.Until(() => g[1].Get<string>(nameof(GameSide.Areas)) == "0 Lobby,1 Arena", "the areas back", g);
 	}
+
+	[Fact]
+	// a critical hit on one's mech reaches its copy in the other game; the bunker's health is a PDU both share; the op point
+	// that Alpha made in the area is run by Bravo once Alpha leaves
+	public void CriticalsAndWorldObjectsAreSharedAndAnOpPointPassesToTheOtherGame()
+	{
+		Game[] g = Start(2);
+		Areas(g);
+		Launch(g);
+		g[0].Do(nameof(GameSide.HitCritical), 0, 1f);
+		Game.Until(() => g[1].Get<float>(nameof(GameSide.CriticalHits), "Networked", 0) == 1f, "the critical on the remote copy", g);
+		g[0].Do(nameof(GameSide.Hold), "Throttle max", 30);
+		Game.Frames(100, g);
+		g[0].Do(nameof(GameSide.Hold), "Throttle stop", 1);
+		Game.Frames(30, g);
+		g[0].Do(nameof(GameSide.FaceBunker));
+		Game.Until(() => { g[0].Do(nameof(GameSide.Action), "Fire"); return g[1].Get<float>(nameof(GameSide.BunkerHealth)) < 30f; }, "the bunker's health shared", g);
+		Game.Until(() => g[0].Get<float>(nameof(GameSide.BunkerHealth)) == g[1].Get<float>(nameof(GameSide.BunkerHealth)), "the same health on both", g);
+		g[0].Console("areaspawnpointteam 10,0,20,5,CSJ,1");
+		Game.Until(() => g[0].Get<string>(nameof(GameSide.OpPointNodes)) == "NetAILocal" && g[1].Get<string>(nameof(GameSide.OpPointNodes)) == "NetAIRemote", "the op point's nodes", g);
+		g[0].Do(nameof(GameSide.Key), "Escape");
+		Game.Frames(2, g);
+		g[0].Click("Exit");
+		Game.Until(() => g[1].Get<string>(nameof(GameSide.OpPointNodes)) == "NetAILocal", "the op point run by Bravo", g);
+	}
 }
