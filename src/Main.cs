@@ -311,6 +311,7 @@ public class Main : MonoBehaviour
         var mainCamera = new GameObject("Main Camera");
         mainCamera.tag = "MainCamera";
         mainCamera.AddComponent<Camera>();
+        mainCamera.AddComponent<CommanderCamera>();
 
         new GameObject("EventSystem").AddComponent<EventSystem>();
 

@@ -178,6 +178,9 @@ public static class GameSide
 
 	public static void HitCritical(int index, float hits) { Main.reader.playerMech.variant.orderedCriticals[index].hits = hits; }
 
+	// commander mode: a click on the world opens the drop panel
+	public static void ClickWorld() { EngineLoop.PressMouse(); EngineLoop.Frame(); }
+
 	// the mechs in this game: "<control mode> <chassis> <network id>"
 	public static string Mechs() { return string.Join(",", Main.reader.mechs.Select(m => m.controlMode + " " + m.chassis + " " + m.validNetworkID)); }
 }

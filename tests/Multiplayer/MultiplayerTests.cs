@@ -190,4 +190,24 @@ public class MultiplayerTests
 		g[0].Click("Exit");
 		Game.Until(() => g[1].Get<string>(nameof(GameSide.OpPointNodes)) == "NetAILocal", "the op point run by Bravo", g);
 	}
+
+	[Fact]
+	// the admin's commander mode: a click on the world (the bunker, ahead) and "Deploy selected" make a bot, run by
+	// Alpha's game and seen in Bravo's; once Alpha leaves, Bravo's game runs it
+	public void TheCommanderDeploysABotThatPassesToTheOtherGame()
+	{
+		Game[] g = Start(2);
+		Areas(g);
+		g[0].Click("Commander mode");
+		Launch(g);
+		g[0].Do(nameof(GameSide.FaceBunker));
+		Game.Frames(2, g);
+		g[0].Do(nameof(GameSide.ClickWorld));
+		g[0].Click("Deploy selected");
+		Game.Until(() => g[0].Get<string>(nameof(GameSide.Mechs)).Contains("NetAILocal") && g[1].Get<string>(nameof(GameSide.Mechs)).Contains("NetAIRemote"), "the bot in both games", g);
+		g[0].Do(nameof(GameSide.Key), "Escape");
+		Game.Frames(2, g);
+		g[0].Click("Exit");
+		Game.Until(() => g[1].Get<string>(nameof(GameSide.Mechs)).Contains("NetAILocal"), "the bot run by Bravo", g);
+	}
 }

@@ -14,6 +14,9 @@ namespace UnityEngine
 		// player input: a key (Unity's Key name) pressed for the next frame
 		public static void PressKey(InputSystem.Key key) { InputSystem.InputUpdate.Press(InputSystem.Keyboard.current[key]); }
 
+		// player input: the mouse's left button pressed for the next frame
+		public static void PressMouse() { InputSystem.Mouse.current.leftButton.pressFrame = Time.frameCount + 1; }
+
 		// player input: the enabled input actions of that name performed in the next frame; false if there is none
 		public static bool TriggerAction(string name) { return InputSystem.InputUpdate.Trigger(name); }
 	}
