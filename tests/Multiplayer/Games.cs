@@ -181,6 +181,8 @@ public static class GameSide
 	// commander mode: a click on the world opens the drop panel
 	public static void ClickWorld() { EngineLoop.PressMouse(); EngineLoop.Frame(); }
 
+	public static int Pdus() { return Main.reader.network.persistentData.Count; }
+
 	// the mechs in this game: "<control mode> <chassis> <network id>"
 	public static string Mechs() { return string.Join(",", Main.reader.mechs.Select(m => m.controlMode + " " + m.chassis + " " + m.validNetworkID)); }
 }

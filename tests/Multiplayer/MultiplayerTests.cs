@@ -167,7 +167,8 @@ public class MultiplayerTests
 	}
 
 	[Fact]
-	// a critical hit on one's mech reaches its copy in the other game; the bunker's health is a PDU both share; the op point
+	// a critical hit on one's mech reaches its copy in the other game; the bunker's health is a PDU both share (strdatadel
+	// deletes it); the op point
 	// that Alpha made in the area is run by Bravo once Alpha leaves
 	public void CriticalsAndWorldObjectsAreSharedAndAnOpPointPassesToTheOtherGame()
 	{
@@ -183,6 +184,8 @@ public class MultiplayerTests
 		g[0].Do(nameof(GameSide.FaceBunker));
 		Game.Until(() => { g[0].Do(nameof(GameSide.Action), "Fire"); return g[1].Get<float>(nameof(GameSide.BunkerHealth)) < 30f; }, "the bunker's health shared", g);
 		Game.Until(() => g[0].Get<float>(nameof(GameSide.BunkerHealth)) == g[1].Get<float>(nameof(GameSide.BunkerHealth)), "the same health on both", g);
+		g[0].Console("strdatadel");
+		Game.Until(() => g.All(x => x.Get<int>(nameof(GameSide.Pdus)) == 2) && server.persistentData.Count == 2, "the bunker's PDU deleted", g);
 		g[0].Console("areaspawnpointteam 10,0,20,5,CSJ,1");
 		Game.Until(() => g[0].Get<string>(nameof(GameSide.OpPointNodes)) == "NetAILocal" && g[1].Get<string>(nameof(GameSide.OpPointNodes)) == "NetAIRemote", "the op point's nodes", g);
 		g[0].Do(nameof(GameSide.Key), "Escape");
