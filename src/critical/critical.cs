@@ -116,7 +116,7 @@ public class Critical
                                         (cp.part == MechPart.TorsoC &&
                                         (mechPart == MechPart.TorsoL || mechPart == MechPart.TorsoR)))
                                     {
-                                        cp.Damage(null, blueprint.ammoDamage * ammoRounds, 0f, Vector3.zero, this.mechPart, Vector3.zero);
+                                        cp.Damage(null, blueprint.ammoDamage * ammoRounds, 0f, Vector3.zero, this.mechPart, Vector3.zero, false);
 
                                         GameObject go = ParticleMachine.QuickShockwave1(true);
                                         go.transform.position = ownerMech.torsoPolygons.position;
