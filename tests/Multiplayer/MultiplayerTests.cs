@@ -10,12 +10,14 @@ public class MultiplayerTests
 	int port;
 	NetBench server;
 
-	// the server's program: hosting on a free port of this machine with an admin password
+	// the server's program (its scene holds the NetBench object, built anew when the scene reloads): hosting on a free port
+	// of this machine with an admin password
 	Game[] Start(int games)
 	{
 		World.New();
-		server = new GameObject("NetBench").AddComponent<NetBench>();
-		World.Frames(1);
+		EngineLoop.sceneBuilder = scene => server = new GameObject("NetBench").AddComponent<NetBench>();
+		UnityEngine.SceneManagement.SceneManager.LoadScene("netbench");
+		World.Frames(2);
 		port = World.FreePort();
 		World.Click("Admin password:");
 		World.Type("s3cret");
@@ -146,6 +148,20 @@ public class MultiplayerTests
 		Game.Until(() => g.All(x => x.Get<string>(nameof(GameSide.Areas)) == "0 Lobby,1 Arena"), "the area deleted", g);
 		g[0].Console("killsrv");
 		Game.Until(() => !server.running && g.All(x => x.Get<string>(nameof(GameSide.Stage)) == "Main"), "the session ended, both back in the main menu", g);
+	}
+
+	[Fact]
+	// the server's scene reloads; its new NetBench hosts the saved session again
+	public void TheAdminRestartsTheServerSessionAndAGameFindsTheAreasAgain()
+	{
+		Game[] g = Start(2);
+		Areas(g);
+		NetBench before = server;
+		g[0].Console("ressrv");
+		Game.Until(() => g.All(x => x.Get<string>(nameof(GameSide.Stage)) == "Main"), "both back in the main menu", g);
+		Game.Until(() => server != before && server.running && server.persistentData.Count == 2, "the server restarted with its 2 areas", g);
+		g[1].Do(nameof(GameSide.Join), "Bravo", port);
+		Game.Until(() => g[1].Get<string>(nameof(GameSide.Areas)) == "0 Lobby,1 Arena", "the areas back", g);
 	}
 
 	[Fact]
