@@ -144,6 +144,14 @@ public static class GameSide
 	// the op points: "<shard> <team>"
 	public static string OpPoints() { return string.Join(",", Main.reader.netBenchWrapper.customOpPoints.Values.Select(o => o.pdu.shardChannel + " " + IFF.teams[o.iff].shortName)); }
 
+	// an area's settings as this game reads them
+	public static string Area(int id)
+	{
+		CustomAreaData a = Main.reader.netBenchWrapper.customAreas.Values.First(x => x.ID == id);
+		Func<SerVector3, string> v = c => c.x + "," + c.y + "," + c.z;
+		return string.Join(" ", a.tonnage, a.lowTonnageLimit, a.fogStart, a.fogEnd, a.fogHeightStart, a.fogHeightEnd, a.temperature, v(a.cFog), v(a.cSun), v(a.cAmb), a.hotDrop);
+	}
+
 	public static bool Hidden(int area) { return Main.reader.netBenchWrapper.customAreas.Values.First(a => a.ID == area).hidden; }
 
 	public static float JumpjetFuel() { return Main.reader.playerMech.jumpjetFuel; }

@@ -165,6 +165,48 @@ public class MultiplayerTests
 	}
 
 	[Fact]
+	// the area editor's settings reach the other game with the area; an area with a time limit expires on the server and
+	// leaves both games
+	public void TheAreaCommandsSetTheAreaTheOtherGameReadsAndATimeLimitedAreaExpires()
+	{
+		Game[] g = Start(2);
+		Areas(g);
+		g[0].Console("newareadata Third\nareageo 1\nareaforceid 2\nareaspawnpoint 0,0,0\nareaton 80\narealowton 20\nareafogstart 10\nareafogend 500\nareafoghstart 1\nareafoghend 2\nareatemp 30\nareafog 255,0,0\nareasun 0,255,0\nareaamb 0,0,255\nareahotdrop false\nareasubmit");
+		Game.Until(() => g[1].Get<string>(nameof(GameSide.Areas)) == "0 Lobby,1 Arena,2 Third", "the third area", g);
+		Assert.Equal("80 20 10 500 1 2 30 1,0,0 0,1,0 0,0,1 False", g[1].Get<string>(nameof(GameSide.Area), 2));
+		g[0].Console("newareadata Brief\nareageo 1\nareaforceid 3\nareaspawnpoint 0,0,0\nareatimelimit 2\nareasubmit");
+		Game.Until(() => g[1].Get<string>(nameof(GameSide.Areas)).Contains("3 Brief"), "the brief area", g);
+		Game.Until(() => g.All(x => x.Get<string>(nameof(GameSide.Areas)) == "0 Lobby,1 Arena,2 Third") && server.persistentData.Count == 3, "the brief area expired", g);
+	}
+
+	// the owner of the newest PDU on the server
+	int NewestOwner() { return server.persistentData.Values.OrderBy(p => p.id).Last().owner; }
+
+	[Fact]
+	// the op point Alpha makes is Alpha's; leaving the area Alpha donates it to Bravo, who is there; Bravo, leaving alone,
+	// releases it; Alpha, back in the area, claims it
+	public void AnOpPointIsDonatedReleasedAndClaimedAsTheGamesComeAndGo()
+	{
+		Game[] g = Start(2);
+		Areas(g);
+		Launch(g);
+		int alpha = g[0].Get<int>(nameof(GameSide.ClientID)), bravo = g[1].Get<int>(nameof(GameSide.ClientID));
+		g[0].Console("areaspawnpointteam 10,0,20,5,CSJ,1");
+		Game.Until(() => server.persistentData.Count == 3 && NewestOwner() == alpha, "Alpha's op point", g);
+		g[0].Do(nameof(GameSide.Key), "Escape");
+		Game.Frames(2, g);
+		g[0].Click("Exit");
+		Game.Until(() => NewestOwner() == bravo, "donated to Bravo", g);
+		g[1].Do(nameof(GameSide.Key), "Escape");
+		Game.Frames(2, g);
+		g[1].Click("Exit");
+		Game.Until(() => NewestOwner() == -1, "released by Bravo", g);
+		Game.Until(() => g[0].Get<string>(nameof(GameSide.Stage)) == "MultiplayerLobby", "Alpha back in the lobby", g);
+		g[0].Click("LAUNCH");
+		Game.Until(() => NewestOwner() == alpha, "claimed by Alpha", g);
+	}
+
+	[Fact]
 	public void TheServerKicksAndBansAGameAndItsRestoredSessionBringsTheAreasBack()
 	{
 		Game[] g = Start(2);
