@@ -672,17 +672,27 @@ public class Main : MonoBehaviour
         for (int i = 0; i < nodes.Count; i++)
         {
             NodeMw node = nodes[i];
-            made[i].SetParent(node.parent >= 0 ? made[node.parent] : holder.transform, false);
-            made[i].localPosition = ToUnityPosition(node.translation);
-            made[i].localRotation = ToUnityRotation(node.rotation);
-            if (node.mesh >= 0)
-            {
-                Material[] used;
-                made[i].gameObject.AddComponent<MeshFilter>().sharedMesh = MeshFromDotNet(_mechlibMeshes[node.mesh], materials, out used);
-                made[i].gameObject.AddComponent<MeshRenderer>().sharedMaterials = used;
-            }
+            PlaceNode(made[i], node.parent >= 0 ? made[node.parent] : holder.transform, node, _mechlibMeshes, materials);
         }
         return holder;
+    }
+
+    // A node's object under its parent (none: the scene's root) at the node's place; a node with a mesh has a MeshFilter
+    // and a MeshRenderer with the materials of its polygons, and gives back its mesh (null without one).
+    static Mesh PlaceNode(Transform t, Transform parent, NodeMw node, List<MeshMw> meshes, ZMaterial[] materials)
+    {
+        t.SetParent(parent, false);
+        t.localPosition = ToUnityPosition(node.translation);
+        t.localRotation = ToUnityRotation(node.rotation);
+        if (node.mesh < 0)
+        {
+            return null;
+        }
+        Material[] used;
+        Mesh mesh = MeshFromDotNet(meshes[node.mesh], materials, out used);
+        t.gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;
+        t.gameObject.AddComponent<MeshRenderer>().sharedMaterials = used;
+        return mesh;
     }
 
     // A place of the data in Unity's space, mirrored on X where the data is (mirrorData).
@@ -853,18 +863,9 @@ public class Main : MonoBehaviour
         {
             NodeMw node = source[i];
             Transform t = root.nodes[i].unityOb.transform;
-            if (node.parent >= 0)
+            Mesh mesh = PlaceNode(t, node.parent >= 0 ? root.nodes[node.parent].unityOb.transform : null, node, root.meshesDotNet_mw, root.materials);
+            if (mesh != null)
             {
-                t.SetParent(root.nodes[node.parent].unityOb.transform, false);
-            }
-            t.localPosition = ToUnityPosition(node.translation);
-            t.localRotation = ToUnityRotation(node.rotation);
-            if (node.mesh >= 0)
-            {
-                Material[] used;
-                Mesh mesh = MeshFromDotNet(root.meshesDotNet_mw[node.mesh], root.materials, out used);
-                t.gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;
-                t.gameObject.AddComponent<MeshRenderer>().sharedMaterials = used;
                 t.gameObject.AddComponent<MeshCollider>().sharedMesh = mesh;
             }
         }

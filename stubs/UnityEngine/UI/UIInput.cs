@@ -186,14 +186,12 @@ namespace UnityEngine.UI
 							return true;
 						}
 					}
-					if (Labels(c).Exists(match) && hover)
-					{
-						Send<IPointerEnterHandler>(s.transform, h => h.OnPointerEnter(new PointerEventData(EventSystem.current)));
-						return true;
-					}
 					if (Labels(c).Exists(match))
 					{
-						Act(s, () => Press(s));
+						if (hover)
+							Send<IPointerEnterHandler>(s.transform, h => h.OnPointerEnter(new PointerEventData(EventSystem.current)));
+						else
+							Act(s, () => Press(s));
 						return true;
 					}
 				}
