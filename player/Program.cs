@@ -70,6 +70,10 @@ static class Program
 				EngineLoop.PressKey(Enum.Parse<UnityEngine.InputSystem.Key>(keyName));
 				Frame();
 				break;
+			case "mouse":
+				EngineLoop.PressMouse();
+				Frame();
+				break;
 			case "action":
 				if (!EngineLoop.TriggerAction(rest))
 					Console.Error.WriteLine("no enabled input action: " + rest);

@@ -1003,12 +1003,13 @@ public class Main : MonoBehaviour
         curve.keys = keys;
     }
 
-    // The rotation seen in a mirror whose plane has that normal: the axis is reflected and the turn reversed.
+    // The rotation about the axis reflected in the plane with that normal, by the same angle (a torso modelled facing
+    // -z, as the camera's turn facing +z through its inverse).
     public static Quaternion MirrorQuaternion(Quaternion q, Vector3 axis)
     {
         Vector3 n = axis.normalized;
         Vector3 v = new Vector3(q.x, q.y, q.z);
-        Vector3 m = -v + 2f * Vector3.Dot(v, n) * n;
+        Vector3 m = v - 2f * Vector3.Dot(v, n) * n;
         return new Quaternion(m.x, m.y, m.z, q.w);
     }
 

@@ -6,12 +6,14 @@ using Xunit;
 // weapons fired through the input actions, the damage, heat and HUD that follow.
 public class CombatTests
 {
-	// the mission's AI mech, held still 100 m ahead of the player and targeted
+	// the mission's AI mech, held still 100 m ahead of the player, facing it, and targeted
 	static Mech Opponent(Main main)
 	{
 		Mech ai = main.mechs.First(m => m != main.playerMech);
 		ai.controlMode = Mech.ControlMode.Empty;
 		ai.mNode.TeleportToPosition(new Vector3(0, 0, 100));
+		ai.mNode.transform.rotation = Quaternion.Euler(0, 180, 0);
+		ai.torsoTwist = Vector3.zero;
 		World.Frames(2);
 		WorldTests.Hold("Next Enemy", 1);
 		return ai;

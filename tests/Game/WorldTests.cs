@@ -77,6 +77,24 @@ public class WorldTests
 	}
 
 	[Fact]
+	// the Madcat's torso_limits: a twist of 90 degrees, a pitch of 20; the first-person view turns the way the torso does
+	public void TheTorsoStopsAtItsLimitsAndTheViewTurnsWithIt()
+	{
+		Mech mech = Launch().playerMech;
+		Hold("Torso up", 10);
+		World.Frames(5);
+		Vector3 facing = -mech.torso.forward, view = Camera.main.transform.forward;
+		Assert.InRange(Vector3.Angle(facing, new Vector3(facing.x, 0f, facing.z)), 19f, 21f);
+		Assert.True(view.y > 0.1f, view.ToString());
+		Hold("Torso right", 60);
+		World.Frames(5);
+		facing = -mech.torso.forward;
+		view = Camera.main.transform.forward;
+		Assert.InRange(Vector3.Angle(new Vector3(facing.x, 0f, facing.z), Vector3.forward), 85f, 91f);
+		Assert.True(facing.x > 0f && view.x > 0f, facing + " " + view);
+	}
+
+	[Fact]
 	public void ThrottleTurnAndReverseMoveTheMechOnTheGround()
 	{
 		Mech mech = Launch().playerMech;
