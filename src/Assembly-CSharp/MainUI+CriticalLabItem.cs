@@ -429,7 +429,7 @@ public partial class MainUI : MonoBehaviour
                                     int tot = critical.CriticalsUsedOnPart(critical.mechPart);//how many crits does the engine use on this part?
                                     if (tot > 0)
                                     {
-                                        crt.text = tot.ToString();
+                                        rec = tot.ToString();
                                     }
                                     else
                                     {
@@ -620,7 +620,7 @@ public partial class MainUI : MonoBehaviour
 
             var tex = ZTexture.GetTexture(mainUI.manifestTextures, n);
 
-            if (n != null)
+            if (tex != null)
             {
                 CachedSprite csprite = new CachedSprite();
                 tex.wrapModeU = TextureWrapMode.Repeat;
