@@ -95,6 +95,18 @@ public class CombatTests
 	}
 
 	[Fact]
+	public void AHotAreaAddsItsHeatEverySecond()
+	{
+		Main main = WorldTests.Launch();
+		Mech player = main.playerMech;
+		main.cCustomArea = new CustomAreaData { temperature = 150f };
+		player.heat = 20f;
+		World.Frames(50);
+		// a second at 150 degrees adds 10 heat, the heatsinks take 20
+		Assert.Equal(10f, player.heat, 0.5f);
+	}
+
+	[Fact]
 	public void ADestroyedMechIsTheTargetsEndAndKersnapDestroysIt()
 	{
 		Main main = WorldTests.Launch();

@@ -117,7 +117,7 @@ public partial class Mech : MonoBehaviour
                         }
                         foreach (Mech m2 in m.variant.c3MasterComs.alliedSlaves)
                         {
-                            if (b == m2 && m2 != this)
+                            if (m2 != this && m2.c3Slave)
                             {
                                 foreach (Mech m3 in m2.variant.c3SlaveComs.enemies)
                                 {
@@ -157,7 +157,8 @@ public partial class Mech : MonoBehaviour
                                     break;
                                 }
                 }
-                target = GetNearestEnemyMech();
+                if (target == null)
+                    target = GetNearestEnemyMech();
 			}
 			else
 			{
@@ -591,13 +592,13 @@ public partial class Mech : MonoBehaviour
 				{
 					if (power)
 					{
-						heat += Outside_Heatpoints;
+						heat += Outside_Heatpoints * delta;
 						heat += (mNode.absoluteSpeed * 3 / mNode.topForwardSpeed) * delta;
 						heat -= delta * heatsinkPower;
 					}
 					else
 					{
-						heat += Outside_Heatpoints;
+						heat += Outside_Heatpoints * delta;
 						heat -= 2 * delta * heatsinkPower;
 					}
 				}
