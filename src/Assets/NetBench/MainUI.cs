@@ -238,8 +238,11 @@ public partial class MainUI : MonoBehaviour
                                                 if (GUILayout.Button("Launch"))
                                                 {
                                                     this.LaunchMP(area);
-                                                    area.launched = true;
-                                                    area.RepackageAndSend();
+                                                    if (this.stage == MainUI.Stage.PrepareLaunch)
+                                                    {
+                                                        area.launched = true;
+                                                        area.RepackageAndSend();
+                                                    }
                                                 }
                                             }
                                         }
