@@ -104,7 +104,7 @@ public partial class Mech : MonoBehaviour
                         {
                             if (iff.IsEnemy(localMech.iff))
                             {
-                                localMech.betty.Play(betty.snd_targetDestroyed, 0, true);
+                                localMech.betty.Play(localMech.betty.snd_targetDestroyed, 0, true);
                             }
                         }
                         if (networkedLocalPlayer && controlMode == ControlMode.Player)
@@ -503,7 +503,7 @@ public partial class Mech : MonoBehaviour
             }
             if (value != oldMode)
             {
-                if (value == FireMode.Group && _fireMode == FireMode.Linked)
+                if (value == FireMode.Group && oldMode == FireMode.Linked)
                 {
                     if(currentWeapon != null)
                     {
@@ -537,7 +537,7 @@ public partial class Mech : MonoBehaviour
                 {
                     foreach (Weapon w in weapons.Values)
                     {
-                        if ((w.crit.group & currentWeapon.ownerMech.weaponGroup) != 0)
+                        if (currentWeapon != null && (w.crit.group & currentWeapon.ownerMech.weaponGroup) != 0)
                         {
                             currentWeapon = w;
                             break;
@@ -775,6 +775,10 @@ public partial class Mech : MonoBehaviour
     {
         get
         {
+            if (netBench == null)
+            {
+                return null;
+            }
             NetBenchCharacter c = netBench.GetCharacter(world.network.myClientID, networkCharacterID);
 
             return c;
