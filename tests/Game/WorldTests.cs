@@ -166,6 +166,9 @@ public class WorldTests
 		World.Frames(2);
 		World.Click("Options");
 		World.Frames(40);
+		World.Click("Proportional UI size");
+		Assert.True(World.Shows("[Exit the ongoing mission before changing this setting.]"));
+		Assert.True(World.Shows("[x] Toggle(Clone)(Clone)"));
 		World.Click("B A C K");
 		Assert.Equal(MainUI.Stage.InGame, MainUI.mainUI.stage);
 		EngineLoop.PressKey(Key.Escape);

@@ -64,7 +64,7 @@ public class OptionsMenu : MonoBehaviour
                 quals.value = QualitySettings.GetQualityLevel();
                 quals.onValueChanged.AddListener(delegate
                 {
-                    if (ui.stage_returnFromOptions == MainUI.Stage.InGame) { MessageBox.QuickMessageBox(onMissionWarning); return; }
+                    if (ui.stage_returnFromOptions == MainUI.Stage.InGame) { quals.SetValueWithoutNotify(QualitySettings.GetQualityLevel()); MessageBox.QuickMessageBox(onMissionWarning); return; }
                     QualitySettings.SetQualityLevel(quals.value);
                 });
                 optionsPanelOccludables.Add(quals.gameObject);
@@ -114,7 +114,7 @@ public class OptionsMenu : MonoBehaviour
                 if (currentResValue != -1) reses.value = currentResValue;
                 reses.onValueChanged.AddListener(delegate
                 {
-                    if (ui.stage_returnFromOptions == MainUI.Stage.InGame) { MessageBox.QuickMessageBox(onMissionWarning); return; }
+                    if (ui.stage_returnFromOptions == MainUI.Stage.InGame) { if (currentResValue != -1) reses.SetValueWithoutNotify(currentResValue); MessageBox.QuickMessageBox(onMissionWarning); return; }
                     int currentRes = -1;
                     int i = 0;
                     foreach (var res in resolutions)
@@ -140,7 +140,7 @@ public class OptionsMenu : MonoBehaviour
                     {
                         if (ui.stage == MainUI.Stage.Options)
                         {
-                            if (ui.stage_returnFromOptions == MainUI.Stage.InGame) { MessageBox.QuickMessageBox(onMissionWarning); return; }
+                            if (ui.stage_returnFromOptions == MainUI.Stage.InGame) { t.SetIsOnWithoutNotify(reader.quickSettings.uiScale == 1); MessageBox.QuickMessageBox(onMissionWarning); return; }
                             if (reader.quickSettings.uiScale == 1) reader.quickSettings.uiScale = 0; else reader.quickSettings.uiScale = 1;
                             ui.stage = MainUI.Stage.ChangeRes;
                             Main.reader.ChangeResExt(-1, -1);
