@@ -1478,10 +1478,6 @@ public class AnimDef
                             if (root[0] == sd.common.name)
                             {
                                 soundName = Path.GetFileNameWithoutExtension((string)root[1]);
-                                break;
-                            }
-                            else
-                            {
                                 foreach (JSONNode qw in root)
                                 {
                                     if (qw == "LOOPED")
@@ -1489,6 +1485,7 @@ public class AnimDef
                                         looped = true;
                                     }
                                 }
+                                break;
                             }
                         }
                     }
@@ -1626,7 +1623,7 @@ public class AnimDef
                         }
                         l.color = color;
                         l.range = range.y * 8;
-                        if(at_node != null)
+                        if(at_node != null && at_node.ptr != null && at_node.ptr.node != null)
                         {
                             common.actualNode.transform.position = (at_node.ptr.node.unityOb.transform.position + at_node.translation);
                         }
