@@ -330,9 +330,9 @@ public partial class MainUI : MonoBehaviour
 											if (Critical.AvailableCriticalSpaceOnPart(critical.ownerVariant, mechLab.diagram.mechPart) >= critical.criticals)
 											{
 												checkPart = mechLab.diagram.mechPart;
+												RelocateCritical(checkPart);
+												desiredPart = true;
 											}
-											RelocateCritical(checkPart);
-											desiredPart = true;
 										}
 
 										if (desiredPart == false)
@@ -410,6 +410,7 @@ public partial class MainUI : MonoBehaviour
 											case (CriticalBlueprint.SpecificType.PlasmaAmmo):
 											case (CriticalBlueprint.SpecificType.AMSAmmo):
 												//Check if there are compatible non-caseless weapons to connect to...
+												if (playInstalledComponentSound == true) critical.owner = null;
 												foreach (Critical romSolArt in mechLab.diagram.variant.criticals)
 												{
 													if ((int)romSolArt.blueprint.mechlabItemType == 0)
