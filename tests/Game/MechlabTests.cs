@@ -69,6 +69,9 @@ public class MechlabTests
 		World.Type("Striker");
 		string file = Path.Combine(Application.persistentDataPath, "variants", "Bushwacker", "Striker.json");
 		Assert.True(File.Exists(file));
+		World.Click("New");
+		World.Type("Striker");
+		Assert.True(World.Shows("[Variant Striker already exists.]"));
 
 		Open(Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(file))));
 		World.Click("Bushwacker");

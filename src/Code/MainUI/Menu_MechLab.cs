@@ -202,6 +202,12 @@ public partial class MainUI : MonoBehaviour
                     iField.ForceLabelUpdate();
                     iField.characterLimit = 24;
                     iField.onEndEdit.AddListener(delegate (string a) {
+                        Dictionary<string, Variant> existing = null;
+                        if (allVariants.TryGetValue(workingChassis, out existing) && existing != null && existing.ContainsKey(iField.text))
+                        {
+                            MessageBox.QuickMessageBox("Variant " + iField.text + " already exists.");
+                            return;
+                        }
                         Variant cloned = new Variant(workingChassis, true);
                         cloned.name = iField.text;
                         string dirPath = Application.persistentDataPath + "/variants/" + workingChassis.ToString();
@@ -244,6 +250,12 @@ public partial class MainUI : MonoBehaviour
                         iField.ForceLabelUpdate();
                         iField.characterLimit = 24;
                         iField.onEndEdit.AddListener(delegate (string a) {
+                            Dictionary<string, Variant> existing = null;
+                            if (allVariants.TryGetValue(workingChassis, out existing) && existing != null && existing.ContainsKey(iField.text))
+                            {
+                                MessageBox.QuickMessageBox("Variant " + iField.text + " already exists.");
+                                return;
+                            }
                             Variant cloned = (Variant)(VariantMini)diagram.variant;
                             cloned.name = iField.text;
                             string dirPath = Application.persistentDataPath + "/variants/" + workingChassis.ToString();
