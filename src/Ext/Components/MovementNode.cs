@@ -538,7 +538,10 @@ public class MovementNode : MonoBehaviour
 			#region DANGER: projectile hit detection
 			if(userMech.isLocalOrPlayer)
 				foreach(ContactPoint ctc in collision.contacts)
+				{
 					Weapon.ProjectileDef.Collide(ctc.otherCollider.gameObject, 100, AnimDef.AnimActivation.WeaponOrCollideHit, out pAnimVictim);
+					break;
+				}
 			if(pAnimVictim == null)
 			#endregion
 			{
