@@ -446,7 +446,8 @@ public class ZBallistic {
                     if (Main.reader.world.worldAnimation != null) {
                         if (mainModelNode == null) {                     
                             AnimDef ad = null;
-                            Main.reader.world.worldAnimation.TryGetValue (model_animation, out ad);
+                            if (model_animation != null)
+                                Main.reader.world.worldAnimation.TryGetValue (model_animation, out ad);
                             if (ad != null) {
                                 foreach (var j in Main.reader.world.nodes.Values) {
                                     if (j.name == ad.topNodeName) {
