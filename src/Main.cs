@@ -12,6 +12,7 @@ using SimpleJSON;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -313,13 +314,16 @@ public class Main : MonoBehaviour
         mainCamera.AddComponent<Camera>();
         mainCamera.AddComponent<CommanderCamera>();
 
-        new GameObject("EventSystem").AddComponent<EventSystem>();
+        var eventSystem = new GameObject("EventSystem");
+        eventSystem.AddComponent<EventSystem>();
+        eventSystem.AddComponent<InputSystemUIInputModule>();
 
         var canvas = new GameObject("Canvas", typeof(RectTransform));
         canvas.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
         (canvas.transform as RectTransform).sizeDelta = new Vector2(Screen.width, Screen.height);
         canvas.AddComponent<Canvas>();
         canvas.AddComponent<CanvasScaler>();
+        canvas.AddComponent<GraphicRaycaster>();
         var mainUI = canvas.AddComponent<MainUI>();
         mainUI.prefabs = new GameObject[System.Enum.GetValues(typeof(MainUI.PrefabTypes)).Length];
         for (int i = 0; i < mainUI.prefabs.Length; i++)

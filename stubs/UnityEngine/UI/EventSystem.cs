@@ -1,5 +1,6 @@
-// Stand-in for uGUI's event system (UnityEngine.EventSystems): EventSystem.current, selection of an input field, and
-// the pointer enter/exit handlers (the player's clicks, UIInput, send an enter before a click and an exit after).
+// Stand-in for uGUI's event system (UnityEngine.EventSystems) and the Input System's UI input module:
+// EventSystem.current, selection of an input field, and the pointer enter/exit handlers (the player's clicks, UIInput,
+// send an enter before a click and an exit after).
 namespace UnityEngine.EventSystems
 {
 	public class PointerEventData
@@ -42,5 +43,13 @@ namespace UnityEngine.EventSystems
 			if (current == this)
 				current = null;
 		}
+	}
+}
+
+namespace UnityEngine.InputSystem.UI
+{
+	// the player hands its clicks to the controls itself (UIInput)
+	public class InputSystemUIInputModule : MonoBehaviour
+	{
 	}
 }
