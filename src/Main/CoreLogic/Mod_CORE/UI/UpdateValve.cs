@@ -69,7 +69,7 @@ public class Valve : MonoBehaviour
         if(delayedUpdates.Count > 0)
         {
             List<DelayedUpdate> toRemove = null;
-            foreach(var i in delayedUpdates)
+            foreach(var i in delayedUpdates.ToArray())
             {
                 i.Update();
                 if(i.duration == 0)
