@@ -197,7 +197,7 @@ public class MPScreen : MonoBehaviour
         if (main == this)
         {
             main = null;
-
+            playerListEntries.Clear();
         }
     }
 

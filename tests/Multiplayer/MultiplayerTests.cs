@@ -66,6 +66,15 @@ public class MultiplayerTests
 		Assert.Contains(screen, l => l.EndsWith("Bravo 127.0.0.1"));
 		Assert.Equal(2, screen.Count(l => l.StartsWith("Hash: ")));
 		Game.Until(() => g[0].Shows("\nBravo\n") && g[1].Shows("\nAlpha\n"), "each lobby lists the other player", g);
+
+		// back to the menu and into the lobby again
+		g[0].Click("BACK");
+		Game.Until(() => g[0].Get<string>(nameof(GameSide.Stage)) == "Main", "back in the menu", g);
+		Game.Frames(150, g);
+		g[0].Do(nameof(GameSide.Join), "Alpha", port);
+		Game.Until(() => g[0].Shows("\nBravo\n"), "the lobby opened again lists the other player", g);
+		g[1].Click("BACK");
+		Game.Until(() => !g[0].Shows("\nBravo\n"), "the other player gone from the list", g);
 	}
 
 	[Fact]
