@@ -105,6 +105,11 @@ public class NumericSlider : MonoBehaviour
 			{
 				int value = this.numValueRaw;
 				int.TryParse(this.valueLabel.text, out value);
+				if (value > this.maxValue)
+				{
+					value = this.maxValue;
+					this.valueLabel.text = value.ToString();
+				}
 				if (value != this.numValueRaw)
 				{
 					this.numValue = value;
