@@ -1266,6 +1266,7 @@ public class Weapon
                     switch (ammoDef.blueprint.specificType)
                     {
                         case CriticalBlueprint.SpecificType.MissileAmmo:
+                        case CriticalBlueprint.SpecificType.MissilePolyAmmo:
                             return ammoDef.blueprint.customFloat6; //missiles specifically
                         default:
                             break;
@@ -1288,6 +1289,7 @@ public class Weapon
                     switch (ammoDef.blueprint.specificType)
                     {
                         case CriticalBlueprint.SpecificType.MissileAmmo:
+                        case CriticalBlueprint.SpecificType.MissilePolyAmmo:
                             return ammoDef.blueprint.customFloat7; //missiles specifically
                         default:
                             break;
@@ -1443,6 +1445,7 @@ public class Weapon
                     switch (ammoDef.blueprint.specificType)
                     {
                         case CriticalBlueprint.SpecificType.MissileAmmo:
+                        case CriticalBlueprint.SpecificType.MissilePolyAmmo:
                             useRange = ammoDef.blueprint.ammoRange;
                             break;
                         default:
@@ -1485,6 +1488,7 @@ public class Weapon
                                             switch (crit.usingAmmo.blueprint.specificType)
                                             {
                                                 case CriticalBlueprint.SpecificType.MissileAmmo:
+                                                case CriticalBlueprint.SpecificType.MissilePolyAmmo:
                                                     crit.usingAmmo.ammoRounds -= shellCount;
                                                     break;
                                                 default:

@@ -175,6 +175,7 @@ public class CriticalBlueprint
                     break;
 
                 case SpecificType.MissileAmmo:
+                case SpecificType.MissilePolyAmmo:
                     f |= Filter.MissileAmmo;
                     break;
 
@@ -272,6 +273,7 @@ public class CriticalBlueprint
                 case SpecificType.MissileAmmo:
                 case SpecificType.PlasmaAmmo:
                 case SpecificType.AMSAmmo:
+                case SpecificType.MissilePolyAmmo:
                     return CriticalType.Ammo;
 
                 default:
@@ -824,6 +826,7 @@ public class CriticalBlueprint
                     return AmmoType.Ballistic;
 
                 case SpecificType.MissileAmmo:
+                case SpecificType.MissilePolyAmmo:
                     return AmmoType.Missile;
 
                 case SpecificType.PlasmaAmmo:
@@ -934,6 +937,7 @@ public class CriticalBlueprint
                                             case CriticalBlueprint.SpecificType.AMSAmmo:
 
                                             case CriticalBlueprint.SpecificType.MissileAmmo:
+                                            case CriticalBlueprint.SpecificType.MissilePolyAmmo:
                                             case CriticalBlueprint.SpecificType.PlasmaAmmo:
                                                 if (handlerDic == null)                 //So we have somekind of ammo, first create the list object.
                                                     handlerDic = new SortedList<int, CriticalBlueprint>();

@@ -107,6 +107,7 @@ public class Critical
                             break;
                         case CriticalBlueprint.SpecificType.BallisticAmmo:
                         case CriticalBlueprint.SpecificType.MissileAmmo:
+                        case CriticalBlueprint.SpecificType.MissilePolyAmmo:
                             //If ammo, blow the limb off
                             if (ownerMech != null)
                             {
@@ -232,6 +233,7 @@ public class Critical
                                         break;
                                     case CriticalBlueprint.SpecificType.BallisticAmmo:
                                     case CriticalBlueprint.SpecificType.MissileAmmo:
+                                    case CriticalBlueprint.SpecificType.MissilePolyAmmo:
                                         //ammo struck!
                                         this.ownerMech.betty.Play(this.ownerMech.betty.snd_ammoExpl);
 

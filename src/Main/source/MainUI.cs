@@ -44,6 +44,7 @@ public partial class MainUI : MonoBehaviour {
                                     CriticalBlueprint.SpecificType type = item.blueprint.specificType;
                                     if (type == CriticalBlueprint.SpecificType.BallisticAmmo
                                         || type == CriticalBlueprint.SpecificType.MissileAmmo
+                                        || type == CriticalBlueprint.SpecificType.MissilePolyAmmo
                                         || type == CriticalBlueprint.SpecificType.PlasmaAmmo)
                                     {
                                         isAmmo = true;

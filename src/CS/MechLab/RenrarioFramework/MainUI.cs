@@ -407,6 +407,7 @@ public partial class MainUI : MonoBehaviour
 												break;
 											case (CriticalBlueprint.SpecificType.BallisticAmmo):
 											case (CriticalBlueprint.SpecificType.MissileAmmo):
+											case (CriticalBlueprint.SpecificType.MissilePolyAmmo):
 											case (CriticalBlueprint.SpecificType.PlasmaAmmo):
 											case (CriticalBlueprint.SpecificType.AMSAmmo):
 												//Check if there are compatible non-caseless weapons to connect to...
