@@ -77,12 +77,14 @@ public class CommanderCamera : MonoBehaviour {
             
             if (chas != Mech.Chassis.Elemental) {
                 VariantsRefill(variants);
-                
-                variants.onValueChanged.AddListener(delegate (int val) {
+            }
+            
+            variants.onValueChanged.AddListener(delegate (int val) {
+                if (chas != Mech.Chassis.Elemental) {
                     vari = MainUI.MechLab.allVariants[chas].ElementAt(variants.value).Value;
                     variIndex = variants.value;
-                });
-            }
+                }
+            });
         }
         
         {
