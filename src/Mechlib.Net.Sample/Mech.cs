@@ -616,11 +616,18 @@ public partial class Mech : MonoBehaviour
 
     public void FirepointsReset()
     {
+        _firePoints_Head = null;
         _firePoints_armL = null;
         _firePoints_armR = null;
         _firePoints_TorC = null;
         _firePoints_TorL = null;
         _firePoints_TorR = null;
+        lastUsed_Head = null;
+        lastUsed_ArmR = null;
+        lastUsed_ArmL = null;
+        lastUsed_TorC = null;
+        lastUsed_TorL = null;
+        lastUsed_TorR = null;
     }
     LinkedList<Firepoint> _firePoints_Head;
     LinkedList<Firepoint> _firePoints_armL;
@@ -769,7 +776,7 @@ public partial class Mech : MonoBehaviour
                         }
                     }
 
-                    return lastUsed_Head.Value;
+                    return lastUsed_Head?.Value;
                 }
             case (Critical.MechPart.ArmR):
                 {
@@ -789,7 +796,7 @@ public partial class Mech : MonoBehaviour
                         }
                     }
 
-                    return lastUsed_ArmR.Value;
+                    return lastUsed_ArmR?.Value;
                 }
             case (Critical.MechPart.ArmL):
                 {
@@ -809,7 +816,7 @@ public partial class Mech : MonoBehaviour
                         }
                     }
 
-                    return lastUsed_ArmL.Value;
+                    return lastUsed_ArmL?.Value;
                 }
             case (Critical.MechPart.TorsoC):
                 {
@@ -829,7 +836,7 @@ public partial class Mech : MonoBehaviour
                         }
                     }
 
-                    return lastUsed_TorC.Value;
+                    return lastUsed_TorC?.Value;
                 }
             case (Critical.MechPart.TorsoL):
                 {
@@ -849,7 +856,7 @@ public partial class Mech : MonoBehaviour
                         }
                     }
 
-                    return lastUsed_TorL.Value;
+                    return lastUsed_TorL?.Value;
                 }
             case (Critical.MechPart.TorsoR):
                 {
@@ -869,7 +876,7 @@ public partial class Mech : MonoBehaviour
                         }
                     }
 
-                    return lastUsed_TorR.Value;
+                    return lastUsed_TorR?.Value;
                 }
             default:
                 {
