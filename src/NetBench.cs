@@ -1519,6 +1519,11 @@ public class NetBench : MonoBehaviour
 			break;
 
 		case NetBenchPacket.MessageType.PersistentDataNuke:
+			if (_localConnectionIndex == 0)
+			{
+				NetBenchClient nukeClient = null;
+				if (!clients.TryGetValue(fromID, out nukeClient) || !nukeClient.keepAlive) break;
+			}
 			persistentData.Clear();
 
 			if	(_localConnectionIndex != 0)
@@ -1601,7 +1606,7 @@ public class NetBench : MonoBehaviour
 				object dataObj = DeserializeData( packet.data1 );
 				if(dataObj is string)
 				{
-					if (gArray1 == (string)dataObj)
+					if (!string.IsNullOrEmpty(gArray1) && gArray1 == (string)dataObj)
 					{
 						NetBenchPacket answer = new NetBenchPacket{ msgType=NetBenchPacket.MessageType.GRarrayConvert};
 						
@@ -2096,7 +2101,9 @@ public class NetBench : MonoBehaviour
 		case NetBenchPacket.MessageType.KillSoftCache:
 			if (_localConnectionIndex == 0)
 			{
-				KillSoftCache();
+				NetBenchClient kscClient = null;
+				if (clients.TryGetValue(fromID, out kscClient) && kscClient.keepAlive)
+					KillSoftCache();
 			}
 			break;
 
@@ -3339,7 +3346,7 @@ public class NetBench : MonoBehaviour
 	{
 		if (allowHosting)
 		{
-			if (running == false)
+			if (running == false && lastSession != null)
 			{
 				_serverInfo = lastSession.serverInfo;
 				hostPort = lastSession.serverInfo.port.ToString();

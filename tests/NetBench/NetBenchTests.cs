@@ -241,6 +241,19 @@ public class NetBenchTests
 	}
 
 	[Fact]
+	public void WithoutAnAdminPasswordNoOneLogsInAsAdmin()
+	{
+		World.New();
+		NetBench[] n = Start(1);
+		NetBench server = Host(n[0]), client = Join(n[1], Application.version);
+		World.Until(() => client.fullAuthLocal, "client admitted");
+
+		client.SendReliableFile(new NetBenchPacket { msgType = NetBenchPacket.MessageType.RQusConvArray, data1 = client.SerializeData("").ToArray() });
+		World.Frames(20);
+		Assert.False(server.clients[client.myClientID].keepAlive);
+	}
+
+	[Fact]
 	public void PacketsCompressAndInflateBackAndShortOnesAreRejected()
 	{
 		NetBenchPacket p = new NetBenchPacket { msgType = NetBenchPacket.MessageType.SetShard, from = 3, to = -2, data1 = new byte[] { 5, 6 } };
