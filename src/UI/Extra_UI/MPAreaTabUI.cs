@@ -91,7 +91,7 @@ public class MPAreaTabUI : MonoBehaviour
                 }
                 else
                 {
-                    if(IFF.teams[opn.iff]==NetWrapper.uriData.team)
+                    if(opn.iff>-1 && IFF.teams[opn.iff]==NetWrapper.uriData.team)
                         opList.Add(opn);
                 }
             }
