@@ -147,15 +147,15 @@ public class UnitColliderPart : MonoBehaviour
 
             if (broadcast && mechOwner.remoteAIorOnlinePlayer)
             {
-                Dictionary<Critical.MechPart, WeaponHitInfo> outstandingWeapons = null;
+                Dictionary<Critical.ArmorPointLocation, WeaponHitInfo> outstandingWeapons = null;
 
                 accumulatedHits.TryGetValue(fromWeapon, out outstandingWeapons);
 
                 if (outstandingWeapons == null)
                 {
-                    outstandingWeapons = new Dictionary<Critical.MechPart, WeaponHitInfo>();
+                    outstandingWeapons = new Dictionary<Critical.ArmorPointLocation, WeaponHitInfo>();
 
-                    outstandingWeapons.Add(this.part, new WeaponHitInfo()
+                    outstandingWeapons.Add(realLocation, new WeaponHitInfo()
                     {
                         part = realLocation,
                         damage = damage,
@@ -171,7 +171,7 @@ public class UnitColliderPart : MonoBehaviour
                 {
                     WeaponHitInfo hkm = null;
 
-                    outstandingWeapons.TryGetValue(this.part, out hkm);
+                    outstandingWeapons.TryGetValue(realLocation, out hkm);
 
                     if (hkm == null)
                     {
@@ -184,7 +184,7 @@ public class UnitColliderPart : MonoBehaviour
                             localizedPoint = translatedPoint,
                             weapon = fromWeapon
                         };
-                        outstandingWeapons.Add(this.part, hkm);
+                        outstandingWeapons.Add(realLocation, hkm);
                     }
                     else
                     {
@@ -212,13 +212,13 @@ public class UnitColliderPart : MonoBehaviour
         return cp;
     }
 
-    Dictionary<Weapon, Dictionary<Critical.MechPart, WeaponHitInfo>> _accumulatedHits;
+    Dictionary<Weapon, Dictionary<Critical.ArmorPointLocation, WeaponHitInfo>> _accumulatedHits;
 
-    public Dictionary<Weapon, Dictionary<Critical.MechPart, WeaponHitInfo>> accumulatedHits
+    public Dictionary<Weapon, Dictionary<Critical.ArmorPointLocation, WeaponHitInfo>> accumulatedHits
     {
         get
         {
-            if (_accumulatedHits == null) { _accumulatedHits = new Dictionary<Weapon, Dictionary<Critical.MechPart, WeaponHitInfo>>(); }
+            if (_accumulatedHits == null) { _accumulatedHits = new Dictionary<Weapon, Dictionary<Critical.ArmorPointLocation, WeaponHitInfo>>(); }
             return _accumulatedHits;
         }
     }
