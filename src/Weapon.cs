@@ -586,7 +586,11 @@ public class Weapon
 
                 if (!didHit)
                 {
-                    Collide(RecAnimUp(otherObject.transform.parent), damage, triggerType, out zDef);
+                    Collide(RecAnimUp(otherObject.transform.parent), damage, triggerType, out ZAnimDefInstance parentDef);
+                    if (zDef == null)
+                    {
+                        zDef = parentDef;
+                    }
                 }
             }
         }
@@ -1094,7 +1098,7 @@ public class Weapon
         get
         {
             float sizeThink = 1f;
-            if (crit.usingAmmo != null)
+            if (ammoDef != null)
             {
                 switch (crit.usingAmmo.blueprint.specificType)
                 {
