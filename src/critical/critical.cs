@@ -81,7 +81,7 @@ public class Critical
 
                 _hits = value;
 
-                if (this.ownerMech.networkedLocalPlayer)
+                if (this.ownerMech != null && this.ownerMech.networkedLocalPlayer)
                 {
                     foreach (KeyValuePair<int, Critical> pair in this.ownerVariant.orderedCriticals)
                     {
@@ -434,7 +434,7 @@ public class Critical
                             ownerVariant.gyro = null;
                             break;
                         case CriticalBlueprint.SpecificType.Engine:
-                            ownerVariant.engine = this;
+                            ownerVariant.engine = null;
 
                             //engine heatsink removal
                             LinkedList<Critical> distilReferences = null;
