@@ -13,9 +13,9 @@ public class InOut {
 				if (!meshList.Contains(t)) {
 					meshList.AddLast(t);
 				}
-				foreach (Transform child in t) {
-					ReadHierarchy(child, meshList);
-				}
+			}
+			foreach (Transform child in t) {
+				ReadHierarchy(child, meshList);
 			}
 		}
 	}
@@ -53,7 +53,7 @@ public class InOut {
 							edges.AddLast(Edge.FromVec3(mf.sharedMesh.vertices[tr4] + xf.gameObject.transform.position, mf.sharedMesh.vertices[tr5] + xf.gameObject.transform.position));
 						}
 						for (int i0 = 0; i0 < mf.sharedMesh.vertices.Length; i0++) {
-							Vector3 vec0 = mf.sharedMesh.vertices[i0];
+							Vector3 vec0 = mf.sharedMesh.vertices[i0] + xf.gameObject.transform.position;
 							if (!verts.Contains(vec0)) {
 								verts.AddLast(vec0);
 								vertsOrig.AddLast(vec0);
