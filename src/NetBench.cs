@@ -537,7 +537,7 @@ public class NetBench : MonoBehaviour
 			}
 
 			// persistent data expiration
-			LinkedList<int> diePeon = null;
+			LinkedList<int> expiredKeys = null;
 			foreach(KeyValuePair<int, NetBenchPersistentData> p in persistentData)
 			{
 				NetBenchPersistentData pd = p.Value;
@@ -546,23 +546,23 @@ public class NetBench : MonoBehaviour
 					pd.life = Mathf.MoveTowards(pd.life, 0f, Time.deltaTime);
 					if (mode == Mode.Server && pd.life == 0f)
 					{
-						if(diePeon == null)
-							diePeon = new LinkedList<int>();
+						if(expiredKeys == null)
+							expiredKeys = new LinkedList<int>();
 
-						diePeon.AddLast(p.Key);
+						expiredKeys.AddLast(p.Key);
 					}
 				}
 			}
-			if (mode == Mode.Server && diePeon != null)
+			if (mode == Mode.Server && expiredKeys != null)
 			{
-				foreach(int dieCode in diePeon)
+				foreach(int expiredKey in expiredKeys)
 				{
-					persistentData.Remove(dieCode);
-					Log("Persistent data expired: " + dieCode);
+					persistentData.Remove(expiredKey);
+					Log("Persistent data expired: " + expiredKey);
 					NetBenchPacket patch = new NetBenchPacket
 					{
 						msgType =NetBenchPacket.MessageType.PersistentDataRemove, 
-						data1 = SerializeData( dieCode ).ToArray(),
+						data1 = SerializeData( expiredKey ).ToArray(),
 						from = myClientID
 					};
 					foreach(NetBenchClient client in clients.Values)
@@ -930,12 +930,12 @@ public class NetBench : MonoBehaviour
 		case NetBenchPacket.MessageType.CacheStoreRequest:
 			if (_localConnectionIndex == 0) // request on server
 			{
-				NetBenchClient csrClient = null;
-				clients.TryGetValue(packet.from, out csrClient);
+				NetBenchClient senderClient = null;
+				clients.TryGetValue(packet.from, out senderClient);
 
-				if (csrClient != null && csrClient.fullAuth)
+				if (senderClient != null && senderClient.fullAuth)
 				{
-					if (csrClient.validHsh)
+					if (senderClient.validHsh)
 					{
 						uint index;
 						uint bytes;
@@ -980,7 +980,7 @@ public class NetBench : MonoBehaviour
 						}
 						else
 						{ // accept!
-							if (!csrClient.byteQuotaFrozen)
+							if (!senderClient.byteQuotaFrozen)
 							{
 								if (bytes > 0)
 								{
@@ -1009,7 +1009,7 @@ public class NetBench : MonoBehaviour
 									data1 = SerializeData(index).ToArray()};
 								
 								Send(response, m_Channel_ReliableCache, packet.from);
-								Log("ERROR: client " + csrClient.id + " has exceeded their byte quota.");
+								Log("ERROR: client " + senderClient.id + " has exceeded their byte quota.");
 							}
 						}
 					}
@@ -1028,10 +1028,10 @@ public class NetBench : MonoBehaviour
 		case NetBenchPacket.MessageType.CacheFetch:
 			if (_localConnectionIndex == 0) // fetch request on server
 			{
-				NetBenchClient csrClient = null;
-				clients.TryGetValue(packet.from, out csrClient);
+				NetBenchClient senderClient = null;
+				clients.TryGetValue(packet.from, out senderClient);
 				
-				if (csrClient != null && csrClient.fullAuth)
+				if (senderClient != null && senderClient.fullAuth)
 				{
 					uint index;
 					
@@ -1107,10 +1107,10 @@ public class NetBench : MonoBehaviour
 		case NetBenchPacket.MessageType.CacheRemove:
 			if (_localConnectionIndex == 0) // fetch request on server
 			{
-				NetBenchClient csrClient = null;
-				clients.TryGetValue(packet.from, out csrClient);
+				NetBenchClient senderClient = null;
+				clients.TryGetValue(packet.from, out senderClient);
 				
-				if (csrClient != null)
+				if (senderClient != null)
 				{
 					uint index;
 					
@@ -1212,9 +1212,9 @@ public class NetBench : MonoBehaviour
 		case NetBenchPacket.MessageType.CacheStoreChunkConfirm:
 			if (_localConnectionIndex == 0)
 			{
-				NetBenchClient ctcClient = null;
-				clients.TryGetValue(packet.from, out ctcClient);
-				if (ctcClient == null || !ctcClient.fullAuth) break;
+				NetBenchClient senderClient = null;
+				clients.TryGetValue(packet.from, out senderClient);
+				if (senderClient == null || !senderClient.fullAuth) break;
 
 				// server-side data caching way:
 				uint index = (uint)(packet.to);
@@ -1310,9 +1310,9 @@ public class NetBench : MonoBehaviour
 			if (_localConnectionIndex == 0)
 			{
 				// server-side client cache processing way
-				NetBenchClient ctcClient = null;
-				clients.TryGetValue(packet.from, out ctcClient);
-				if (ctcClient == null || !ctcClient.fullAuth) break;
+				NetBenchClient senderClient = null;
+				clients.TryGetValue(packet.from, out senderClient);
+				if (senderClient == null || !senderClient.fullAuth) break;
 
 				uint index = (uint)(packet.to);
 
@@ -1325,7 +1325,7 @@ public class NetBench : MonoBehaviour
 				{
 					bytesStored = BuildAndConfirm_ServerSide(cachechk, packet, index, cachechk.beingBuilt);
 				}
-				ctcClient.byteQuota += bytesStored;
+				senderClient.byteQuota += bytesStored;
 			}
 			else
 			{
@@ -1345,12 +1345,12 @@ public class NetBench : MonoBehaviour
 		case NetBenchPacket.MessageType.CacheRelAmount:
 			if (_localConnectionIndex == 0)
 			{
-				NetBenchClient ctrClient = null;
-				clients.TryGetValue(packet.from, out ctrClient);
-				if (ctrClient == null || !ctrClient.fullAuth) break;
+				NetBenchClient senderClient = null;
+				clients.TryGetValue(packet.from, out senderClient);
+				if (senderClient == null || !senderClient.fullAuth) break;
 				
 				int bytesRelieved = (int)(DeserializeData(packet.data1));
-				ctrClient.byteQuota -= bytesRelieved;
+				senderClient.byteQuota -= bytesRelieved;
 			}
 
 			break;
@@ -1521,8 +1521,8 @@ public class NetBench : MonoBehaviour
 		case NetBenchPacket.MessageType.PersistentDataNuke:
 			if (_localConnectionIndex == 0)
 			{
-				NetBenchClient nukeClient = null;
-				if (!clients.TryGetValue(fromID, out nukeClient) || !nukeClient.keepAlive) break;
+				NetBenchClient senderClient = null;
+				if (!clients.TryGetValue(fromID, out senderClient) || !senderClient.keepAlive) break;
 			}
 			persistentData.Clear();
 
@@ -1699,8 +1699,8 @@ public class NetBench : MonoBehaviour
 		case NetBenchPacket.MessageType.UnBanClientHsh:
 			if (_localConnectionIndex == 0)
 			{
-				NetBenchClient ubhshCl = null;
-				if (clients.TryGetValue(fromID, out ubhshCl) && ubhshCl.keepAlive)
+				NetBenchClient senderClient = null;
+				if (clients.TryGetValue(fromID, out senderClient) && senderClient.keepAlive)
 				{
 					if (packet.data1 != null)
 					{
@@ -2101,8 +2101,8 @@ public class NetBench : MonoBehaviour
 		case NetBenchPacket.MessageType.KillSoftCache:
 			if (_localConnectionIndex == 0)
 			{
-				NetBenchClient kscClient = null;
-				if (clients.TryGetValue(fromID, out kscClient) && kscClient.keepAlive)
+				NetBenchClient senderClient = null;
+				if (clients.TryGetValue(fromID, out senderClient) && senderClient.keepAlive)
 					KillSoftCache();
 			}
 			break;
@@ -2110,11 +2110,11 @@ public class NetBench : MonoBehaviour
 		case NetBenchPacket.MessageType.BanList:
 			if (_localConnectionIndex == 0)
 			{
-				NetBenchClient whineCheck = null;
-				clients.TryGetValue(fromID, out whineCheck);
-				if (whineCheck == null || !whineCheck.keepAlive) break;
+				NetBenchClient senderClient = null;
+				clients.TryGetValue(fromID, out senderClient);
+				if (senderClient == null || !senderClient.keepAlive) break;
 
-				StartCoroutine(SendbanList(whineCheck));
+				StartCoroutine(SendbanList(senderClient));
 				Log("Ban list requested by client " + packet.from);
 			}
 			break;
@@ -2131,11 +2131,11 @@ public class NetBench : MonoBehaviour
 
 			if (_localConnectionIndex == 0)
 			{
-				NetBenchClient whineCheck = null;
-				clients.TryGetValue(fromID, out whineCheck);
-				if (whineCheck == null || !whineCheck.keepAlive) break;
+				NetBenchClient senderClient = null;
+				clients.TryGetValue(fromID, out senderClient);
+				if (senderClient == null || !senderClient.keepAlive) break;
 
-				StartCoroutine(SendAllTickets(whineCheck));
+				StartCoroutine(SendAllTickets(senderClient));
 				Log("Ticket list requested by client " + packet.from);
 			}
 			break;
@@ -2160,8 +2160,8 @@ public class NetBench : MonoBehaviour
 				
 					if	(_localConnectionIndex == 0)
 					{
-						NetBenchClient whineCheck = null;
-						if (!clients.TryGetValue(fromID, out whineCheck) || !whineCheck.keepAlive) break;
+						NetBenchClient senderClient = null;
+						if (!clients.TryGetValue(fromID, out senderClient) || !senderClient.keepAlive) break;
 
 						byte relayChannel = (byte)channelId;
 						foreach(NetBenchClient c in clients.Values)

@@ -578,60 +578,60 @@ public class NetWrapper : MonoBehaviour
                             }
                             foreach(Dictionary<string, NetworkedZNodeState> dIffNode in netZNodes.Values)
                             {
-                                List<string> strets = null;
+                                List<string> keysToRemove = null;
                                 foreach (KeyValuePair<string, NetworkedZNodeState> kvp in dIffNode)
                                 {
                                     if(kvp.Value.pdu.id == idRemove)
                                     {
-                                        if(strets == null)
+                                        if(keysToRemove == null)
                                         {
-                                            strets = new List<string>();
+                                            keysToRemove = new List<string>();
                                         }
-                                        strets.Add(kvp.Key);
+                                        keysToRemove.Add(kvp.Key);
                                     }
                                 }
-                                if(strets != null)
+                                if(keysToRemove != null)
                                 {
-                                    foreach(string st in strets)
+                                    foreach(string st in keysToRemove)
                                     {
                                         dIffNode.Remove(st);
                                     }
                                 }
                             }
-                            List<int> idrCan = null;
+                            List<int> spawnerIdsToRemove = null;
                             foreach(CustomAreaMechSpawner kvp in customAMekSpawn.Values)
                             {
                                 if (kvp.pdu.id == idRemove)
                                 {
-                                    if (idrCan == null)
+                                    if (spawnerIdsToRemove == null)
                                     {
-                                        idrCan = new List<int>();
+                                        spawnerIdsToRemove = new List<int>();
                                     }
-                                    idrCan.Add(kvp.pdu.id);
+                                    spawnerIdsToRemove.Add(kvp.pdu.id);
                                 }
                             }
-                            if(idrCan != null)
+                            if(spawnerIdsToRemove != null)
                             {
-                                foreach(int i in idrCan)
+                                foreach(int i in spawnerIdsToRemove)
                                 {
                                     customAMekSpawn.Remove(i);
                                 }
                             }
-                            List<int> idrOpPoint = null;
+                            List<int> opPointIdsToRemove = null;
                             foreach (OpPoint kvp in customOpPoints.Values)
                             {
                                 if (kvp.pdu.id == idRemove)
                                 {
-                                    if (idrOpPoint == null)
+                                    if (opPointIdsToRemove == null)
                                     {
-                                        idrOpPoint = new List<int>();
+                                        opPointIdsToRemove = new List<int>();
                                     }
-                                    idrOpPoint.Add(kvp.pdu.id);
+                                    opPointIdsToRemove.Add(kvp.pdu.id);
                                 }
                             }
-                            if(idrOpPoint != null)
+                            if(opPointIdsToRemove != null)
                             {
-                                foreach (int kvp in idrOpPoint)
+                                foreach (int kvp in opPointIdsToRemove)
                                 {
                                     customOpPoints[kvp].Destroy();
                                 }
@@ -1262,31 +1262,31 @@ public class NetWrapper : MonoBehaviour
                                         break;
                                     case DataType.Destroyed:
                                         asMech.state = Mech.State.Destroyed;
-                                        float grThreat = 0f;
-                                        Mech grendaMech = null;
+                                        float topThreat = 0f;
+                                        Mech topThreatMech = null;
                                         foreach (KeyValuePair<Mech, float> keyV in asMech.threats)
                                         {
-                                            if (grendaMech == null)
+                                            if (topThreatMech == null)
                                             {
-                                                grendaMech = keyV.Key;
-                                                grThreat = keyV.Value;
+                                                topThreatMech = keyV.Key;
+                                                topThreat = keyV.Value;
                                             }
                                             else
                                             {
-                                                if (keyV.Value > grThreat)
+                                                if (keyV.Value > topThreat)
                                                 {
-                                                    grendaMech = keyV.Key;
-                                                    grThreat = keyV.Value;
+                                                    topThreatMech = keyV.Key;
+                                                    topThreat = keyV.Value;
                                                 }
                                             }
                                         }
-                                        if (grendaMech != null)
+                                        if (topThreatMech != null)
                                         {
                                             try
                                             {
-                                                if (grendaMech != reader.playerMech)
+                                                if (topThreatMech != reader.playerMech)
                                                 {
-                                                    HDock.AddEntry(asMech.myNetworkController.myClientData.clientName + " has been defeated mostly by " + grendaMech.myNetworkController.myClientData.clientName, 2f);
+                                                    HDock.AddEntry(asMech.myNetworkController.myClientData.clientName + " has been defeated mostly by " + topThreatMech.myNetworkController.myClientData.clientName, 2f);
                                                 }
                                                 else
                                                 {
@@ -1778,7 +1778,7 @@ public class NetWrapper : MonoBehaviour
                     }
                 }
                 //Check for AI nags
-                List<CustomAreaMechSpawner> nagStuffNerds = null;
+                List<CustomAreaMechSpawner> unservedSpawners = null;
                 foreach(CustomAreaMechSpawner cmek in customAMekSpawn.Values)
                 {
                     if (cmek.pdu.shardChannel == netBench.myShardChannel && cmek.deployedBy != -1 && cmek.deployedBy != netBench.myClientID)
@@ -1793,14 +1793,14 @@ public class NetWrapper : MonoBehaviour
                         }
                         if (!foundMechForClient)
                         {
-                            if (nagStuffNerds == null) nagStuffNerds = new List<CustomAreaMechSpawner>();
-                            nagStuffNerds.Add(cmek);
+                            if (unservedSpawners == null) unservedSpawners = new List<CustomAreaMechSpawner>();
+                            unservedSpawners.Add(cmek);
                         }
                     }
                 }
-                if(nagStuffNerds != null)
+                if(unservedSpawners != null)
                 {
-                    foreach(CustomAreaMechSpawner camec in nagStuffNerds)
+                    foreach(CustomAreaMechSpawner camec in unservedSpawners)
                     {
                         NBPCustomData nagPacket = new NBPCustomData();
                         nagPacket.dType = DataType.NagForBot;
@@ -1902,8 +1902,8 @@ public class NetWrapper : MonoBehaviour
                 string path = Application.persistentDataPath + "/" + rest;
                 if (File.Exists(path))
                 {
-                    string[] readSpells = File.ReadAllLines(path);
-                    foreach (string line in readSpells)
+                    string[] batchLines = File.ReadAllLines(path);
+                    foreach (string line in batchLines)
                     {
                         MainUI.ConsoleExecute(line);
                     }
@@ -2083,10 +2083,10 @@ public class NetWrapper : MonoBehaviour
                                 MainUI.ConsoleAddLine("Incorrect area ID: " + viableID.ToString());
                             }else
                             {
-                                bool viableHidden = false;
-                                if (bool.TryParse(parsing[1], out viableHidden))
+                                bool areaVisible = false;
+                                if (bool.TryParse(parsing[1], out areaVisible))
                                 {
-                                    desiredArea.hidden = !viableHidden;
+                                    desiredArea.hidden = !areaVisible;
                                     desiredArea.RepackageAndSend();
                                 }else
                                 {
