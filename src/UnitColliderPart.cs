@@ -169,13 +169,13 @@ public class UnitColliderPart : MonoBehaviour
                 }
                 else
                 {
-                    WeaponHitInfo hkm = null;
+                    WeaponHitInfo hitInfo = null;
 
-                    outstandingWeapons.TryGetValue(realLocation, out hkm);
+                    outstandingWeapons.TryGetValue(realLocation, out hitInfo);
 
-                    if (hkm == null)
+                    if (hitInfo == null)
                     {
-                        hkm = new WeaponHitInfo()
+                        hitInfo = new WeaponHitInfo()
                         {
                             part = realLocation,
                             damage = damage,
@@ -184,15 +184,15 @@ public class UnitColliderPart : MonoBehaviour
                             localizedPoint = translatedPoint,
                             weapon = fromWeapon
                         };
-                        outstandingWeapons.Add(realLocation, hkm);
+                        outstandingWeapons.Add(realLocation, hitInfo);
                     }
                     else
                     {
-                        hkm.stack++;
-                        hkm.damage += damage;
-                        hkm.heatInflicted += heat;
-                        hkm.knockBack += knockVector;
-                        hkm.localizedPoint += translatedPoint;
+                        hitInfo.stack++;
+                        hitInfo.damage += damage;
+                        hitInfo.heatInflicted += heat;
+                        hitInfo.knockBack += knockVector;
+                        hitInfo.localizedPoint += translatedPoint;
                     }
                 }
             }

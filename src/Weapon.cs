@@ -183,7 +183,7 @@ public class Weapon
 
                 if (trackedTarget != null)
                 {
-                    float trak = Mathf.Clamp01(Main.Remap(traveled, 15, 45, 0, 1));
+                    float homingFactor = Mathf.Clamp01(Main.Remap(traveled, 15, 45, 0, 1));
 
                     if (owner.ammoDef != null)
                     {
@@ -195,7 +195,7 @@ public class Weapon
                             localPoint = bullet.TransformPoint(localPoint.normalized);
                             bullet.LookAt(localPoint, bullet.up);
                             bullet.Rotate(0f, 180f, 0f, Space.Self);
-                            bullet.rotation = Quaternion.RotateTowards(prevRot, bullet.rotation, owner.ammoDef.turn_rate * 60 * Time.deltaTime * trak);
+                            bullet.rotation = Quaternion.RotateTowards(prevRot, bullet.rotation, owner.ammoDef.turn_rate * 60 * Time.deltaTime * homingFactor);
                         }
                         if (owner.ammoDef.turn_rate > 0f)
                         {
@@ -205,7 +205,7 @@ public class Weapon
                             localPoint = bullet.TransformPoint(localPoint.normalized);
                             bullet.LookAt(localPoint, bullet.up);
                             bullet.Rotate(0f, -180f, 0f, Space.Self);
-                            bullet.rotation = Quaternion.RotateTowards(prevRot, bullet.rotation, owner.ammoDef.turn_rate * 60 * Time.deltaTime * trak);
+                            bullet.rotation = Quaternion.RotateTowards(prevRot, bullet.rotation, owner.ammoDef.turn_rate * 60 * Time.deltaTime * homingFactor);
                         }
                     }
                 }
@@ -804,8 +804,8 @@ public class Weapon
                         if (pj.trackedTarget != null)
                         {
 
-                            Vector3 bobLoblaw = Vector3.Cross(-pj.owner.firePoint.gun.forward, pj.trackedTarget.position - pj.bullet.position);
-                            pj.bullet.rotation = Quaternion.LookRotation(pj.bullet.forward, bobLoblaw);
+                            Vector3 upVector = Vector3.Cross(-pj.owner.firePoint.gun.forward, pj.trackedTarget.position - pj.bullet.position);
+                            pj.bullet.rotation = Quaternion.LookRotation(pj.bullet.forward, upVector);
                         }
                         if (pj.owner.crit.blueprint.specificType == CriticalBlueprint.SpecificType.MissileLauncher)
                         {
@@ -1137,8 +1137,8 @@ public class Weapon
         if (ownerMech != null && firePoint != null)
         {
             Vector3 localAimPoint = firePoint.gun.InverseTransformPoint(ownerMech.aimPoint.position);
-            float mocalAim = Vector3.Angle(-Vector3.forward, localAimPoint);
-            if (mocalAim <= threshold)
+            float aimAngle = Vector3.Angle(-Vector3.forward, localAimPoint);
+            if (aimAngle <= threshold)
             {
                 return true;
             }
@@ -1989,13 +1989,13 @@ public class Weapon
 
     public void ShareLockOn()
     {
-        foreach (var blah in ownerMech.weapons.Values)
+        foreach (var otherWeapon in ownerMech.weapons.Values)
         {
-            if (blah != this)
+            if (otherWeapon != this)
             {
-                if (blah.crit.blueprint == crit.blueprint)
+                if (otherWeapon.crit.blueprint == crit.blueprint)
                 {
-                    blah.lockOn = lockOn;
+                    otherWeapon.lockOn = lockOn;
                 }
             }
         }

@@ -37,9 +37,9 @@ public class C3Coms : MonoBehaviour {
         }
     }
     void LateUpdate() {
-        var moma = mechOwner;
-        if (moma != null) {
-            base.transform.position = moma.torso.position;
+        var mech = mechOwner;
+        if (mech != null) {
+            base.transform.position = mech.torso.position;
         }
         else {
             GameObject.Destroy(base.gameObject);

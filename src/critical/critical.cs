@@ -368,14 +368,14 @@ public class Critical
                     if (this.blueprint.criticalType == CriticalBlueprint.CriticalType.Weapon)
                     //Specific need of weapon actions
                     {
-                        LinkedList<int> distilReferences = null;
+                        LinkedList<int> weaponKeysToRemove = null;
 
                         foreach (KeyValuePair<int, Weapon> pair in ownerVariant.weapons)
                         {
                             if (pair.Value.crit == this)
                             {
-                                if (distilReferences == null) distilReferences = new LinkedList<int>();
-                                distilReferences.AddLast(pair.Key);
+                                if (weaponKeysToRemove == null) weaponKeysToRemove = new LinkedList<int>();
+                                weaponKeysToRemove.AddLast(pair.Key);
 
                                 if (ownerVariant.currentWeapon == pair.Value)
                                 {
@@ -384,9 +384,9 @@ public class Critical
                             }
                         }
 
-                        if (distilReferences != null)
+                        if (weaponKeysToRemove != null)
                         {
-                            foreach (int key in distilReferences)
+                            foreach (int key in weaponKeysToRemove)
                             {
                                 ownerVariant.weapons.Remove(key);
                             }
@@ -437,19 +437,19 @@ public class Critical
                             ownerVariant.engine = null;
 
                             //engine heatsink removal
-                            LinkedList<Critical> distilReferences = null;
+                            LinkedList<Critical> heatsinksToDetach = null;
 
                             foreach (Critical c in ownerVariant.criticals)
                             {
                                 if (c.engineHeatsink || c.extraEngineHeatsink)
                                 {
-                                    if (distilReferences == null) distilReferences = new LinkedList<Critical>();
-                                    distilReferences.AddLast(c);
+                                    if (heatsinksToDetach == null) heatsinksToDetach = new LinkedList<Critical>();
+                                    heatsinksToDetach.AddLast(c);
                                 }
                             }
 
-                            if (distilReferences == null) break;
-                            foreach (Critical c in distilReferences)
+                            if (heatsinksToDetach == null) break;
+                            foreach (Critical c in heatsinksToDetach)
                             {
                                 c.owner = null;
                             }
@@ -1503,20 +1503,20 @@ public class Critical
         {
             if (v.engine != null)
             {
-                LinkedList<Critical> hsClearHooksExceed = null;
+                LinkedList<Critical> extraHeatsinks = null;
                 foreach (Critical c in v.criticals)
                 {
                     if (c.extraEngineHeatsink)
                     {
-                        if (hsClearHooksExceed == null) hsClearHooksExceed = new LinkedList<Critical>();
-                        hsClearHooksExceed.AddLast(c);
+                        if (extraHeatsinks == null) extraHeatsinks = new LinkedList<Critical>();
+                        extraHeatsinks.AddLast(c);
                         c.extraEngineHeatsink = false;
                     }
 
                 }
-                if (hsClearHooksExceed != null)
+                if (extraHeatsinks != null)
                 {
-                    foreach (Critical c in hsClearHooksExceed)
+                    foreach (Critical c in extraHeatsinks)
                     {
                         c.owner = null;
                     }
@@ -1669,7 +1669,7 @@ public class Critical
                     break;
                 case CriticalBlueprint.SpecificType.Actuator:
                     {
-                        bool gotExistA = false;
+                        bool alreadyInstalled = false;
                         foreach (Critical c in m.criticals)
                         {
                             if (c.blueprint.specificType == CriticalBlueprint.SpecificType.Actuator)
@@ -1678,13 +1678,13 @@ public class Critical
                                 {
                                     if (c.blueprint == bp)
                                     {
-                                        gotExistA = true;
+                                        alreadyInstalled = true;
                                         break;
                                     }
                                 }
                             }
                         }
-                        if (gotExistA) allowOK = false;
+                        if (alreadyInstalled) allowOK = false;
                         break;
                     }
                 case CriticalBlueprint.SpecificType.HeatSink:
@@ -1697,7 +1697,7 @@ public class Critical
 
                             bool allEngineHeatsinks = true;
 
-                            LinkedList<Critical> cashEngineHSinks = null;
+                            LinkedList<Critical> engineHeatsinks = null;
 
                             foreach (Critical c in m.criticals)
                             {
@@ -1709,15 +1709,15 @@ public class Critical
                                     }
                                     else
                                     {
-                                        if (cashEngineHSinks == null) cashEngineHSinks = new LinkedList<Critical>();
-                                        cashEngineHSinks.AddLast(c);
+                                        if (engineHeatsinks == null) engineHeatsinks = new LinkedList<Critical>();
+                                        engineHeatsinks.AddLast(c);
                                     }
                                 }
                             }
 
-                            if (allEngineHeatsinks && cashEngineHSinks != null)
+                            if (allEngineHeatsinks && engineHeatsinks != null)
                             {
-                                foreach (Critical c in cashEngineHSinks)
+                                foreach (Critical c in engineHeatsinks)
                                 {
                                     //1) if building is same, don't remove exising heatsinks
                                     //2) if building changes to blueprint, remove all engineheatsink criticals, readopt sinks as HSinks.

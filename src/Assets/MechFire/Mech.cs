@@ -261,7 +261,7 @@ public partial class Mech : MonoBehaviour
 	/// <summary>
 	/// Current drift of the AI's aim point towards its target
 	/// </summary>
-	Vector3 shit;
+	Vector3 aimVelocity;
 
 	public void FollowPath()
 	{
@@ -409,13 +409,13 @@ public partial class Mech : MonoBehaviour
 					float dist = Vector3.Distance(aimPoint.position, tPos);
 
 					float slerpSpeed = Main.Remap(dist, 30f, 240f, 720, 180);
-                    shit = Vector3.RotateTowards(shit, (tPos - aimPoint.position).normalized, Mathf.Deg2Rad * slerpSpeed * Time.deltaTime, 1f * Time.deltaTime);
-                    aimPoint.position += (shit) * (Time.deltaTime * Main.Remap(dist, 0, 120, 30, 480));
+                    aimVelocity = Vector3.RotateTowards(aimVelocity, (tPos - aimPoint.position).normalized, Mathf.Deg2Rad * slerpSpeed * Time.deltaTime, 1f * Time.deltaTime);
+                    aimPoint.position += (aimVelocity) * (Time.deltaTime * Main.Remap(dist, 0, 120, 30, 480));
 				}
 				else
 				{
 					aimPoint.position = Vector3.MoveTowards(aimPoint.position, torso.position + (-((torso.forward)) * 30), Time.deltaTime * 60);
-                    shit = Vector3.MoveTowards(shit, Vector3.zero, 60 * Time.deltaTime);
+                    aimVelocity = Vector3.MoveTowards(aimVelocity, Vector3.zero, 60 * Time.deltaTime);
                 }
             }
 
@@ -533,13 +533,13 @@ public partial class Mech : MonoBehaviour
 	public void DriveTowardsPoint_Old(Vector3 point, float faceAngle, float approachMargin = 0, float maxDist = 20)
 	{
 		float spNow = mNode.speedTarget;
-		float sTap = SteerTowardsPoint(point, faceAngle, false);
+		float steerAngle = SteerTowardsPoint(point, faceAngle, false);
 		float approach =  Mathf.Clamp(Vector3.Distance(point, mNode.transform.position), approachMargin, float.PositiveInfinity);
-		float truth = Mathf.Clamp(Main.Remap(Mathf.Abs(sTap), 0f, 24.5f, 1f, 0f), -1f, 1f) * Mathf.Clamp01(Main.Remap(approach, approachMargin, maxDist, 0, 1));
+		float driveFactor = Mathf.Clamp(Main.Remap(Mathf.Abs(steerAngle), 0f, 24.5f, 1f, 0f), -1f, 1f) * Mathf.Clamp01(Main.Remap(approach, approachMargin, maxDist, 0, 1));
 		SteerTowardsPoint(point, faceAngle);
-		if (truth >= 0.5f)
+		if (driveFactor >= 0.5f)
 			spNow = mNode.topForwardSpeed;
-		if (truth <= -0.5f)
+		if (driveFactor <= -0.5f)
 		{
 			if (mNode.speedForward > mNode.speedBackward)
 				spNow = -mNode.topBackwardSpeed;
@@ -550,14 +550,14 @@ public partial class Mech : MonoBehaviour
 	public void DriveTowardsPoint(Vector3 point, float faceAngle, float approachMargin = 0, float maxDist = 20)
 	{
 		float spNow = mNode.speedTarget;
-		float sTap = SteerTowardsPoint(point, faceAngle, false);
+		float steerAngle = SteerTowardsPoint(point, faceAngle, false);
 		float approach = Mathf.Clamp(Vector3.Distance(point, mNode.transform.position), approachMargin, float.PositiveInfinity);
-		float bias = Mathf.Clamp(Main.Remap(Mathf.Abs(sTap), 0f, 24.5f, 1f, 0f), -1f, 1f);
-		float truth = bias * Mathf.Clamp01(Main.Remap(approach, approachMargin, maxDist, 0, 1));
+		float bias = Mathf.Clamp(Main.Remap(Mathf.Abs(steerAngle), 0f, 24.5f, 1f, 0f), -1f, 1f);
+		float driveFactor = bias * Mathf.Clamp01(Main.Remap(approach, approachMargin, maxDist, 0, 1));
 		SteerTowardsPoint(point, faceAngle);
-		if (truth >= 0.5f)
+		if (driveFactor >= 0.5f)
 			spNow = mNode.topForwardSpeed;
-		if (truth <= -0.5f)
+		if (driveFactor <= -0.5f)
 		{
 			if (mNode.speedForward > mNode.speedBackward)
 				spNow = -mNode.topBackwardSpeed;

@@ -680,9 +680,9 @@ public partial class Mech : MonoBehaviour
             {
                 if (w.crit.bettySound != null)
                 {
-                    if (whatSheSaid != w.crit.bettySound) //. the condition is to prevent saying the same sound twice, as 2 weapons may have the same name
+                    if (lastBettySound != w.crit.bettySound) //. the condition is to prevent saying the same sound twice, as 2 weapons may have the same name
                     {
-                        whatSheSaid = w.crit.bettySound;
+                        lastBettySound = w.crit.bettySound;
                         if (!sound.Contains(w.crit.bettySound))
                         {
                             sound.Add(w.crit.bettySound);
@@ -705,9 +705,9 @@ public partial class Mech : MonoBehaviour
         yield return new WaitForSeconds(0.25f);
         if (w.crit.bettySound != null)
         {
-            if (whatSheSaid != w.crit.bettySound)
+            if (lastBettySound != w.crit.bettySound)
             {
-                whatSheSaid = w.crit.bettySound;
+                lastBettySound = w.crit.bettySound;
                 betty.Play(w.crit.bettySound, 0, true); 
             }
         }
@@ -715,7 +715,7 @@ public partial class Mech : MonoBehaviour
         yield return null;
     }
 
-    ZSound whatSheSaid;
+    ZSound lastBettySound;
 
 
     public BoxCollider torsoCollider;

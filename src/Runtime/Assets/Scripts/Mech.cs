@@ -77,8 +77,8 @@ public partial class Mech : MonoBehaviour
 					{
 						if (networkedLocalPlayer)
 						{
-							var fship = Network_TriggerPacket(NetWrapper.DataType.FlushCoolant);
-							netBench.SendReliableFile(fship);
+							var flushPacket = Network_TriggerPacket(NetWrapper.DataType.FlushCoolant);
+							netBench.SendReliableFile(flushPacket);
 						}
 						heat -= heatsinkNumber * Main.heatMultiplier;
 						Sound_Flush();			

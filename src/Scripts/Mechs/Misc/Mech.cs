@@ -419,7 +419,7 @@ public partial class Mech : MonoBehaviour
     public void UpdateEngineSpeed() {
         if (variant.engine != null) {
             float walkingThreshold = 0;
-            bool maynGaged = mascEngaged;
+            bool mascActive = mascEngaged;
 
             float armorPenalty = 0;
             float mascMultiplier = 1;
@@ -455,7 +455,7 @@ public partial class Mech : MonoBehaviour
 
                 float multiplier = 1;
                 
-                if (maynGaged) {
+                if (mascActive) {
                     multiplier = 2;
                 }
 
