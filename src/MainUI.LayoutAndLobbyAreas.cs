@@ -177,21 +177,21 @@ public partial class MainUI : MonoBehaviour
             MPScreen.main.worlds.ClearOptions();
             MPScreen.main.selectedOpPoint = null;
             List<Dropdown.OptionData> data = new List<Dropdown.OptionData>();
-            Dictionary<int, int> reallyStupid = new Dictionary<int, int>();
+            Dictionary<int, int> areaIdByOption = new Dictionary<int, int>();
             int index = 0;
             foreach (KeyValuePair<int, CustomAreaData> ka in reader.netBenchWrapper.customAreas)
             {
                 Dropdown.OptionData or = new Dropdown.OptionData();
                 or.text = ka.Value.name;
                 data.Add(or);
-                reallyStupid.Add(index, ka.Key);
+                areaIdByOption.Add(index, ka.Key);
                 index++;
             }
             MPScreen.main.worlds.options = data;
             MPScreen.main.worlds.onValueChanged.RemoveAllListeners();
             MPScreen.main.worlds.onValueChanged.AddListener(delegate (int x)
             {
-                MPScreen.main.area = reader.netBenchWrapper.customAreas[reallyStupid[MPScreen.main.worlds.value]];
+                MPScreen.main.area = reader.netBenchWrapper.customAreas[areaIdByOption[MPScreen.main.worlds.value]];
             });
             MPAreaTabUI.RefreshAllDropnodes();
         }

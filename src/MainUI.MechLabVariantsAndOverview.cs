@@ -500,7 +500,7 @@ public partial class MainUI : MonoBehaviour
             Critical heatSink = null;
             Critical internals = null;
             Critical armor = null;
-            Critical cassette = null;
+            Critical caseCrit = null;
             float coolDissTemp = 0;
             int hsCount = 0;
             int coolantPods = 0;
@@ -571,9 +571,9 @@ public partial class MainUI : MonoBehaviour
                         break;
                         
                         case CriticalBlueprint.SpecificType.CASE:
-                        if(cassette==null)
+                        if(caseCrit==null)
                         {
-                            cassette = c;
+                            caseCrit = c;
                         }
                         break;
                     }
@@ -694,10 +694,10 @@ public partial class MainUI : MonoBehaviour
             {
                 s2 += ("\n" + others);
             }
-            if(cassette != null)
+            if(caseCrit != null)
             {
                 s2 += ("\n");
-                s2 += (cassette.blueprint.name + " installed.");
+                s2 += (caseCrit.blueprint.name + " installed.");
             }
             loadoutStats.text = s2 + "\n\n";
             if(diagram.variant.description == null || diagram.variant.description == "")

@@ -328,12 +328,12 @@ public partial class MainUI : MonoBehaviour {
 
             //UPDATE
 
-            Button sotqUpdate = UIButtonCopy();
-            sotqUpdate.transform.SetParent(page_Main.transform, false);
-            SetRectSize(sotqUpdate.transform as RectTransform, 82, 82);
-            sotqUpdate.transform.localPosition = buttonStart + new Vector3(20, -320, 0);
-            sotqUpdate.gameObject.AddComponent<UIHoverTool>().HoverCommands += () => { UISoundPlayback(UIaudio, ui_sfx_button2.clip); };
-            sotqUpdate.onClick.AddListener(delegate () {
+            Button updateButton = UIButtonCopy();
+            updateButton.transform.SetParent(page_Main.transform, false);
+            SetRectSize(updateButton.transform as RectTransform, 82, 82);
+            updateButton.transform.localPosition = buttonStart + new Vector3(20, -320, 0);
+            updateButton.gameObject.AddComponent<UIHoverTool>().HoverCommands += () => { UISoundPlayback(UIaudio, ui_sfx_button2.clip); };
+            updateButton.onClick.AddListener(delegate () {
                 UISoundPlayback(UIaudio, ui_sfx_button6.clip);
                 try {
                     System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo() {
@@ -348,11 +348,11 @@ public partial class MainUI : MonoBehaviour {
                     MessageBox.QuickMessageBox("Updater batch file not found!");
                 }
             });
-            Text sotqUpdateLabel = CreateTextRect(buttonStyle, sotqUpdate.transform);
-            sotqUpdateLabel.rectTransform.pivot = new Vector2(0, 1);
-            sotqUpdateLabel.verticalOverflow = VerticalWrapMode.Overflow;
-            sotqUpdateLabel.text = "U P D A T E";
-            sotqUpdateLabel.rectTransform.localPosition = new Vector3(47, -35, 0);
+            Text updateLabel = CreateTextRect(buttonStyle, updateButton.transform);
+            updateLabel.rectTransform.pivot = new Vector2(0, 1);
+            updateLabel.verticalOverflow = VerticalWrapMode.Overflow;
+            updateLabel.text = "U P D A T E";
+            updateLabel.rectTransform.localPosition = new Vector3(47, -35, 0);
 
             //EXIT
 

@@ -317,14 +317,14 @@ public class ZMechDFN {
 
             firePoints [copy.part].Add (copy);
         }
-        string gog = chassis.ToString ().ToLowerInvariant ();
-        anim_fallb = gog + "_fallb";
-        anim_fallf = gog + "_fallf";
+        string chassisPrefix = chassis.ToString ().ToLowerInvariant ();
+        anim_fallb = chassisPrefix + "_fallb";
+        anim_fallf = chassisPrefix + "_fallf";
 
-        anim_getupb = gog + "_getupb";
-        anim_getupf = gog + "_getupf";
+        anim_getupb = chassisPrefix + "_getupb";
+        anim_getupf = chassisPrefix + "_getupf";
 
-        anim_collapser = gog + "_collapser";
+        anim_collapser = chassisPrefix + "_collapser";
     }
 
     /// <summary>

@@ -15,11 +15,11 @@ public struct MouseWrapper
 
     public static void SetMouse(Vector2 warpPosition)
     {
-        var mouwse = Mouse.current;
+        var mouse = Mouse.current;
 
-        mouwse.WarpCursorPosition(warpPosition); // Make sure the device mutates its own state. This will also move the system mouse cursor.
+        mouse.WarpCursorPosition(warpPosition); // Make sure the device mutates its own state. This will also move the system mouse cursor.
 
-        InputState.Change(mouwse.position, warpPosition);
+        InputState.Change(mouse.position, warpPosition);
     }
 
     public static void SetMouse(int x, int y)

@@ -195,10 +195,10 @@ public class AnimDef
                 var existingDef = animDef.sequences[seq.name];
                 if (existingDef is SeqDef)
                 {
-                    var zed = new List<SeqDef>();
-                    zed.Add(existingDef as SeqDef);
+                    var sequenceList = new List<SeqDef>();
+                    sequenceList.Add(existingDef as SeqDef);
                     animDef.sequences.Remove(seq.name);
-                    animDef.sequences.Add(seq.name, zed);
+                    animDef.sequences.Add(seq.name, sequenceList);
                 }
                 else if (existingDef is List<SeqDef>)
                 {
@@ -342,11 +342,11 @@ public class AnimDef
                 u.ReInit(AnimActivation.OnStartup, true);
                 if (Main.reader.networked)
                 {
-                    NetworkedZNodeState wazWeDoing = null;
-                    Main.reader.netBenchWrapper.NetZNodeList(Main.worldIDUnsafe).TryGetValue(u.anim_name, out wazWeDoing);
-                    if (wazWeDoing != null)
+                    NetworkedZNodeState nodeState = null;
+                    Main.reader.netBenchWrapper.NetZNodeList(Main.worldIDUnsafe).TryGetValue(u.anim_name, out nodeState);
+                    if (nodeState != null)
                     {
-                        u.SetHealthProcess(wazWeDoing.life, false);
+                        u.SetHealthProcess(nodeState.life, false);
                     }
                 }
             }
@@ -367,19 +367,19 @@ public class AnimDef
         bool do_default = true;
         if (broadcast && Main.reader.networked && newHealth != health)
         {
-            NetworkedZNodeState wazWeDoing = null;
-            Main.reader.netBenchWrapper.netZnodeQue.TryGetValue(anim_name, out wazWeDoing);
-            if (wazWeDoing != null)
+            NetworkedZNodeState nodeState = null;
+            Main.reader.netBenchWrapper.netZnodeQue.TryGetValue(anim_name, out nodeState);
+            if (nodeState != null)
             {
-                wazWeDoing.life = Mathf.MoveTowards(wazWeDoing.life, 0, health - newHealth);
+                nodeState.life = Mathf.MoveTowards(nodeState.life, 0, health - newHealth);
             }
             else
             {
-                wazWeDoing = new NetworkedZNodeState();
-                wazWeDoing.nodeName = anim_name;
-                wazWeDoing.shard = Main.reader.network.myShardChannel;
-                wazWeDoing.life = newHealth;
-                Main.reader.netBenchWrapper.netZnodeQue.Add(anim_name, wazWeDoing);
+                nodeState = new NetworkedZNodeState();
+                nodeState.nodeName = anim_name;
+                nodeState.shard = Main.reader.network.myShardChannel;
+                nodeState.life = newHealth;
+                Main.reader.netBenchWrapper.netZnodeQue.Add(anim_name, nodeState);
             }
 
             do_default = false;
@@ -1447,8 +1447,8 @@ public class AnimDef
                                 zn.unityOb = new GameObject(zn.name);
                                 var inst = zn.unityOb.AddComponent<ZNodeInstance>();
                                 inst.zNode = zn;
-                                var analRef = zn.unityOb.AddComponent<ZAnimDefRefNode>();
-                                analRef.parentAnimDef = sd.common.topParent;
+                                var refNode = zn.unityOb.AddComponent<ZAnimDefRefNode>();
+                                refNode.parentAnimDef = sd.common.topParent;
                                 nptrs.node = zn;
                                 zn.unityOb.transform.SetParent(Main.reader.world.nodes[0].unityOb.transform);
                             }
@@ -2346,8 +2346,8 @@ public class AnimDef
                                                         zn.unityOb = new GameObject(zn.name);
                                                         var inst = zn.unityOb.AddComponent<ZNodeInstance>();
                                                         inst.zNode = zn;
-                                                        var analRef = zn.unityOb.AddComponent<ZAnimDefRefNode>();
-                                                        analRef.parentAnimDef = topParent;
+                                                        var refNode = zn.unityOb.AddComponent<ZAnimDefRefNode>();
+                                                        refNode.parentAnimDef = topParent;
                                                         i.node = zn;
                                                         zn.unityOb.transform.SetParent(Main.reader.world.nodes[0].unityOb.transform);
                                                     }

@@ -412,13 +412,13 @@ public partial class MainUI : MonoBehaviour
 											case (CriticalBlueprint.SpecificType.AMSAmmo):
 												//Check if there are compatible non-caseless weapons to connect to...
 												if (playInstalledComponentSound == true) critical.owner = null;
-												foreach (Critical romSolArt in mechLab.diagram.variant.criticals)
+												foreach (Critical weaponCrit in mechLab.diagram.variant.criticals)
 												{
-													if ((int)romSolArt.blueprint.mechlabItemType == 0)
+													if ((int)weaponCrit.blueprint.mechlabItemType == 0)
 													{
-														if (romSolArt.blueprint.canSometimesUseAmmo == true)
+														if (weaponCrit.blueprint.canSometimesUseAmmo == true)
 														{
-															romSolArt.RefetchAmmo();
+															weaponCrit.RefetchAmmo();
 														}
 													}
 												}
@@ -579,13 +579,13 @@ public partial class MainUI : MonoBehaviour
 										break;
 									case (MechLab.ItemDisplayType.Ammo):
 										//Need to refetch it
-										foreach (Critical romSolArt in mechLab.diagram.variant.criticals)
+										foreach (Critical weaponCrit in mechLab.diagram.variant.criticals)
 										{
-											if ((int)romSolArt.blueprint.mechlabItemType == 0)
+											if ((int)weaponCrit.blueprint.mechlabItemType == 0)
 											{
-												if (romSolArt.blueprint.canSometimesUseAmmo == true)
+												if (weaponCrit.blueprint.canSometimesUseAmmo == true)
 												{
-													romSolArt.RefetchAmmo();
+													weaponCrit.RefetchAmmo();
 												}
 											}
 										}

@@ -95,7 +95,7 @@ public class InOut {
 					nodes.AddLast(node);
 				}
 
-				Ugh(nodes, edges, net);
+				ConnectNodes(nodes, edges, net);
 			}
 			if (net != null) {
 				reader.world.aiNets.Add(net);
@@ -104,7 +104,7 @@ public class InOut {
 		return net;
 	}
 
-	public static void Ugh(LinkedList<Node> veclist, LinkedList<Edge> edges, Net theNet) {
+	public static void ConnectNodes(LinkedList<Node> veclist, LinkedList<Edge> edges, Net theNet) {
 		if (theNet != null) {
 			LinkedList<Edge> storedEdges = new LinkedList<Edge>();
 			LinkedList<Edge> tallyEdges = new LinkedList<Edge>();
@@ -125,7 +125,7 @@ public class InOut {
 								tallyEdges.Clear();
 								bool skip = false;
 								foreach (Edge edg in edges) {
-									if (ALI(edge, edg)) {
+									if (EdgesOverlap(edge, edg)) {
 										skip = true;
 										break;
 									}
@@ -133,7 +133,7 @@ public class InOut {
 								if (!skip) {
 									skip = false;
 									foreach (Edge edg in storedEdges) {
-										if (ALI(edge, edg)) {
+										if (EdgesOverlap(edge, edg)) {
 											if (edge.length <= edg.length) {
 												tallyEdges.AddLast(edg);
 											} else {
@@ -213,7 +213,7 @@ public class InOut {
 		}
 	}
 
-	public static bool ALI(Edge a, Edge b) {
+	public static bool EdgesOverlap(Edge a, Edge b) {
 		if (a.aVec2 == b.aVec2 && a.bVec2 == b.bVec2) {
 			return true;
 		}

@@ -256,8 +256,8 @@ public class OptionsMenu : MonoBehaviour
                     var image = MainUI.CreateImageRect(tab);
                     image.sprite = ui.main_line1; image.type = Image.Type.Sliced;
                     image.rectTransform.SetRectSize(128, 24);
-                    var ayelo = image.gameObject.AddComponent<LayoutElement>();
-                    ayelo.preferredHeight = 2; ayelo.preferredWidth = 192; ayelo.flexibleWidth = 0;
+                    var separatorLayout = image.gameObject.AddComponent<LayoutElement>();
+                    separatorLayout.preferredHeight = 2; separatorLayout.preferredWidth = 192; separatorLayout.flexibleWidth = 0;
                     var btnIMG = image.gameObject.AddComponent<Button>();
                     var colorsImg = new ColorBlock
                     {
@@ -337,8 +337,8 @@ public class OptionsMenu : MonoBehaviour
                     var image = MainUI.CreateImageRect(tab);
                     image.color = Color.clear;
                     image.rectTransform.SetRectSize(128, 24);
-                    var ayelo = image.gameObject.AddComponent<LayoutElement>();
-                    ayelo.preferredHeight = 2; ayelo.preferredWidth = 192; ayelo.flexibleWidth = 1;
+                    var separatorLayout = image.gameObject.AddComponent<LayoutElement>();
+                    separatorLayout.preferredHeight = 2; separatorLayout.preferredWidth = 192; separatorLayout.flexibleWidth = 1;
                 }
                 optionsPanelOccludables.Add(tab.gameObject);
             }
@@ -375,8 +375,8 @@ public class OptionsMenu : MonoBehaviour
                     axisInvertLabel.alignment = TextAnchor.MiddleRight;
                     axisInvertLabel.gameObject.AddComponent<LayoutElement>().flexibleWidth = 0;
                     axisInvertLabel.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 200);
-                    var ialblbtn = axisInvertLabel.gameObject.AddComponent<Button>();
-                    ialblbtn.onClick.AddListener(delegate { axisInvert.isOn = !axisInvert.isOn; });
+                    var invertLabelButton = axisInvertLabel.gameObject.AddComponent<Button>();
+                    invertLabelButton.onClick.AddListener(delegate { axisInvert.isOn = !axisInvert.isOn; });
                     {
                         var slider = ui.SliderCopy();
                         slider.minValue = 0; slider.maxValue = 1;
@@ -394,7 +394,7 @@ public class OptionsMenu : MonoBehaviour
                         });
                     }
                     axisInvert.transform.SetAsLastSibling();
-                    ialblbtn.transform.SetAsLastSibling();
+                    invertLabelButton.transform.SetAsLastSibling();
                     optionsPanelOccludables.Add(tab.gameObject);
                 };
                 {
@@ -460,8 +460,8 @@ public class OptionsMenu : MonoBehaviour
                         axisInvertLabel.alignment = TextAnchor.MiddleRight;
                         axisInvertLabel.gameObject.AddComponent<LayoutElement>().flexibleWidth = 0;
                         axisInvertLabel.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 200);
-                        var ialblbtn = axisInvertLabel.gameObject.AddComponent<Button>();
-                        ialblbtn.onClick.AddListener(delegate { axisInvert.isOn = !axisInvert.isOn; });
+                        var invertLabelButton = axisInvertLabel.gameObject.AddComponent<Button>();
+                        invertLabelButton.onClick.AddListener(delegate { axisInvert.isOn = !axisInvert.isOn; });
                         var slider = ui.SliderCopy();
                         slider.minValue = 0; slider.maxValue = 1;
                         slider.transform.SetParent(tab, false);
@@ -477,7 +477,7 @@ public class OptionsMenu : MonoBehaviour
                             axisInvert.isOn = reader.quickSettings.axisYsens < 0;
                         });
                         axisInvert.transform.SetAsLastSibling();
-                        ialblbtn.transform.SetAsLastSibling();
+                        invertLabelButton.transform.SetAsLastSibling();
                     };
                     optionsPanelOccludables.Add(tab.gameObject);
 
@@ -544,8 +544,8 @@ public class OptionsMenu : MonoBehaviour
                     axisInvertLabel.alignment = TextAnchor.MiddleRight;
                     axisInvertLabel.gameObject.AddComponent<LayoutElement>().flexibleWidth = 0;
                     axisInvertLabel.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 200);
-                    var ialblbtn = axisInvertLabel.gameObject.AddComponent<Button>();
-                    ialblbtn.onClick.AddListener(delegate { axisInvert.isOn = !axisInvert.isOn; });
+                    var invertLabelButton = axisInvertLabel.gameObject.AddComponent<Button>();
+                    invertLabelButton.onClick.AddListener(delegate { axisInvert.isOn = !axisInvert.isOn; });
                     {
                         var slider = ui.SliderCopy();
                         slider.minValue = 0; slider.maxValue = 1;
@@ -563,7 +563,7 @@ public class OptionsMenu : MonoBehaviour
                         });
                     }
                     axisInvert.transform.SetAsLastSibling();
-                    ialblbtn.transform.SetAsLastSibling();
+                    invertLabelButton.transform.SetAsLastSibling();
                     optionsPanelOccludables.Add(tab.gameObject);
                 }
                 {
