@@ -279,7 +279,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_scalerComponent == (UnityEngine.Object)null && !_scalerComponentFetch)
+			if (_scalerComponent == null && !_scalerComponentFetch)
 			{
 				_scalerComponent = base.gameObject.GetComponent<CanvasScaler>();
 				_scalerComponentFetch = true;
@@ -292,7 +292,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)mainUI != (UnityEngine.Object)null && mainUI.scalerComponent.uiScaleMode == CanvasScaler.ScaleMode.ScaleWithScreenSize)
+			if (mainUI != null && mainUI.scalerComponent.uiScaleMode == CanvasScaler.ScaleMode.ScaleWithScreenSize)
 			{
 				return (float)Screen.height / mainUI.transform.localScale.y;
 			}
@@ -304,7 +304,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)mainUI != (UnityEngine.Object)null && mainUI.scalerComponent.uiScaleMode == CanvasScaler.ScaleMode.ScaleWithScreenSize)
+			if (mainUI != null && mainUI.scalerComponent.uiScaleMode == CanvasScaler.ScaleMode.ScaleWithScreenSize)
 			{
 				return mainUI.scalerComponent.referenceResolution.x;
 			}
@@ -316,7 +316,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_UIaudio == (UnityEngine.Object)null)
+			if (_UIaudio == null)
 			{
 				_UIaudio = Camera.main.gameObject.AddComponent<AudioSource>();
 				_UIaudio.bypassEffects = true;
@@ -449,7 +449,7 @@ public partial class MainUI : MonoBehaviour
 
 	public Slider SliderCopy()
 	{
-		if ((UnityEngine.Object)_slider == (UnityEngine.Object)null)
+		if (_slider == null)
 		{
 			_slider = UnityEngine.Object.Instantiate((UnityEngine.GameObject)Resources.Load("UIPrefabs/Slider")).GetComponent<Slider>();
 			Image component = _slider.transform.GetChild(0).gameObject.GetComponent<Image>();
@@ -468,7 +468,7 @@ public partial class MainUI : MonoBehaviour
 
 	public InputField NewInputField()
 	{
-		if ((UnityEngine.Object)_inputField1 == (UnityEngine.Object)null)
+		if (_inputField1 == null)
 		{
 			_inputField1 = UnityEngine.Object.Instantiate((UnityEngine.GameObject)Resources.Load("UIPrefabs/InputField")).GetComponent<InputField>();
 			_inputField1.gameObject.name = "InputField";
@@ -478,7 +478,7 @@ public partial class MainUI : MonoBehaviour
 
 	public Toggle CreateToggle()
 	{
-		if ((UnityEngine.Object)_toggle1 == (UnityEngine.Object)null)
+		if (_toggle1 == null)
 		{
 			_toggle1 = UnityEngine.Object.Instantiate(prefabs[3]).GetComponent<Toggle>();
 		}
@@ -487,7 +487,7 @@ public partial class MainUI : MonoBehaviour
 
 	public Toggle CreateWeapGroupToggle()
 	{
-		if ((UnityEngine.Object)_toggle2 == (UnityEngine.Object)null)
+		if (_toggle2 == null)
 		{
 			_toggle2 = UnityEngine.Object.Instantiate(prefabs[10]).GetComponent<Toggle>();
 		}
@@ -496,7 +496,7 @@ public partial class MainUI : MonoBehaviour
 
 	public Toggle CreateLabeledToggle(ZFont font, string label)
 	{
-		if ((UnityEngine.Object)_toggleLabel1 == (UnityEngine.Object)null)
+		if (_toggleLabel1 == null)
 		{
 			_toggleLabel1 = UnityEngine.Object.Instantiate(prefabs[4]).GetComponent<Toggle>();
 		}
@@ -505,7 +505,7 @@ public partial class MainUI : MonoBehaviour
 
 	public Dropdown DropDownCopy()
 	{
-		if ((UnityEngine.Object)_dropDown1 == (UnityEngine.Object)null)
+		if (_dropDown1 == null)
 		{
 			_dropDown1 = UnityEngine.Object.Instantiate((UnityEngine.GameObject)Resources.Load("UIPrefabs/Dropdown")).GetComponent<Dropdown>();
 			_dropDown1.GetComponent<Image>().sprite = sprite_dropDownGraphic1;
@@ -537,7 +537,7 @@ public partial class MainUI : MonoBehaviour
 
 	public Button UIButtonCopy()
 	{
-		if ((UnityEngine.Object)_mainUIButton == (UnityEngine.Object)null)
+		if (_mainUIButton == null)
 		{
 			_mainUIButton = UnityEngine.Object.Instantiate(prefabs[0]).GetComponent<Button>();
 			_mainUIButton.GetComponent<Image>().sprite = sprite_MainUIButton;
@@ -548,7 +548,7 @@ public partial class MainUI : MonoBehaviour
 
 	public ScrollRect NewScrollRect()
 	{
-		if ((UnityEngine.Object)_scrollRect == (UnityEngine.Object)null)
+		if (_scrollRect == null)
 		{
 			_scrollRect = UnityEngine.Object.Instantiate((UnityEngine.GameObject)Resources.Load("UIPrefabs/Scroll View")).GetComponent<ScrollRect>();
 			_scrollRect.gameObject.name = "ScrollView";
@@ -569,7 +569,7 @@ public partial class MainUI : MonoBehaviour
 
 	public OptionsMenu NewOptionsMenu()
 	{
-		if ((UnityEngine.Object)_optionsMenu == (UnityEngine.Object)null)
+		if (_optionsMenu == null)
 		{
 			_optionsMenu = UnityEngine.Object.Instantiate((UnityEngine.GameObject)Resources.Load("UIPrefabs/OptionsMenu")).GetComponent<OptionsMenu>();
 			_optionsMenu.gameObject.name = "OptionsMenu";
@@ -581,7 +581,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_scoreScreen == (UnityEngine.Object)null)
+			if (_sprite_scoreScreen == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "win_background");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -595,7 +595,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_ia_bg_lines == (UnityEngine.Object)null)
+			if (_sprite_ia_bg_lines == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "ia_bg_lines");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -610,7 +610,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_messageBox == (UnityEngine.Object)null)
+			if (_sprite_messageBox == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "message_box");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -625,7 +625,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_unchecked == (UnityEngine.Object)null)
+			if (_sprite_unchecked == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "unchecked");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -639,7 +639,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_checked == (UnityEngine.Object)null)
+			if (_sprite_checked == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "checked");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -653,7 +653,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_progressFilled == (UnityEngine.Object)null)
+			if (_sprite_progressFilled == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "sliderfilled");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -667,7 +667,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_progress == (UnityEngine.Object)null)
+			if (_sprite_progress == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "sliderunfilled");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -681,7 +681,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_Mechlab_AcceptGreen == (UnityEngine.Object)null)
+			if (_sprite_Mechlab_AcceptGreen == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_accept_green");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -695,7 +695,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_Mechlab_AcceptRed == (UnityEngine.Object)null)
+			if (_sprite_Mechlab_AcceptRed == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_accept_red");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -709,7 +709,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_lab_arrow_left == (UnityEngine.Object)null)
+			if (_lab_arrow_left == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_arrow_left");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -723,7 +723,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_lab_arrow_right == (UnityEngine.Object)null)
+			if (_lab_arrow_right == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_arrow_right");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -737,7 +737,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_lab_arrow_left_red == (UnityEngine.Object)null)
+			if (_lab_arrow_left_red == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_arrow_left_red");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -751,7 +751,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_lab_arrow_right_red == (UnityEngine.Object)null)
+			if (_lab_arrow_right_red == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_arrow_right_red");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -765,7 +765,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_Mechlab_Groups_green == (UnityEngine.Object)null)
+			if (_sprite_Mechlab_Groups_green == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_icon5_green");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -779,7 +779,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_Mechlab_Groups_red == (UnityEngine.Object)null)
+			if (_sprite_Mechlab_Groups_red == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_icon5_red");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -793,7 +793,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_Mechlab_mainEdit_green == (UnityEngine.Object)null)
+			if (_sprite_Mechlab_mainEdit_green == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_icon2_green");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -807,7 +807,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_Mechlab_mainEdit_red == (UnityEngine.Object)null)
+			if (_sprite_Mechlab_mainEdit_red == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_icon2_red");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -821,7 +821,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_Mechlab_overview_green == (UnityEngine.Object)null)
+			if (_sprite_Mechlab_overview_green == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_icon1_green");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -835,7 +835,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_Mechlab_overview_red == (UnityEngine.Object)null)
+			if (_sprite_Mechlab_overview_red == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_icon1_red");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -849,7 +849,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_Mechlab_glow == (UnityEngine.Object)null)
+			if (_sprite_Mechlab_glow == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_icon_glow");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -863,7 +863,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_HUD_enArrowUp == (UnityEngine.Object)null)
+			if (_sprite_HUD_enArrowUp == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_arrow_enemy_up");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -877,7 +877,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_HUD_enArrowLeft == (UnityEngine.Object)null)
+			if (_sprite_HUD_enArrowLeft == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_arrow_enemy_left");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -891,7 +891,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_HUD_enArrowRight == (UnityEngine.Object)null)
+			if (_sprite_HUD_enArrowRight == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_arrow_enemy_right");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -905,7 +905,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_HUD_allyArrowLeft == (UnityEngine.Object)null)
+			if (_sprite_HUD_allyArrowLeft == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_arrow_ally_left");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -919,7 +919,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_HUD_allyArrowRight == (UnityEngine.Object)null)
+			if (_sprite_HUD_allyArrowRight == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_arrow_ally_right");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -933,7 +933,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_HUD_reticleBlue == (UnityEngine.Object)null)
+			if (_sprite_HUD_reticleBlue == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_reticle_blue");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -947,7 +947,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_HUD_reticleGreen == (UnityEngine.Object)null)
+			if (_sprite_HUD_reticleGreen == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_reticle_green");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -961,7 +961,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_HUD_reticleYellow == (UnityEngine.Object)null)
+			if (_sprite_HUD_reticleYellow == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_reticle_yellow");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -975,7 +975,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_HUD_reticleRed == (UnityEngine.Object)null)
+			if (_sprite_HUD_reticleRed == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_reticle_red");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -989,7 +989,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_UI_cursorOrange == (UnityEngine.Object)null)
+			if (_sprite_UI_cursorOrange == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "cursor_orange");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -1003,7 +1003,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_hud_weapon_chain == (UnityEngine.Object)null)
+			if (_sprite_hud_weapon_chain == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_weapon_chain");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -1017,7 +1017,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_lab_togglel_green == (UnityEngine.Object)null)
+			if (_sprite_lab_togglel_green == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_togglel_green");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -1031,7 +1031,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_lab_toggler_green == (UnityEngine.Object)null)
+			if (_sprite_lab_toggler_green == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_toggler_green");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -1045,7 +1045,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_arrowdnmp_normal == (UnityEngine.Object)null)
+			if (_sprite_arrowdnmp_normal == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "arrowdnmp_normal");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -1059,7 +1059,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_dropDownGraphic1 == (UnityEngine.Object)null)
+			if (_dropDownGraphic1 == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "dropdown_graphic1");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -1074,7 +1074,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_dropDownGraphic2 == (UnityEngine.Object)null)
+			if (_dropDownGraphic2 == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "dropdown_graphic2");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -1089,7 +1089,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_sprite_MainUIButton == (UnityEngine.Object)null)
+			if (_sprite_MainUIButton == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "main_button");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -1103,7 +1103,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_mLabContainer1 == (UnityEngine.Object)null)
+			if (_mLabContainer1 == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_container1");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -1118,7 +1118,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_mLabContainer2 == (UnityEngine.Object)null)
+			if (_mLabContainer2 == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_container2");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -1133,7 +1133,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_mLabContainer3 == (UnityEngine.Object)null)
+			if (_mLabContainer3 == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_container3");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -1148,7 +1148,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_mLabContainer4 == (UnityEngine.Object)null)
+			if (_mLabContainer4 == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "lab_container4");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -1163,7 +1163,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_main_line1 == (UnityEngine.Object)null)
+			if (_main_line1 == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "main_line1");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -1178,7 +1178,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_hud_compass == (UnityEngine.Object)null)
+			if (_hud_compass == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_compass");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -1192,7 +1192,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_hud_compassMask == (UnityEngine.Object)null)
+			if (_hud_compassMask == null)
 			{
 				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, "hud_compass_mask");
 				texture.wrapMode = TextureWrapMode.Clamp;
@@ -1206,7 +1206,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_radarMat == (UnityEngine.Object)null)
+			if (_radarMat == null)
 			{
 				_radarMat = new Material(Shader.Find("UnMech3/UI/Radar"));
 			}
@@ -1218,7 +1218,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_radarMaskMat == (UnityEngine.Object)null)
+			if (_radarMaskMat == null)
 			{
 				_radarMaskMat = new Material(Shader.Find("UnMech3/UI/RadarMask"));
 			}
@@ -1230,7 +1230,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_targetingTriangleMat == (UnityEngine.Object)null)
+			if (_targetingTriangleMat == null)
 			{
 				_targetingTriangleMat = new Material(Shader.Find("UnMech3/UI/TargetingTriangle"));
 			}
@@ -1242,7 +1242,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_bogus == (UnityEngine.Object)null)
+			if (_bogus == null)
 			{
 				_bogus = new Texture2D(4, 4);
 				_bogus.name = "bogus";
@@ -1287,7 +1287,7 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)_retZoom == (UnityEngine.Object)null)
+			if (_retZoom == null)
 			{
 				_retZoom = new GameObject("Zoom Lens").AddComponent<ReticleZoom>();
 			}

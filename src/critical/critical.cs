@@ -670,7 +670,7 @@ public class Critical
             {
                 _blueprint = value;
 
-                if ((UnityEngine.Object)MainUI.mainUI != null)
+                if (MainUI.mainUI != null)
                 {
                     MainUI.MechLab mechLab = MainUI.mainUI.mechLab;
 
