@@ -10,7 +10,7 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
-		// Not Unity API: the stand-in's way in for the project's assets (built in C# under src/, DESIGN.md "Assets") and
+		// Not Unity API: the stand-in's way in for the project's assets (built in C# under src/) and
 		// for the host. A GameObject registered becomes a prefab: it and its children leave the scene and get no
 		// messages (register the root before adding components under it, so that no Awake runs on the prefab).
 		// An asset without a name takes the last part of its path, as Unity names an asset after its file
