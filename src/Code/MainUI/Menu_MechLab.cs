@@ -202,12 +202,7 @@ public partial class MainUI : MonoBehaviour
                     iField.ForceLabelUpdate();
                     iField.characterLimit = 24;
                     iField.onEndEdit.AddListener(delegate (string a) {
-                        Dictionary<string, Variant> existing = null;
-                        if (allVariants.TryGetValue(workingChassis, out existing) && existing != null && existing.ContainsKey(iField.text))
-                        {
-                            MessageBox.QuickMessageBox("Variant " + iField.text + " already exists.");
-                            return;
-                        }
+                        if (VariantNameTaken(iField.text)) return;
                         Variant cloned = new Variant(workingChassis, true);
                         cloned.name = iField.text;
                         string dirPath = Application.persistentDataPath + "/variants/" + workingChassis.ToString();
@@ -250,12 +245,7 @@ public partial class MainUI : MonoBehaviour
                         iField.ForceLabelUpdate();
                         iField.characterLimit = 24;
                         iField.onEndEdit.AddListener(delegate (string a) {
-                            Dictionary<string, Variant> existing = null;
-                            if (allVariants.TryGetValue(workingChassis, out existing) && existing != null && existing.ContainsKey(iField.text))
-                            {
-                                MessageBox.QuickMessageBox("Variant " + iField.text + " already exists.");
-                                return;
-                            }
+                            if (VariantNameTaken(iField.text)) return;
                             Variant cloned = (Variant)(VariantMini)diagram.variant;
                             cloned.name = iField.text;
                             string dirPath = Application.persistentDataPath + "/variants/" + workingChassis.ToString();
@@ -770,6 +760,18 @@ public partial class MainUI : MonoBehaviour
             displayType = ItemDisplayType.Weapon;
             weaponTypeDisplay = CriticalBlueprint.WeaponType.Energy;
             editingIndex = preselMech;
+        }
+
+        // a variant of that name is already saved for the working chassis: the user is told so
+        bool VariantNameTaken(string name)
+        {
+            Dictionary<string, Variant> existing = null;
+            if (allVariants.TryGetValue(workingChassis, out existing) && existing != null && existing.ContainsKey(name))
+            {
+                MessageBox.QuickMessageBox("Variant " + name + " already exists.");
+                return true;
+            }
+            return false;
         }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for Unity's Canvas and uGUI's CanvasScaler and GraphicRaycaster: holders of what the code sets. EngineLoop.Screen prints the
-// active elements under active Canvases.
+// Stand-in for Unity's Canvas and uGUI's CanvasScaler and GraphicRaycaster: holders of what the code sets.
+// EngineLoop.Screen prints the active elements under active Canvases.
 namespace UnityEngine
 {
 	public sealed partial class Canvas : Behaviour
