@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 using UnityEngine;
@@ -982,7 +983,7 @@ public class NetBench : MonoBehaviour
 						{ // accept!
 							if (!senderClient.byteQuotaFrozen)
 							{
-								if (bytes > 0)
+								if (bytes > 0 && bytes <= NetBenchClient.byteQuotaMax)
 								{
 									cachedCheck = new NetBenchPersistentData();
 									cachedCheck.lockedToID = packet.from;
@@ -3608,9 +3609,24 @@ public class NetBench : MonoBehaviour
 		get
 		{
 			if(_localFormatter == null)
-				_localFormatter = new BinaryFormatter();
+				_localFormatter = new BinaryFormatter{ Binder = new GameTypesBinder() };
 
 			return _localFormatter;
+		}
+	}
+
+	// What peers send is read back only as the game's own types and the plain values and arrays they hold
+	class GameTypesBinder : SerializationBinder
+	{
+		public override Type BindToType(string assemblyName, string typeName)
+		{
+			Type type = Type.GetType(typeName + ", " + assemblyName);
+			Type element = type;
+			while (element != null && element.IsArray)
+				element = element.GetElementType();
+			if (element == null || !(element.Assembly == typeof(NetBench).Assembly || element.IsPrimitive || element.IsEnum || element == typeof(string)))
+				throw new SerializationException("Type not accepted from the network: " + typeName);
+			return type;
 		}
 	}
 
