@@ -123,7 +123,7 @@ public class NetBenchClient
 		}
 	}
 
-	const int byteQuotaMax = 1024 * 1024 * 4		;// 4 mb
+	internal const int byteQuotaMax = 1024 * 1024 * 4		;// 4 mb
 	private int _byteQuota;
 
 	// get / set byte quota

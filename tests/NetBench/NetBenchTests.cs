@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -152,6 +153,12 @@ public class NetBenchTests
 		server.clients[client.myClientID].byteQuota = 5000;
 		World.Click("Relieve quotas");
 		Assert.Equal(0, server.clients[client.myClientID].byteQuota);
+		// a cache storage slot is opened within the byte quota and refused beyond it
+		client.SendReliableFile(new NetBenchPacket { msgType = NetBenchPacket.MessageType.CacheStoreRequest, from = client.myClientID, data1 = BitConverter.GetBytes(1u).Concat(BitConverter.GetBytes(16u)).ToArray() });
+		client.SendReliableFile(new NetBenchPacket { msgType = NetBenchPacket.MessageType.CacheStoreRequest, from = client.myClientID, data1 = BitConverter.GetBytes(2u).Concat(BitConverter.GetBytes(5u * 1024 * 1024)).ToArray() });
+		World.Until(() => server.cachedData.ContainsKey(1), "slot within the quota opened");
+		World.Frames(20);
+		Assert.False(server.cachedData.ContainsKey(2));
 		World.Click("Persistent data units > Clear");
 		World.Until(() => client.persistentData.Count == 0, "PDUs nuked on the client");
 
