@@ -77,7 +77,7 @@ public class Vault {
                             && n == 6) {
                         _laserType = kvp.Value;
                         break;
-                    } else {
+                    } else if (kvp.Value.specificType == CriticalBlueprint.SpecificType.Laser) {
                         n++;
                     }
                 }
