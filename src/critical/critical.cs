@@ -96,15 +96,6 @@ public class Critical
                 {
                     switch (blueprint.specificType)
                     {
-                        case CriticalBlueprint.SpecificType.Actuator:
-                            if (mechPart == MechPart.LegL || mechPart == MechPart.LegR)
-                            {
-                                if (this.ownerMech)
-                                {
-                                    this.ownerMech.instability += 3;
-                                }
-                            }
-                            break;
                         case CriticalBlueprint.SpecificType.BallisticAmmo:
                         case CriticalBlueprint.SpecificType.MissileAmmo:
                         case CriticalBlueprint.SpecificType.MissilePolyAmmo:
@@ -153,7 +144,7 @@ public class Critical
                                 GameObject go1a = ParticleMachine.QuickShockwave1(true);
                                 go1a.transform.position = this.ownerMech.torsoPolygons.position;
 
-                                switch (this.mechPart)
+                                switch (this.mechPart & ~MechPart.AutoFixed)
                                 {
                                     case MechPart.LegL:
                                         go1a.transform.position = this.ownerMech.lCalf.position;
@@ -169,7 +160,7 @@ public class Critical
                                         break;
                                 }
 
-                                switch (this.mechPart)
+                                switch (this.mechPart & ~MechPart.AutoFixed)
                                 {
                                     case MechPart.LegL:
                                     case MechPart.LegR:
