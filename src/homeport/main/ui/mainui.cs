@@ -460,6 +460,7 @@ public partial class MainUI : MonoBehaviour
 						else
 						{
 							redArrow.gameObject.SetActive (false);
+							WeapArrowPlace (chainArrow);
 							if (wep.ownerMech.fireMode == Mech.FireMode.Linked)
 							{
 								chainArrow.gameObject.SetActive (true);
@@ -468,7 +469,6 @@ public partial class MainUI : MonoBehaviour
 							{
 								chainArrow.gameObject.SetActive (false);
 							}
-							WeapArrowPlace (chainArrow);
 						}
 					break;
 				}
