@@ -1353,7 +1353,7 @@ public class Weapon
             {
                 return 1 / def.u_recharge_time;
             }
-            return def.recycleTime;
+            return 1 / def.recycleTime;
         }
     }
 

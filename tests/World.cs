@@ -59,9 +59,9 @@ static class World
 	}
 
 	// runs frames until the condition holds; datagrams on loopback take a moment between frames
-	public static void Until(Func<bool> condition, string what)
+	public static void Until(Func<bool> condition, string what, int frames = 1000)
 	{
-		for (int i = 0; i < 1000; i++)
+		for (int i = 0; i < frames; i++)
 		{
 			EngineLoop.Frame();
 			if (condition())

@@ -697,8 +697,8 @@ public class ParticleMachine {
     }
     static public GameObject QuickExplosion(bool autoDel = true) {
         GameObject r = explosion2;
-        GameObject s = explosion1;
         if (fullGraphics) {
+            GameObject s = explosion1;
             s.transform.SetParent(r.transform);
         }
         if (autoDel) {

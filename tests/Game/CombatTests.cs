@@ -127,12 +127,14 @@ public class CombatTests
 		Assert.Equal(Mech.FireMode.Group, player.fireMode);
 		WorldTests.Hold("Fire", 1);
 		Assert.All(player.weapons.Values, w => Assert.True(w.recharge < 1f || w.burstFireTasks.Count > 0, w.crit.blueprint.name));
+		World.Frames(50);
+		Assert.True(player.weapons.Values.First(w => w.crit.blueprint.name == "LRM 5").recharge < 1f, "an LRM 5 recycles in its 4 s");
 		Critical ammo = player.weapons.Values.First(w => w.crit.usingAmmo != null).crit.usingAmmo;
 		World.Until(() =>
 		{
 			EngineLoop.TriggerAction("Fire");
 			return player.weapons.Values.All(w => w.crit.blueprint.name != "LRM 5" || w.crit.usingAmmo == null);
-		}, "the missiles' ammo spent");
+		}, "the missiles' ammo spent", 8000);
 		Assert.Equal(0, ammo.ammoRounds);
 	}
 
@@ -171,12 +173,24 @@ public class CombatTests
 			arm.Damage(null, 1f, 0f, Vector3.zero, Critical.MechPart.ArmR, Vector3.zero);
 		Assert.False(v.PartBlownOff(Critical.MechPart.ArmR));
 
+		// a lost leg actuator shakes the mech once
+		Critical actuator = v.criticals.First(c => c.blueprint.specificType == CriticalBlueprint.SpecificType.Actuator && (c.mechPart & Critical.MechPart.LegL) != 0);
+		float instability = player.instability;
+		actuator.hits += Critical.criticalHitMultiplier;
+		Assert.Equal(instability + 3f, player.instability);
+
+		// at the options' reduced quality the explosion's smoke is not made, so none is left behind
+		QualitySettings.SetQualityLevel(0);
 		Critical ammo = v.criticals.First(c => c.blueprint.name == "LRM Ammo" && c.mechPart == Critical.MechPart.TorsoL);
 		ammo.hits += Critical.criticalHitMultiplier;
 		Assert.False(ammo.functional);
 		Assert.True(v.armor[Critical.ArmorPointLocation.TorsoL].damage > 0f);
 		World.Frames(2);
 		Assert.True(World.Shows("LRM Ammo destroyed."));
+		World.Frames(150);
+		GameObject[] left = Object.FindObjectsOfType<GameObject>();
+		QualitySettings.SetQualityLevel(1);
+		Assert.DoesNotContain(left, go => go.name == "expl1");
 	}
 
 	[Fact]
